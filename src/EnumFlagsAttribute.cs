@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class EnumFlagsAttribute : PropertyAttribute
+{
+    #region Public Methods
+
+    public EnumFlagsAttribute()
+    {
+    }
+
+    #endregion
+}
