@@ -379,10 +379,9 @@ public class AlliedCombatantLevelButton : MonoBehaviour, IPointerDownHandler, IP
         }
         glowEffect.ShowCardGlow(
             passiveSkill ? PURPLE : GOLD,
-            minimumAlpha: 0.2f,
             duration: MINIMUM_BUY_DELAY,
-            restingScale: 1.0f,
-            restingAlpha: 0.5f);
+            start: 1.0f,
+            fadeOutStart: 0.5f);
     }
 
     bool IsClickable() {

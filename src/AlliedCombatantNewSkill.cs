@@ -1,5 +1,4 @@
 using I2.Loc;
-using IdleEngine.Constants;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;

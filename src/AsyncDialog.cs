@@ -1,5 +1,4 @@
 using System.Collections;
-using CrazyTowns.GHScreens;
 using I2.Loc;
 using IdleEngine.Modules;
 using UnityEngine;
@@ -51,7 +50,7 @@ public class AsyncDialog {
 		dialog.SetDialogVisible(true);
 
 		if (gameObject == null) {
-			var asset = Singleton<BackendManager>.instance.LoadAssetAsync<GameObject>(_resourcePath, useFile: false, cache: false);
+			var asset = Singleton<BackendManager>.instance.LoadAssetAsync<GameObject>(_resourcePath);
 			yield return asset;
 			// Deactivated before cloning so the instance starts inactive and is only enabled after
 			// listeners run.

@@ -36,6 +36,6 @@ public class AttireCollection : MonoBehaviour {
     /// Progress is saved whenever the wardrobe closes.
     /// </summary>
     void OnDisable() {
-        SaveManager.instance.Save();
+        SaveManager.instance.Save(false);
     }
 }

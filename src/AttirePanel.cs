@@ -3,6 +3,7 @@ using UnityEngine.UI;
 
 using System;
 
+using IdleEngine.Helpers;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 

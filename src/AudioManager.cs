@@ -400,7 +400,7 @@ public class AudioManager : Singleton<AudioManager>
         }
     }
 
-    public void PlayBackgroundClip(AudioClip clip, bool loop = false, float fade = 0.5f)
+    public void PlayBackgroundClip(AudioClip clip = null, bool loop = false, float fade = 0.5f)
     {
         // A null clip stops the current temporary track at the loop's next check and frees its
         // audio data. A null clip with none playing does nothing.

@@ -45,6 +45,7 @@ public class ClickIcon : MonoBehaviour
     Color endingColor;
 
     CanvasGroup canvasGroup;
+    bool fade = true;
 
     /// <summary>
     /// Positions are in world space and converted into parentTrans's local space. Durations come
@@ -53,7 +54,7 @@ public class ClickIcon : MonoBehaviour
     public static ClickIcon CreateAtPosition(Vector2 globalPosition, Vector2 globalDestination, string text, Sprite icon, Transform parentTrans,
         bool signed = false, int fontSize = 48, float timeScale = 1, float startingScale = 1f,
         float holdingScale = 1f, float endingScale = 1f, Color ? startingColor = null, Color ? holdingColor = null,
-        Color ? endingColor = null)
+        Color ? endingColor = null, bool worldpos = true)
     {
         ClickIcon stat = null;
         for(int i = 0; i < iconPool.Count; ++i)
@@ -87,6 +88,12 @@ public class ClickIcon : MonoBehaviour
 
         Vector2 localPosition = parentTrans.InverseTransformPoint( globalPosition );
         Vector2 localDestination = parentTrans.InverseTransformPoint( globalDestination );
+        // Without worldpos the positions are already in parentTrans's local space.
+        if(!worldpos)
+        {
+            localPosition = globalPosition;
+            localDestination = globalDestination;
+        }
         
         // The local position is set after parenting, so it is already expressed in the new
         // parent's space.
@@ -104,6 +111,9 @@ public class ClickIcon : MonoBehaviour
         stat.icon.enabled = icon != null;
         stat.icon.sprite = icon;
         stat.label.text = text;
+        // A reused icon drops the sprite color and fade setting of the form below.
+        stat.icon.color = Color.white;
+        stat.fade = true;
 
         //computation
         stat.startPosition = localPosition;
@@ -135,6 +145,19 @@ public class ClickIcon : MonoBehaviour
         stat.holdingColor = holdingColor.HasValue ? holdingColor.Value : Color.white;
         stat.endingColor = endingColor.HasValue ? endingColor.Value : Color.white;
 
+        return stat;
+    }
+
+    // Form with sprite settings: the sprite is spriteHeight × spriteScale high and tinted spriteColor; the label
+    // goes from (red, green, blue) through textColor to vacuumColor. Without fade it stays opaque until it disables.
+    public static ClickIcon CreateAtPosition(Vector2 globalPosition, Vector2 globalDestination, string text, Sprite icon, Transform parentTrans,
+        bool fade, int spriteHeight, float spriteScale, float red, float green, float blue, Color textColor, Color spriteColor, Color vacuumColor)
+    {
+        ClickIcon stat = CreateAtPosition(globalPosition, globalDestination, text, icon, parentTrans,
+            startingColor: new Color(red, green, blue), holdingColor: textColor, endingColor: vacuumColor);
+        stat.icon.GetComponent<LayoutElement>().preferredHeight = spriteHeight * spriteScale;
+        stat.icon.color = spriteColor;
+        stat.fade = fade;
         return stat;
     }
 
@@ -230,6 +253,10 @@ public class ClickIcon : MonoBehaviour
 
         var f = Mathf.InverseLerp( fadeStartTime, fadeEndTime, Time.time );
         canvasGroup.alpha = 1f - f;
+        if(!fade)
+        {
+            canvasGroup.alpha = 1f;
+        }
 
         // Outside both windows the icon holds its middle scale and color.
         if(scaleInStartTime < Time.time && Time.time < scaleInEndTime)

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using IdleEngine.Models;
 using IdleEngine.Modules;
-using ProUpgrade.Core;
 using System;
 
 public class EncounterManager : Singleton<EncounterManager>

@@ -3,7 +3,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine;
 using IdleEngine.Models;
 using IdleEngine.Modules;
-using Stores;
 using Image = UnityEngine.UI.Image;
 
 /// <summary>

@@ -7,7 +7,6 @@ using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 
 public class GameController : Singleton<GameController>
 {

@@ -8,6 +8,14 @@ public class GraphicsSettingsManager : Singleton<GraphicsSettingsManager>
 
 	public GraphicsQualityChangedCallback OnQualityChanged;
 
+	// Quality level indexes, in the order of QualitySettings.names.
+	public static class QualityLevel
+	{
+		public const int Low = 0;
+		public const int Medium = 1;
+		public const int High = 2;
+	}
+
 	public string[] qualityNames
 	{
 		get

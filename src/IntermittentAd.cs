@@ -147,7 +147,7 @@ public class IntermittentAd : MonoBehaviour
 			{
 				startPosition = _renderer.transform.position + new Vector3(0, 1f, 0),
 				type = FloatingCurrency.FloatingCurrencyType.Cash,
-				callback = () => { InventoryManager.instance.RedeemPendingCurrency( boostedReward.Constant, boostedReward.EffectiveAmount(), hideAnimateNotification: true ); },
+				callback = () => { InventoryManager.instance.RedeemPendingCurrency( boostedReward.Constant, boostedReward.EffectiveAmount(), animated: false ); },
 				burstRadius = 1f,
 			    desiredZ = -0.5f
 			};
@@ -163,8 +163,8 @@ public class IntermittentAd : MonoBehaviour
 			ClickIcon _clickIcon = ClickIcon.CreateAtPosition(start, 
                                                               end,
                                                               text: InventoryManager.instance.FormatValueStringShort(boostedReward.EffectiveAmount()),
-                                                              graphic: SpriteManager.instance.cashSprite, 
-                                                              parent: GameController.instance.dialogCanvas.transform, 
+                                                              icon: SpriteManager.instance.cashSprite, 
+                                                              parentTrans: GameController.instance.dialogCanvas.transform, 
                                                               worldpos: true);
 
             // The coin label is held still until the case has hidden, then released.

@@ -58,7 +58,7 @@ public class IntermittentAdManager : SceneSingleton<IntermittentAdManager>
 		}
 
 		//intermittent ads become enabled only in normal opponent battles
-		if(OpponentManager.instance.CurrentOpponent.OppType != Opponent.OpponentType.Normal)
+		if(OpponentManager.instance.CurrentOpponent.OppType != Opponent.OpponentType.Jobber)
 		{
 			if(_intermittentAd != null && _intermittentAd.gameObject.activeInHierarchy)
 			{

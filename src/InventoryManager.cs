@@ -698,6 +698,18 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		}
 	}
 
+	// As above, and reports to analytics where the currency came from (an ad, ...).
+	public void RedeemPendingCurrency(string itemID, double delta, bool animated, AnalyticsTag tag)
+	{
+		RedeemPendingCurrency(itemID, delta, animated);
+		if (tag != AnalyticsTag.None)
+		{
+			AnalyticsManager.instance.TagEvent("Currency Redeemed", new Dictionary<string, object> {
+				{ "Currency", itemID }, { "Amount", delta }, { "Source", tag.ToString() }
+			});
+		}
+	}
+
 	public IEnumerator _RedeemPendingCurrency(string itemID, double delta, int updateIntervals = 8)
 	{
 		int ticksRemaining = updateIntervals;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Framewerk;
 using IdleEngine.Modules;
 using System.Collections.Generic;
 using System.Linq;

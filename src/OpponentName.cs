@@ -3,7 +3,6 @@ using I2.Loc;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 
-using Opencoding.CommandHandlerSystem;
 
 
 using UnityEngine;

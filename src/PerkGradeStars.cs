@@ -1,4 +1,3 @@
-using IdleEngine.Constants;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using IdleEngine.Constants;
 using IdleEngine.Models;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,7 +27,7 @@ public class PerkImage : MonoBehaviour {
     public void OnPerkChanged(Perk perk) {
         // Only the "prestige" category gets the prestige background; a null perk gets the perk
         // background.
-        if(perk != null && perk.Category == "prestige") {
+        if(perk != null && perk.CategoryId == "prestige") {
             background.sprite = SpriteManager.instance.GetSprite("card_background-prestige_cards");
         } else {
             background.sprite = SpriteManager.instance.GetSprite("card_background-perk_cards");

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using IdleEngine.Helpers;
 using IdleEngine.Modules;
 using I2.Loc;
-using IdleEngine.Serializables;
 
 /// <summary>
 /// Builds the shop list in fixed order: free cards, special deals, timed deals, card pack groups,

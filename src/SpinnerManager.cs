@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using BreakInfinity;
 using IdleEngine.Modules;
 using IdleEngine.Models;
 
@@ -136,7 +135,7 @@ public class SpinnerManager : Singleton<SpinnerManager>
 
         Singleton<GameManager>.instance.savableBoosts.Add( runningBoost );
         // Saved at once with a backup so the won reward is not lost if the app closes.
-        Singleton<SaveManager>.instance.Save( forceBackup: true );
+        Singleton<SaveManager>.instance.Save( true );
 
         if(OnSpinnerBoostUpdated != null) {
             OnSpinnerBoostUpdated.Invoke( runningBoost );
@@ -161,7 +160,7 @@ public class SpinnerManager : Singleton<SpinnerManager>
     public double GemCostOfSpinnerUpgrade()
     {
         // Only verified inventory counts toward the price level.
-        double currentSpinnerUpgradeLevel = Singleton<InventoryManager>.instance.InventoryOfItem( SPINNER_UPGRADE_ITEM, verified:true );
+        double currentSpinnerUpgradeLevel = Singleton<InventoryManager>.instance.InventoryOfItem( SPINNER_UPGRADE_ITEM, includePending:false );
         if(currentSpinnerUpgradeLevel >= MaxSpinnerUpgrades())
         {
             // At or past the configured maximum the price is set to 1e7 gems rather than a real

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Opencoding.CommandHandlerSystem;
 using System.Collections;
 
 using IdleEngine.Helpers;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Framewerk;
 using IdleEngine.Modules;
 using UnityEngine;
 using I2.Loc;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using PlayFab.Json;
 using System;
-using Framewerk;
 
 namespace IdleEngine.Models
 {

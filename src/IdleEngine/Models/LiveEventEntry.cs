@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using PlayFab.Json;
 using System;
-using Framewerk;
 using IdleEngine.Modules;
-using IdleEngine.Containers;
 
 namespace IdleEngine.Models
 {

@@ -11,7 +11,7 @@ namespace IdleEngine.Models
 	/// </summary>
 	public struct ObjectiveTemplate
 	{
-		private static readonly Random _random = new Random();
+		private static readonly System.Random _random = new System.Random();
 
 		private const string TYPE_KEY = "template_type";
 		private const string SPECIFIER_KEY = "template_specifier";

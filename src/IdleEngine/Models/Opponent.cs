@@ -25,7 +25,8 @@ namespace IdleEngine.Models
 		{
 			Jobber = 0,
 			Miniboss = 1,
-			Boss = 2
+			Boss = 2,
+			Exhibition = 3
 		}
 		
 		public string Identifier{get;protected set;}

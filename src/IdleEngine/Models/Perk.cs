@@ -38,6 +38,11 @@ namespace IdleEngine.Models
 
 		public int Level{get;set;}
 
+		// Card grade (stars) and the fragments held toward the next one, as with teammates.
+		public int Grade{get;set;}
+
+		public int Fragments{get;set;}
+
 		private Boost baseBoost;
 
 		public Perk(string identifier, PerkCategory category , string categoryId , int unlockThreshold , int slot , int maxLevel , double costBase , double costExp , string spriteName , Boost baseBoost)
@@ -54,6 +59,30 @@ namespace IdleEngine.Models
 			SpriteName = spriteName;
 
 			Level = 1;
+			Grade = 1;
+		}
+
+		public int FragmentsForNextGrade()
+		{
+			return (int)ConfigManager.instance.GetFragmentCostForGrade(Grade + 1);
+		}
+
+		// What the last upgrade cost (the current grade's price); nothing below grade 1.
+		public int FragmentsForPreviousGrade()
+		{
+			return Grade < 1 ? 0 : (int)ConfigManager.instance.GetFragmentCostForGrade(Grade);
+		}
+
+		public void AddFragments(int amount)
+		{
+			Fragments += amount;
+		}
+
+		// Spends the next grade's fragments and raises the grade, up to the top grade.
+		public void Upgrade()
+		{
+			Fragments = Math.Max(0, Fragments - FragmentsForNextGrade());
+			Grade = Math.Min(Grade + 1, ConfigManager.instance.MaxGrade());
 		}
 
 		public double LevelUpgradeCost()

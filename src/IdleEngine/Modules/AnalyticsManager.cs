@@ -21,6 +21,19 @@ namespace IdleEngine.Modules {
 		public delegate Dictionary<string, object> SuperPropertiesDelegate();
 		public SuperPropertiesDelegate GetSuperProperties;
 
+		// Event names and attribute keys shared by several calls.
+		public static class Event {
+			public const string SpinnerPlay = "Spinner Play";
+			public const string SpinnerUpgraded = "Spinner Upgraded";
+		}
+
+		public static class ParameterName {
+			public const string Outcome = "Outcome";
+			public const string RerollCount = "Reroll Count";
+			public const string Upgrades = "Upgrades";
+			public const string Identifier = "Identifier";
+		}
+
 		private bool localyticsEnabled = false;
 
 		/// <summary>

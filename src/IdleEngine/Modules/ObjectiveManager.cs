@@ -189,7 +189,7 @@ namespace IdleEngine.Modules
         public void OnOpponentKnockedOut(Opponent opponent, double reward)
         {
             // Knocking out exhibition opponents has no effect on the challenger track.
-            if (opponent.OppType == OpponentType.Exhibition)
+            if (opponent.OppType == Opponent.OpponentType.Exhibition)
             {
                 return;
             }

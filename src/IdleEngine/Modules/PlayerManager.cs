@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using I2.Loc;
 
-using IdleEngine.Controllers;
 using IdleEngine.Models;
 
 namespace IdleEngine.Modules
@@ -262,6 +261,14 @@ namespace IdleEngine.Modules
             if (OnPrestige != null)
             {
                 OnPrestige(reset);
+            }
+
+            // Prestige packs, rolled once the reset is done: one roll of the prestige table for
+            // each whole pack the prestige currency now held buys.
+            int prestigePacks = GameManager.instance.PrestigePacksAvailable();
+            if (prestigePacks > 0)
+            {
+                LootTableManager.instance.RollLoot(PrestigeDropTable, prestigePacks);
             }
         }
 

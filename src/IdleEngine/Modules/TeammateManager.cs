@@ -9,7 +9,6 @@ using UnityEngine;
 using PlayFab.Json;
 
 using IdleEngine.Models;
-using CrazyTowns.GHScreens;
 using IdleEngine.Helpers;
 
 namespace IdleEngine.Modules
