@@ -2,20 +2,32 @@ using System;
 using System.IO;
 using IdleEngine.Modules;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The engine stand-in is one process-wide world, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Does the engine's part for a test, as host/Program.cs does for a run: a fresh world with its own
-/// persistent folder, frames at 30 per second of game time, and taps on the ring.
+/// Does the engine's part for a test through host/Program.cs: a fresh world with its own persistent
+/// folder, and frames at 30 per second of game time.
 /// </summary>
 static class TestGame
 {
     public const float FrameTime = 1f / 30f;
+
+    /// <summary>Exceptions the engine logged since the last boot.</summary>
+    public static readonly System.Collections.Generic.List<string> Exceptions = new System.Collections.Generic.List<string>();
+
+    static TestGame()
+    {
+        Application.logMessageReceived += (message, stack, type) =>
+        {
+            if (type == LogType.Exception)
+            {
+                Exceptions.Add(message + "\n" + stack);
+            }
+        };
+    }
 
     public static string NewFolder()
     {
@@ -31,12 +43,10 @@ static class TestGame
     public static GameManager Boot(string folder = null)
     {
         EngineLoop.Reset();
-        Application.persistentDataPath = folder ?? NewFolder();
-        // The engine opens the build's first scene, the loading scene, which holds the game's first objects.
-        SceneManager.LoadScene("LoadingScene");
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        GameManager game = new GameObject("GameManager").AddComponent<GameManager>();
+        Exceptions.Clear();
+        GameManager game = Program.Open(folder ?? NewFolder());
         RunUntil(() => game.ManagersAwoken == GameManager.ManagersTotal && SaveManager.instance.LoadingFinished);
+        Assert.Empty(Exceptions);
         return game;
     }
 
@@ -62,9 +72,4 @@ static class TestGame
         Assert.True(done(), "the game did not get there in " + maxSeconds + " s of game time");
     }
 
-    /// <summary>One tap on the ring, delivered as the engine's input would.</summary>
-    public static void Tap()
-    {
-        ExecuteEvents.ExecuteHierarchy(ClickReceiver.instance.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-    }
 }
