@@ -306,9 +306,9 @@ public class GuideManager : GuidedGameplay<GuideManager> {
 	}
 
 	public TapFinger[] AddFingers(GameObject fingerParent) {
-		// Two fingers are created once; later calls reuse the same array whatever its length.
+		// Two fingers are created once (the serialized array starts empty); later calls reuse them.
 		int howMany = 2;
-		if (Fingers == null) {
+		if (Fingers == null || Fingers.Length == 0) {
 			Fingers = new TapFinger[howMany];
 			for (int i = 0; i < howMany; i++) {
 				GameObject arrowObject = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/FTUE/TapFinger"));
@@ -389,7 +389,7 @@ public class GuideManager : GuidedGameplay<GuideManager> {
 			}
 			// Only the first finger's state is checked; fingers are always shown and hidden
 			// together.
-			if (Fingers != null && Fingers[0].gameObject.activeSelf) {
+			if (Fingers != null && Fingers.Length > 0 && Fingers[0].gameObject.activeSelf) {
 				for (int i = 0; i < Fingers.Length; i++) {
 					Fingers[i].gameObject.transform.SetSiblingIndex(nextIndex);
 				}

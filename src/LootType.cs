@@ -1,11 +1,12 @@
 /// <summary>
-/// What a loot entry grants; loot tables and saves name these by their text.
+/// What a loot entry grants; loot tables and saves name these by their text. A whole teammate card
+/// goes by three names in the code (Teammate, Wrestler, Team), all one kind.
 /// </summary>
 public enum LootType
 {
     Teammate,
-    Wrestler,
-    Team,
+    Wrestler = Teammate,
+    Team = Teammate,
     Shard,
     Perk,
     Attire,

@@ -92,12 +92,17 @@ public class TeammatesTab : MonoBehaviour
         hireButton.interactable = CanAfford(cardForHire, slotForHire.slot);
     }
 
-    // Moving a teammate that is already on the team costs nothing.
+    // Moving a teammate that is already on the team costs nothing; sending an occupant off costs
+    // the swap's gold on top of the hire.
     private static bool CanAfford(Teammate teammate, int slot)
     {
         if (CombatManager.instance.GetTeammates().Contains(teammate))
         {
             return true;
+        }
+        if (CombatManager.instance.GetTeammate(slot) != null && InventoryManager.instance.InventoryOfItem("gold") < ConfigManager.instance.TeammateSwapGoldCost)
+        {
+            return false;
         }
         int level = Mathf.Max(1, Mathf.Max(teammate.Level, CombatManager.instance.MinLevelForSlot(slot)));
         return InventoryManager.instance.CurrentCoins() >= teammate.HireCost(level);

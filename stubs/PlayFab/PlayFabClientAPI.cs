@@ -39,10 +39,11 @@ namespace PlayFab
 
     public static class PlayFabClientAPI
     {
-        // Files in the persistent folder: the local player's id, its user data, and the title data.
+        // Files in the persistent folder: the local player's id, its user data, the title data and the friend rows.
         private const string PlayerFile = "playfab-player.txt";
         private const string UserDataFile = "playfab-userdata.json";
         private const string TitleDataFile = "playfab-titledata.json";
+        private const string FriendsFile = "playfab-friends.json";
 
         private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
@@ -153,21 +154,24 @@ namespace PlayFab
             {
                 return;
             }
-            // Only the local player exists on this server: no friends and no other event players.
+            // No other player signs in here: no other event players, and the friend rows are the
+            // ones kept in the friends file (none unless it was written).
             switch (request.FunctionName)
             {
                 case "getFriends":
-                    resultCallback?.Invoke(new ExecuteCloudScriptResult { FunctionResult = new JsonArray() });
+                    resultCallback?.Invoke(new ExecuteCloudScriptResult { FunctionResult = ReadFriends() });
                     break;
                 case "getLiveEventLeaderboard":
                     resultCallback?.Invoke(new ExecuteCloudScriptResult { FunctionResult = new JsonObject() });
                     break;
-                case "addFriendByCode":
-                case "addFriend":
                 case "acceptFriend":
                 case "removeFriend":
                 case "sendFriendGift":
                 case "acceptFriendGift":
+                    ChangeFriend(request, resultCallback, errorCallback);
+                    break;
+                case "addFriendByCode":
+                case "addFriend":
                     Fail(errorCallback, PlayFabErrorCode.AccountNotFound, "User not found");
                     break;
                 case "sendPushNotif":
@@ -177,6 +181,45 @@ namespace PlayFab
                     Fail(errorCallback, PlayFabErrorCode.CloudScriptNotFound, "No function named " + request.FunctionName + " was found to execute");
                     break;
             }
+        }
+
+        // A friend row: id, status ("t" asks the player, "f" friend, "a" gift sent), tags, gift_sent
+        // (time), gift_received. A call about a row that is not there, or not in the state the call
+        // needs, fails; otherwise it answers with the row.
+        private static void ChangeFriend(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback)
+        {
+            JsonArray friends = ReadFriends();
+            string id = null;
+            (request.FunctionParameter as IDictionary<string, string>)?.TryGetValue("id", out id);
+            JsonObject row = friends.Find(f => (f as JsonObject)?["id"] as string == id) as JsonObject;
+            object status = row == null ? null : row.GetValueOrDefault("status");
+            switch (request.FunctionName)
+            {
+                case "acceptFriend" when "t".Equals(status):
+                    row["status"] = "f";
+                    break;
+                case "removeFriend" when row != null:
+                    friends.Remove(row);
+                    break;
+                case "sendFriendGift" when "f".Equals(status) || "a".Equals(status):
+                    row["status"] = "a";
+                    row["gift_sent"] = DateTime.UtcNow.ToString("o");
+                    break;
+                case "acceptFriendGift" when true.Equals(row?.GetValueOrDefault("gift_received")):
+                    row["gift_received"] = false;
+                    break;
+                default:
+                    Fail(errorCallback, PlayFabErrorCode.AccountNotFound, "User not found");
+                    return;
+            }
+            File.WriteAllText(FilePath(FriendsFile), PlayFabSimpleJson.SerializeObject(friends));
+            resultCallback?.Invoke(new ExecuteCloudScriptResult { FunctionResult = row });
+        }
+
+        private static JsonArray ReadFriends()
+        {
+            string path = FilePath(FriendsFile);
+            return File.Exists(path) ? PlayFabSimpleJson.DeserializeObject(File.ReadAllText(path)) as JsonArray : new JsonArray();
         }
 
         private static PlayerProfileModel NewProfile()

@@ -276,11 +276,17 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (Transform root in Roots.ToArray())
+            // OnDestroy handlers may create objects (a singleton reached while unhooking), so the
+            // roots are destroyed until none is left.
+            for (int round = 0; round < 10 && Roots.Count > 0; round++)
             {
-                if (Object.IsAlive(root._gameObject))
+                foreach (Transform root in Roots.ToArray())
                 {
-                    DestroyNow(root._gameObject);
+                    if (Object.IsAlive(root._gameObject))
+                    {
+                        DestroyNow(root._gameObject);
+                    }
+                    Roots.Remove(root);
                 }
             }
             Roots.Clear();

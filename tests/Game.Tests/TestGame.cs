@@ -43,9 +43,14 @@ static class TestGame
     public static GameManager Boot(string folder = null)
     {
         EngineLoop.Reset();
+        // A fresh process has no static caches; the game's own relaunch (ClearScene) empties them.
+        ReusablePrefabContainer.ClearStatic();
+        BottomMenuButton.ClearStatic();
         Exceptions.Clear();
         GameManager game = Program.Open(folder ?? NewFolder());
         RunUntil(() => game.ManagersAwoken == GameManager.ManagersTotal && SaveManager.instance.LoadingFinished);
+        // LoadManagers goes on for a few frames after the save load, attaching the game's handlers.
+        Frames(10);
         Assert.Empty(Exceptions);
         return game;
     }

@@ -51,10 +51,12 @@ namespace GuideSteps.Tutorial
         }
     }
 
+    // The stage's boss comes out for the opener; only bosses attack.
     public class FightTripleH : GuideStep
     {
         public override IEnumerator Run()
         {
+            OpponentManager.instance.ChallengeBoss();
             yield return Say();
         }
     }
@@ -138,10 +140,16 @@ namespace GuideSteps.Tutorial
         }
     }
 
+    // The opener's boss leaves (unless already beaten); the stage goes on with its jobbers.
     public class TripleHLeaves : GuideStep
     {
         public override IEnumerator Run()
         {
+            Opponent boss = OpponentManager.instance.CurrentOpponent;
+            if (boss != null && boss.IsBoss)
+            {
+                OpponentManager.instance.OpponentVictory();
+            }
             yield return Say();
         }
     }
@@ -199,9 +207,19 @@ namespace GuideSteps.Tutorial
 
     public class WaitSomeStages : GuideStep
     {
+        int _knockouts;
+
+        void OnKnockout(Opponent opponent, double reward)
+        {
+            _knockouts++;
+        }
+
         public override IEnumerator Run()
         {
-            yield return Until(() => OpponentManager.instance.Stage > 1 || OpponentManager.instance.Match >= Intro.MatchesToWait);
+            _knockouts = 0;
+            OpponentManager.instance.OnOpponentKnockedOut += OnKnockout;
+            yield return Until(() => _knockouts >= Intro.MatchesToWait);
+            OpponentManager.instance.OnOpponentKnockedOut -= OnKnockout;
         }
     }
 

@@ -4,8 +4,8 @@ using IdleEngine.Modules;
 namespace IdleEngine.Models
 {
 	/// <summary>
-	/// Raise an achievement record (the template's specifier) by the target amount. Records move
-	/// with knockouts and item changes, so those are when it looks again.
+	/// Raise an achievement record (the template's specifier) by the target amount; it looks again
+	/// whenever that record changes.
 	/// </summary>
 	public class RecordObjective : DeltaObjective
 	{
@@ -28,13 +28,11 @@ namespace IdleEngine.Models
 		{
 			if (subscribe)
 			{
-				OpponentManager.instance.OnOpponentKnockedOut += OnOpponentKnockedOut;
-				InventoryManager.instance.OnInventoryChanged += OnInventoryChanged;
+				AchievementManager.instance.OnRecordChanged += OnRecordChanged;
 			}
 			else
 			{
-				OpponentManager.instance.OnOpponentKnockedOut -= OnOpponentKnockedOut;
-				InventoryManager.instance.OnInventoryChanged -= OnInventoryChanged;
+				AchievementManager.instance.OnRecordChanged -= OnRecordChanged;
 			}
 		}
 
@@ -43,14 +41,12 @@ namespace IdleEngine.Models
 			return template.specifier;
 		}
 
-		private void OnOpponentKnockedOut(Opponent opponent, double reward)
+		private void OnRecordChanged(string recordId, double value)
 		{
-			Check();
-		}
-
-		private void OnInventoryChanged(string id, double delta)
-		{
-			Check();
+			if (recordId == template.specifier)
+			{
+				Check();
+			}
 		}
 	}
 }

@@ -134,7 +134,8 @@ namespace IdleEngine.Modules
         /// <summary>
         /// Puts the teammate in the slot, sending its occupant off (a teammate hired elsewhere
         /// moves). It is brought up to the slot's minimum level (matchSlotLevel), paying HireCost
-        /// unless free; its passive skills and perks then take effect.
+        /// (and the swap's gold when it sends an occupant off) unless free; its passive skills and
+        /// perks then take effect.
         /// </summary>
         public void HireTeammate(Teammate teammate, int slot, bool free = false, bool matchSlotLevel = true)
         {
@@ -154,6 +155,11 @@ namespace IdleEngine.Modules
             }
             else if (previous != null)
             {
+                // Sending the occupant off is a swap, paid in gold.
+                if (!free)
+                {
+                    Singleton<InventoryManager>.instance.ChangeInventory("gold", -Singleton<ConfigManager>.instance.TeammateSwapGoldCost);
+                }
                 SetTeammateBoosts(previous, false);
             }
             slots[slot] = teammate;

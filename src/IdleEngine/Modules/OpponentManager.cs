@@ -342,12 +342,13 @@ namespace IdleEngine.Modules
 
         /// <summary>
         /// Cash for knocking out the opponent (null: a jobber of the current stage): its health
-        /// times opponent_reward_mult.
+        /// times opponent_reward_mult, times 1 + the bonus_knockout_cash boosts (spinner, TV, gifts).
         /// </summary>
         public double RewardForKnockout(Opponent opponent)
         {
             double health = opponent != null ? opponent.TotalHealth : JobberHealth(Stage);
-            return Math.Ceiling(health * Singleton<ConfigManager>.instance.OpponentRewardMult);
+            return Math.Ceiling(health * Singleton<ConfigManager>.instance.OpponentRewardMult
+                * (1 + Singleton<BoostManager>.instance.GetConstantValue("bonus_knockout_cash")));
         }
 
         /// <summary>

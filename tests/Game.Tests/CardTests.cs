@@ -1,0 +1,498 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using I2.Loc;
+using IdleEngine.Models;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CardTests
+{
+    // Sets a field a scene would wire (private serialized fields included).
+    static T Wire<T>(T target, string field, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f != null)
+            {
+                f.SetValue(target, value);
+                return target;
+            }
+        }
+        throw new ArgumentException(field);
+    }
+
+    static GameObject Node(string name, GameObject parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent.transform, false);
+        }
+        return go;
+    }
+
+    // A blank child holding T; a label also gets its localize parts.
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = Node(name, parent);
+        if (typeof(Text).IsAssignableFrom(typeof(T)))
+        {
+            go.AddComponent<Localize>();
+            go.AddComponent<LocalizationParamsManager>();
+        }
+        return go.AddComponent<T>();
+    }
+
+    // Fills the scene-wired fields (public or [SerializeField], a component or object, still empty)
+    // with blank children, and theirs in turn down to depth.
+    static T Fill<T>(T c, int depth = 1, params string[] skip) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type ft = f.FieldType;
+                bool wired = f.IsPublic || f.IsDefined(typeof(SerializeField));
+                if (!wired || (f.GetValue(c) is UnityEngine.Object o && o != null) || ft.IsAbstract || skip.Contains(f.Name))
+                {
+                    continue;
+                }
+                if (ft == typeof(GameObject))
+                {
+                    f.SetValue(c, Node(f.Name, c.gameObject));
+                }
+                else if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    Component child = (Component)typeof(CardTests).GetMethod(nameof(Child), BindingFlags.Static | BindingFlags.NonPublic)
+                        .MakeGenericMethod(ft).Invoke(null, new object[] { c.gameObject, f.Name });
+                    if (depth > 0)
+                    {
+                        Fill(child, depth - 1);
+                    }
+                    f.SetValue(c, child);
+                }
+            }
+        }
+        return c;
+    }
+
+    static int _assets;
+
+    // A prefab as the scene's assets hold it: a blank asset object (a new one for each world).
+    static GameObject Asset(string name)
+    {
+        return (GameObject)Resources.Load("Prefabs/Tests/" + name + ++_assets);
+    }
+
+    static GameObject Holder(string name, GameObject parent, params Type[] parts)
+    {
+        GameObject go = Node(name, parent);
+        foreach (Type part in parts)
+        {
+            go.AddComponent(part);
+        }
+        return go;
+    }
+
+    // A dialog as a scene holds it (hidden until shown): T on a generic dialog, T's fields filled.
+    static T Dialog<T>(GameObject root = null, params string[] skip) where T : Component
+    {
+        root = root ?? Node(typeof(T).Name, null, false);
+        Wire(root.AddComponent<GenericDialog>(), "dialog", Holder("Dialog", root, typeof(CanvasGroup)));
+        return Fill(root.GetComponent<T>() ?? root.AddComponent<T>(), 1, skip);
+    }
+
+    // What the main scene holds for the card jobs: the controller with its dialogs (the reveal one
+    // built out), the generic popup and the card prefabs the card manager builds cards from.
+    static RevealCardDialog OpenMainScene()
+    {
+        GuideManager.instance.GuideFinish();
+        GameObject dialogs = Node("DialogManager", null, false);
+        Fill(dialogs.AddComponent<DialogManager>());
+        dialogs.SetActive(true);
+        GameController game = Node("GameController").AddComponent<GameController>();
+        game.rootCanvas = Node("RootCanvas").AddComponent<Canvas>();
+        game.hudCanvas = Node("HUDCanvas").AddComponent<Canvas>();
+        game.dialogCanvas = Node("DialogCanvas").AddComponent<Canvas>();
+        game.screenBlocker = Node("ScreenBlocker").AddComponent<SpriteRenderer>();
+        foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
+        {
+            f.SetValue(game, Fill((Component)Node(f.Name, null, false).AddComponent(f.FieldType), 0));
+        }
+        game.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
+
+        CardManager cards = CardManager.instance;
+        TeammatePanel wrestler = Fill(Asset("TeammatePanel").AddComponent<TeammatePanel>());
+        GameObject art = Holder("Art", wrestler.gameObject, typeof(AlliedCombatantImage));
+        Fill(art.GetComponent<AlliedCombatantImage>());
+        Holder("Background", art, typeof(AlliedCombatantBackground));
+        Wire(cards, "wrestlerPanelPrefab", wrestler);
+        foreach (var (field, type) in new[] { ("softCurrencyPrefab", typeof(SoftCurrencyPanel)), ("hardCurrencyPrefab", typeof(HardCurrencyPanel)),
+            ("perkPointPrefab", typeof(PerkPointPanel)), ("otherCurrencyPrefab", typeof(CurrencyPanel)), ("attirePanelPrefab", typeof(AttirePanel)) })
+        {
+            GameObject prefab = Asset(type.Name);
+            prefab.AddComponent<Image>();
+            Wire(cards, field, Fill((Component)prefab.AddComponent(type)));
+        }
+
+        GameObject root = Node("RevealCardDialog", null, false);
+        RevealCardDialog reveal = root.AddComponent<RevealCardDialog>();
+        Wire(reveal, "skipButton", Child<Button>(Node("SkipHolder", root), "Skip"));
+        Wire(reveal, "adForCardButton", Holder("AdButton", root, typeof(RequestAdViewButton)).GetComponent<Button>());
+        GameObject summary = Holder("Summary", root, typeof(CanvasGroup));
+        Holder("Scroll", summary, typeof(ScrollRect)).GetComponent<ScrollRect>().content = (RectTransform)Node("Content", summary).transform;
+        Wire(reveal, "summaryArea", summary.transform);
+        GameObject gained = Node("Gained", root);
+        Holder("Shard", gained, typeof(Image));
+        Wire(reveal, "gainedFragmentsContainer", gained.transform);
+        foreach (string label in new[] { "newCardText", "upgradeAvailableText", "challengerDefeatedLabel" })
+        {
+            Wire(reveal, label, Holder(label, root, typeof(Text), typeof(EpicElement)).GetComponent<Text>());
+        }
+        GameObject flash = Asset("RevealFlash");
+        flash.AddComponent<CanvasGroup>();
+        Wire(reveal, "revealCardFlashPrefab", flash);
+        Wire(reveal, "cardBackPrefab", Fill(Asset("CardBack").AddComponent<CardBack>()));
+        Dialog<RevealCardDialog>(root);
+        GameObject info = Holder("Info", root, typeof(CardInfoPanel));
+        Fill(info.GetComponent<CardInfoPanel>());
+        Child<Text>(info, "Name").gameObject.AddComponent<CardName>();
+        Child<Text>(info, "Subtitle").gameObject.AddComponent<CardSubtitle>();
+        Holder("Stars", info, typeof(StarContainer));
+        Fill(Holder("PackName", root, typeof(CardPackNameContainer)).GetComponent<CardPackNameContainer>());
+        Fill(Holder("Cash", root, typeof(CashContainer)).GetComponent<CashContainer>());
+        foreach (Type counter in new[] { typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
+        {
+            GameObject container = Holder(counter.Name, root, typeof(CurrencyContainer));
+            Fill(container.GetComponent<CurrencyContainer>());
+            Holder("Text", container, typeof(Text), counter);
+        }
+        game.revealCardDialog = reveal;
+        TestGame.Frames(1);
+        return reveal;
+    }
+
+    // The shop's pack dialog (a scene dialog) and a card pack button in the shop that opens it.
+    static CardPackButton PackButton(string package)
+    {
+        PurchasePackDialog dialog = Dialog<PurchasePackDialog>(null, "shopPanel");
+        GameController.instance.purchasePackDialog = dialog;
+        CardPackButton button = Node("CardPackButton").AddComponent<CardPackButton>();
+        button.purchaseDialog = dialog;
+        Fill(button);
+        button.SetPack(InventoryManager.instance.packages[package]);
+        return button;
+    }
+
+    // Taps the reveal (its screen-wide button) until it has shown every card and closed.
+    static void TapThrough(RevealCardDialog reveal)
+    {
+        for (int i = 0; i < 100 && reveal.gameObject.activeSelf; i++)
+        {
+            reveal.ScreenTapped();
+            TestGame.Seconds(0.5);
+        }
+        Assert.False(reveal.gameObject.activeSelf);
+    }
+
+    static RevealCardDialog BootToMainScene(string folder = null)
+    {
+        TestGame.Boot(folder);
+        TestGame.Frames(10);
+        return OpenMainScene();
+    }
+
+    [Fact]
+    public void BuyingAPackWithGoldTakesItsPriceAndAddsTheRolledCard()
+    {
+        RevealCardDialog reveal = BootToMainScene();
+        CardPackButton shopCard = PackButton("premium_pack");
+        PurchasePackOptionsPanel options = GameController.instance.purchasePackDialog.GetComponentInChildren<PurchasePackOptionsPanel>(true);
+        Button buy = options.GetComponentInChildren<Button>(true);
+        Teammate bayley = TeammateManager.instance.TeammateForIdentifier("bayley");
+        InventoryManager.instance.ChangeInventory("gold", 150 - InventoryManager.instance.InventoryOfItem("gold"));
+        LootTableManager.instance.RigOneLoot(new Loot(LootType.Teammate, "bayley", 1, 0));
+        int rolls = 0;
+        LootTableManager.instance.OnLootRolled += (loot, table) => rolls++;
+
+        shopCard.OnClick();
+        TestGame.Frames(10);
+        Assert.True(GameController.instance.purchasePackDialog.gameObject.activeSelf);
+        Assert.True(buy.interactable);
+        options.BuyButtonClicked();
+        Assert.Equal(50, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.True(reveal.gameObject.activeSelf);
+        Assert.False(bayley.IsUnlocked());
+        TestGame.Seconds(2);
+        Assert.Contains(reveal.GetComponentsInChildren<TeammatePanel>(true), card => card.teammate == bayley);
+        TapThrough(reveal);
+        Assert.True(bayley.IsUnlocked());
+        Assert.Equal(1, rolls);
+
+        // 50 gold left: the buy button is off and a buy takes nothing and rolls nothing.
+        Assert.False(buy.interactable);
+        options.BuyButtonClicked();
+        TestGame.Frames(10);
+        Assert.Equal(50, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.Equal(1, rolls);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void FreePacksComeBackAfterTheRechargeInterval()
+    {
+        // The server's config, as downloaded into the player's folder: packs recharge in a second.
+        string folder = TestGame.NewFolder();
+        string config = "{\"free_pack_recharge_interval\": 1," + System.IO.File.ReadAllText("Resources/Data/config.json").TrimStart().Substring(1);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "config-production-4-2020-01-01T00-00-00.json"), config);
+        RevealCardDialog reveal = BootToMainScene(folder);
+        GameObject shop = Node("FreeCards", null, false);
+        FreeCardsTimer timer = Fill(Node("Timer", shop).AddComponent<FreeCardsTimer>());
+        for (int i = 0; i < 2; i++)
+        {
+            FreeCardPanel panel = Fill(Node("Card" + i, shop).AddComponent<FreeCardPanel>());
+            panel.cardIndex = i;
+            Fill(Holder("PackName", panel.gameObject, typeof(CardPackNameContainer)).GetComponent<CardPackNameContainer>());
+        }
+        shop.AddComponent<FreeCardsCategoryWidget>();
+        shop.SetActive(true);
+        TestGame.Frames(2);
+        Button open = timer.GetComponentInChildren<Button>();
+        Func<double> packs = () => InventoryManager.instance.InventoryOfItem(RechargingCardManager.FREE_PACK_ITEM_ID);
+        Assert.Equal(2, packs());
+
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.True(open.interactable);
+            open.onClick.Invoke();
+            Assert.True(reveal.gameObject.activeSelf);
+            TapThrough(reveal);
+        }
+        Assert.Equal(0, packs());
+        Assert.False(open.interactable);
+        open.onClick.Invoke();
+        Assert.False(reveal.gameObject.activeSelf);
+
+        // The first slot is back a second after the first opening, the second one a second later.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!open.interactable && clock.Elapsed.TotalSeconds < 5)
+        {
+            TestGame.Frames(3);
+            System.Threading.Thread.Sleep(20);
+        }
+        Assert.True(open.interactable);
+        Assert.True(packs() >= 1);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ARealMoneyPackageIsRefusedAsUnpaidAndGrantedOnlyWhenPaid()
+    {
+        BootToMainScene();
+        GameObject tile = Node("PackageButton", null, false);
+        tile.AddComponent<Button>();
+        PackageButton button = Fill(tile.AddComponent<PackageButton>(), 0);
+        Package gold = InventoryManager.instance.packages["gold_small"];
+        button.SetPack(gold);
+        tile.SetActive(true);
+        TestGame.Frames(2);
+        double held = InventoryManager.instance.InventoryOfItem("gold");
+
+        tile.GetComponent<Button>().onClick.Invoke();
+        TestGame.Frames(10);
+        Assert.Equal(held, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.Equal(0, gold.GlobalPurchased);
+        GenericPopup error = GameController.instance.dialogCanvas.GetComponentInChildren<GenericPopup>();
+        Assert.Equal(LocalizationManager.GetTermTranslation("General/PurchaseError"), error.label.text);
+
+        AppStore.StoreService.TestPurchaseHook = product => product == gold.gpIAPIdentifier;
+        try
+        {
+            tile.GetComponent<Button>().onClick.Invoke();
+        }
+        finally
+        {
+            AppStore.StoreService.TestPurchaseHook = null;
+        }
+        Assert.Equal(held + 100, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.Equal(1, gold.GlobalPurchased);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ShortOfGoldTheNearestGoldPackageIsOfferedAndAnUnpaidOneFailsTheWish()
+    {
+        BootToMainScene();
+        GameObject root = Node("BackedPurchaseDialog", null, false);
+        BackedPurchaseDialog dialog = Dialog<BackedPurchaseDialog>(root, "ClosestPackageButton", "RecommendedPackageButton");
+        foreach (string slot in new[] { "ClosestPackageButton", "RecommendedPackageButton" })
+        {
+            GameObject tile = Node(slot, Node(slot + "Slot", root));
+            tile.AddComponent<Button>();
+            Wire(dialog, slot, Fill(tile.AddComponent<PackageButton>(), 0));
+        }
+        GameController.instance.backedPurchaseDialog = dialog;
+        var answers = new System.Collections.Generic.List<bool>();
+
+        InventoryManager.instance.AttemptBackedPurchase("gold", 500, answers.Add);
+        TestGame.Frames(5);
+        Assert.True(dialog.gameObject.activeSelf);
+        Assert.Same(InventoryManager.instance.packages["gold_medium"], dialog.ClosestPackage);
+        dialog.ClosestPackageButton.GetComponent<Button>().onClick.Invoke();
+        TestGame.Frames(5);
+        Assert.Equal(new[] { false }, answers);
+        Assert.False(dialog.gameObject.activeSelf);
+
+        // More than the largest package yields can't be backed; enough gold needs no package.
+        InventoryManager.instance.AttemptBackedPurchase("gold", 5000, answers.Add);
+        InventoryManager.instance.AttemptBackedPurchase("gold", InventoryManager.instance.InventoryOfItem("gold"), answers.Add);
+        Assert.Equal(new[] { false, false, true }, answers);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ACardsGradeGoesUpWhenItsShardsSuffice()
+    {
+        BootToMainScene();
+        UpgradeCardDialog dialog = Dialog<UpgradeCardDialog>();
+        dialog.gameObject.SetActive(true);
+        Button upgrade = dialog.GetComponentInChildren<Button>();
+        Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
+        Assert.Equal(1, enzo.Grade);
+
+        // config: grade 2 costs 20 shards; a duplicate card is worth half its first grade's 10.
+        InventoryManager.instance.ChangeInventory("teammate_shard-enzo_amore", 14);
+        LootTableManager.instance.GrantLoot(new Loot(LootType.Teammate, "enzo_amore", 1, 0));
+        dialog.SetTeammate(enzo);
+        Assert.Equal(19, enzo.Fragments);
+        Assert.False(upgrade.interactable);
+        dialog.UpgradeButtonClicked();
+        Assert.Equal(1, enzo.Grade);
+
+        LootTableManager.instance.GrantLoot(new Loot(LootType.Shard, "enzo_amore", 3, 0));
+        dialog.SetTeammate(enzo);
+        Assert.True(upgrade.interactable);
+        dialog.UpgradeButtonClicked();
+        Assert.Equal(2, enzo.Grade);
+        Assert.Equal(2, enzo.Fragments);
+        Assert.False(upgrade.interactable);
+
+        // Shards of a locked card unlock it and climb as far as they reach: 10 + 20 of 35.
+        Teammate cass = TeammateManager.instance.TeammateForIdentifier("big_cass");
+        LootTableManager.instance.GrantLoot(new Loot(LootType.Shard, "big_cass", 35, 0));
+        Assert.Equal(2, cass.Grade);
+        Assert.Equal(5, cass.Fragments);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ATimedBoostRaisesItsConstantUntilItsDurationEnds()
+    {
+        TestGame.Boot();
+        BoostManager boosts = BoostManager.instance;
+        Func<bool, double> value = finite => boosts.GetConstantValue("global_damage", 0, null, null, finite);
+        double stars = value(true);
+        boosts.RunBoost(new Boost(0.5, "global_damage", 2) { Category = "test", Identifier = "timed" });
+        boosts.RunBoost(new Boost(0.25, "global_damage", 2) { Category = "test", Identifier = "timed" });
+        boosts.RunBoost(new Boost(0.1, "global_damage") { ClearOnPrestige = false });
+        Assert.Equal(stars + 0.35, value(true), 6);
+        Assert.Equal(stars + 0.1, value(false), 6);
+
+        // Time stands still while combat is paused.
+        CombatManager.instance.CombatPaused = true;
+        TestGame.Seconds(3);
+        Assert.Equal(stars + 0.35, value(true), 6);
+        CombatManager.instance.CombatPaused = false;
+        TestGame.Seconds(1.5);
+        Assert.Equal(stars + 0.35, value(true), 6);
+        TestGame.Seconds(1.5);
+        Assert.Equal(stars + 0.1, value(true), 6);
+
+        // A prestige clears the boosts it clears, not the persistent one.
+        boosts.ClearBoosts(false);
+        Assert.Equal(0.1, value(true), 6);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void SavableBoostsSurviveASaveAndLoad()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        double before = BoostManager.instance.GetConstantValue("bonus_knockout_cash");
+        Boost jeritron = Node("JeritronDialog", null, false).AddComponent<JeritronDialog>().CreateJeritronBoost();
+        TestGame.Seconds(5);
+        double elapsed = jeritron.TimeElapsed;
+        Assert.True(elapsed >= 4);
+        EngineLoop.Quit();
+
+        TestGame.Boot(folder);
+        Boost loaded = BoostManager.instance.GetRunningBoost(JeritronDialog.BoostCategory, JeritronDialog.BoostId, "bonus_knockout_cash");
+        Assert.Equal(jeritron.Amount, loaded.Amount);
+        Assert.Equal(jeritron.Duration, loaded.Duration);
+        Assert.InRange(loaded.TimeElapsed, elapsed, elapsed + 1);
+        Assert.Equal(before + jeritron.Amount, BoostManager.instance.GetConstantValue("bonus_knockout_cash"), 6);
+        Assert.Contains(loaded, GameManager.instance.savableBoosts);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void RollsTakeTheListsTablesInTurnAndNeverAZeroWeightRow()
+    {
+        TestGame.Boot();
+        LootTableManager loot = LootTableManager.instance;
+        // free_pack: table a holds whole cards and no shards, table b shards and no whole cards.
+        Loot rigged = new Loot(LootType.Shard, "bayley", 7, 0);
+        loot.RigOneLoot(rigged);
+        Assert.Equal(rigged, loot.RollLoot("free_pack", 1, false)[0]);
+        Loot[] rolls = Enumerable.Range(0, 40).Select(i => loot.RollLoot("free_pack", 1, false)[0]).ToArray();
+        for (int i = 0; i < rolls.Length; i++)
+        {
+            Assert.NotEqual(i % 2 == 0 ? LootType.Shard : LootType.Teammate, rolls[i].type);
+            Assert.NotEqual("triple_h", rolls[i].name);
+        }
+        Assert.Contains(rolls, r => r.type == LootType.Teammate);
+        Assert.Contains(rolls, r => r.type == LootType.Shard);
+    }
+
+    [Fact]
+    public void LootRolledButNotYetRevealedIsGrantedAfterARestart()
+    {
+        string folder = TestGame.NewFolder();
+        BootToMainScene(folder);
+        LootTableManager.instance.RigOneLoot(new Loot(LootType.Teammate, "kofi_kingston", 1, 0));
+        InventoryManager.instance.ChangeInventory("gold", 100);
+        Assert.True(InventoryManager.instance.PurchasePackage(InventoryManager.instance.packages["premium_pack"]));
+        Assert.False(TeammateManager.instance.TeammateForIdentifier("kofi_kingston").IsUnlocked());
+        EngineLoop.Quit();
+
+        TestGame.Boot(folder);
+        Assert.True(TeammateManager.instance.TeammateForIdentifier("kofi_kingston").IsUnlocked());
+    }
+
+    [Fact]
+    public void SkippingAPackGrantsEveryCardLeft()
+    {
+        RevealCardDialog reveal = BootToMainScene();
+        string[] names = { "big_cass", "bayley", "kofi_kingston", "john_cena", "triple_h" };
+        foreach (string name in names)
+        {
+            LootTableManager.instance.RigOneLoot(new Loot(LootType.Teammate, name, 1, 0));
+        }
+        InventoryManager.instance.ChangeInventory("gold", 450);
+        Assert.True(InventoryManager.instance.PurchasePackage(InventoryManager.instance.packages["premium_pack_x5"]));
+        TestGame.Seconds(3);
+        Button skip = reveal.GetComponentsInChildren<Button>(true).First(b => b.name == "Skip");
+        Assert.True(skip.gameObject.activeInHierarchy);
+        skip.onClick.Invoke();
+        TestGame.Seconds(3);
+        Assert.All(names, name => Assert.True(TeammateManager.instance.TeammateForIdentifier(name).IsUnlocked()));
+        TapThrough(reveal);
+        Assert.Empty(TestGame.Exceptions);
+    }
+}

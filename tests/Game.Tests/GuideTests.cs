@@ -1,0 +1,418 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using IdleEngine.Guides;
+using IdleEngine.Models;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class GuideTests
+{
+    [Fact]
+    public void NewPlayersTutorialStartsAndEachStepWaitsForItsAction()
+    {
+        TestGame.Boot();
+        OpenMainScene();
+        Reach(GuideManager.instance, "TapToAttack");
+        Assert.True(OpponentManager.instance.CurrentOpponent.IsBoss);
+        TestGame.Seconds(3);
+        Assert.Equal("TapToAttack", StepName(GuideManager.instance));
+        for (int i = 0; i < 5; i++)
+        {
+            Program.Tap();
+        }
+        TestGame.Frames(2);
+        Assert.Equal("DontHaveAChance", StepName(GuideManager.instance));
+        Assert.NotNull(GuideManager.instance.GetActiveCharacterDialog());
+
+        Reach(GuideManager.instance, "LevelPlayer");
+        Assert.False(OpponentManager.instance.CurrentOpponent.IsBoss);
+        Assert.Equal("john_cena", CombatManager.instance.GetTeammates()[0].Identifier);
+        Reach(GuideManager.instance, "FreePack");
+        Assert.True(PlayerManager.instance.Player.Level > 1);
+        Assert.Equal(StepIndex(GuideManager.instance), PlayerPrefs.GetInt("TutorialStep"));
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void FinishedGuideStaysFinishedAfterSaveAndLoad()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
+        enzo.Unlock(1);
+        CombatManager.instance.HireTeammate(enzo, 0, true);
+        OpenMainScene();
+        TestGame.Frames(3);
+        Assert.True(GuideManager.instance.HasGuideFinished());
+        Assert.Null(GuideManager.instance.ActiveGuide);
+
+        // Levelling to the first skill's level starts the passive skill guide.
+        Player player = PlayerManager.instance.Player;
+        PassiveSkill skill = PassiveSkillsGuide.instance.FirstSkill();
+        InventoryManager.instance.ChangeCoins(1e9, false);
+        while (player.Level < skill.LevelRequired)
+        {
+            player.LevelUp();
+        }
+        Assert.Equal("PassiveSkillsGuide", GuideManager.instance.ActiveGuide);
+        Reach(PassiveSkillsGuide.instance, "BuySkill");
+        TestGame.Seconds(2);
+        Assert.Equal("BuySkill", StepName(PassiveSkillsGuide.instance));
+        PassiveSkillManager.instance.UnlockPassiveSkill(skill);
+        TestGame.RunUntil(() => { Follow(PassiveSkillsGuide.instance); TestGame.Frames(1); return PassiveSkillsGuide.instance.HasGuideFinished(); });
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        EngineLoop.Quit();
+
+        TestGame.Boot(); // another folder first, so PlayerPrefs are read back from the file
+        TestGame.Boot(folder);
+        Assert.True(PassiveSkillsGuide.instance.HasGuideFinished());
+        Assert.False(PassiveSkillsGuide.instance.GuideStart());
+        Assert.Null(GuideManager.instance.ActiveGuide);
+    }
+
+    [Fact]
+    public void DialogsAndTabsGoOnTheBackStackAndBackClosesTheTopOne()
+    {
+        TestGame.Boot();
+        OpenMainScene();
+        // Mid-tutorial on a step with no tap blocker (which turns the back button off).
+        Reach(GuideManager.instance, "TapToAttack");
+        BottomMenu menu = BottomMenu.instance;
+        var tabs = new List<BottomMenu.Tab>();
+        menu.OnTabChanged += tabs.Add;
+        menu.ActivateTab(BottomMenu.Tab.Teammates);
+        TestGame.Seconds(0.5);
+        Assert.Equal(BottomMenu.Tab.Teammates, menu.ActiveTab());
+        CloseTabButton close = Node("CloseTeammates", null, false).AddComponent<CloseTabButton>();
+        Wire(close, "tab", BottomMenu.Tab.Teammates);
+        close.gameObject.SetActive(true);
+
+        GameController.instance.superstarDetailDialog.LoadAndShow();
+        TestGame.Seconds(0.5);
+        Assert.True(GameController.instance.superstarDetailDialog.isShowing);
+        GenericPopup popup = GameController.instance.GetGenericPopup();
+        popup.ShowDialog("Sure?", true);
+        TestGame.Seconds(0.5);
+
+        BackButtonManager.instance.BackButtonPressed();
+        TestGame.Seconds(0.5);
+        Assert.True(popup == null);
+        Assert.True(GameController.instance.superstarDetailDialog.isShowing);
+        BackButtonManager.instance.BackButtonPressed();
+        TestGame.Seconds(0.5);
+        Assert.False(GameController.instance.superstarDetailDialog.isShowing);
+        Assert.Equal(BottomMenu.Tab.Teammates, menu.ActiveTab());
+        BackButtonManager.instance.BackButtonPressed();
+        TestGame.Seconds(0.5);
+        Assert.Equal(BottomMenu.Tab.None, menu.ActiveTab());
+        Assert.Equal(new[] { BottomMenu.Tab.Teammates, BottomMenu.Tab.None }, tabs);
+
+        // With nothing open, back asks whether to leave the game.
+        BackButtonManager.instance.BackButtonPressed();
+        GenericPopup exit = GameController.instance.dialogCanvas.GetComponentInChildren<GenericPopup>();
+        Assert.Equal("Exit the game?", exit.label.text);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void WrestlerTabsSwapPanelsAndTheOpenOneStaysOpen()
+    {
+        TestGame.Boot();
+        GameObject group = Node("WrestlerTabs", null, false);
+        var buttons = new List<WrestlerTabButton>();
+        foreach (string name in new[] { "Perks", "Prestige" })
+        {
+            GameObject go = Node(name, group);
+            go.AddComponent<Image>();
+            Node("Label", go).AddComponent<Text>().gameObject.AddComponent<Shadow>();
+            buttons.Add(Fill(go.AddComponent<WrestlerTabButton>()));
+        }
+        WrestlerTab tab = group.AddComponent<WrestlerTab>();
+        Wire(tab, "prestigeTab", buttons[1]);
+        group.SetActive(true);
+        TestGame.Frames(1);
+        Assert.Same(buttons[1], GuideManager.instance.ComponentForKey("PrestigeTabButton"));
+        Assert.True(buttons[0].IsPanelActive() && !buttons[1].IsPanelActive());
+        buttons[1].OnClick();
+        TestGame.Frames(2);
+        Assert.True(!buttons[0].IsPanelActive() && buttons[1].IsPanelActive());
+        buttons[1].OnClick();
+        TestGame.Frames(2);
+        Assert.True(buttons[1].IsPanelActive());
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void GuideBlockerTurnsTheBackButtonOffUntilItGoes()
+    {
+        TestGame.Boot();
+        OpenMainScene();
+        Reach(GuideManager.instance, "TryAndBeat");
+        TestGame.Frames(2);
+        Assert.False(BackButtonManager.instance.backButtonEnabled);
+        bool empty = false;
+        BackButtonManager.instance.OnEmptyStackBackButtonPressed += () => empty = true;
+        BackButtonManager.instance.BackButtonPressed();
+        Assert.False(empty);
+        Reach(GuideManager.instance, "TapToAttack");
+        Assert.True(BackButtonManager.instance.backButtonEnabled);
+    }
+
+    [Fact]
+    public void EnvironmentChangesAfterTheBossThatStartsAStageBatch()
+    {
+        TestGame.Boot();
+        var sprites = Enumerable.Range(0, EnvironmentManager.ENVIRONMENT_COLOR_COUNT_V2).Select(i => Resources.Load<Sprite>("Sprites/Ring/" + i)).ToArray();
+        GameObject scenery = Node("Scenery", null, false);
+        scenery.AddComponent<SpriteRenderer>();
+        Wire(scenery.AddComponent<EnvironmentSprite>(), "_sprites", sprites);
+        scenery.SetActive(true);
+        TestGame.Frames(1);
+        SpriteRenderer shown = scenery.GetComponent<SpriteRenderer>();
+        int batch = ConfigManager.instance.EnvironmentBatchCount;
+        int color = EnvironmentManager.instance.CurrentColorIndex;
+        Assert.Same(sprites[EnvironmentManager.instance.GetEnvironmentColorIndex()], shown.sprite);
+
+        TestGame.RunUntil(() =>
+        {
+            Program.Tap();
+            if (InventoryManager.instance.CurrentCoins() >= PlayerManager.instance.Player.LevelUpgradeCost())
+            {
+                PlayerManager.instance.Player.LevelUp();
+            }
+            TestGame.Frames(1);
+            Assert.True(OpponentManager.instance.Stage > batch || EnvironmentManager.instance.CurrentColorIndex == color);
+            return OpponentManager.instance.Stage > batch;
+        }, 600);
+        Assert.NotEqual(color, EnvironmentManager.instance.CurrentColorIndex);
+        TestGame.Seconds(1);
+        Assert.Same(sprites[EnvironmentManager.instance.GetEnvironmentColorIndex()], shown.sprite);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void VoiceOverIsNotRepeatedInsideItsMinimumInterval()
+    {
+        TestGame.Boot();
+        TestGame.Seconds(1);
+        Assert.True(AudioManager.instance.PlayVoiceOver("boss_start", "boss"));
+        Assert.False(AudioManager.instance.PlayVoiceOver("boss_start", "boss"));
+        // Another line of the same speaker, and one of low priority inside the gap after a line.
+        Assert.True(AudioManager.instance.PlayVoiceOver("boss_victory", "boss"));
+        Assert.False(AudioManager.instance.PlayVoiceOver("boss_start", "miniboss"));
+        Assert.False(AudioManager.instance.PlayVoiceOver("no_such_event"));
+    }
+
+    [Fact]
+    public void QualityLevelTogglesHighOnlyPartsAndIsKept()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        GameObject glow = new GameObject("Glow");
+        QualitySettingActivator activator = glow.AddComponent<QualitySettingActivator>();
+        activator.compareMode = QualitySettingActivator.Comparator.GreaterOrEqualTo;
+        activator.quality = QualitySettingActivator.QualitySetting.High;
+        TestGame.Frames(1);
+        Assert.True(glow.activeSelf);
+        GraphicsSettingsManager.instance.CycleQualityLevel();
+        Assert.False(glow.activeSelf);
+        TestGame.Boot(folder);
+        Assert.Equal(0, GraphicsSettingsManager.instance.GetQualityLevel());
+        GraphicsSettingsManager.instance.CycleQualityLevel();
+        Assert.Equal(2, GraphicsSettingsManager.instance.GetQualityLevel());
+    }
+
+    [Fact]
+    public void LoadingScreenProgressReachesOneWhenTheManagersAreDone()
+    {
+        EngineLoop.Reset();
+        TestGame.Exceptions.Clear();
+        GameManager game = Program.Open(TestGame.NewFolder());
+        GameObject screen = Node("LoadingScreen", null, false);
+        screen.AddComponent<Canvas>();
+        LoadingScene loading = screen.AddComponent<LoadingScene>();
+        loading.genericPopupPrefab = GivePrefab<GenericPopup>("Prefabs/GenericPopup");
+        Fill(loading);
+        loading.GetType().GetField("earlyFadeElements", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(loading, new List<CanvasGroup> { Node("Fade1", screen).AddComponent<CanvasGroup>(), Node("Fade2", screen).AddComponent<CanvasGroup>() });
+        Node("LoadingCamera", screen).AddComponent<Camera>().tag = "MainCamera";
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "MainGUI")
+            {
+                Node("MainCamera").AddComponent<Camera>();
+            }
+        };
+        float progress = 0;
+        loading.OnLoadProgressChanged += p => progress = p;
+        screen.SetActive(true);
+
+        TestGame.RunUntil(() => !screen.activeSelf);
+        Assert.Equal(GameManager.ManagersTotal, game.ManagersAwoken);
+        Assert.Equal(1f, progress, 3);
+        Assert.False(CombatManager.instance.CombatPaused);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    // What the main scenes hold for these jobs: the controller with its canvases and dialogs, the
+    // dialog manager, the bottom menu, the big text and the guides' prefabs.
+    static void OpenMainScene()
+    {
+        GivePrefab<TapBlocker>("Prefabs/FTUE/TapBlocker");
+        GivePrefab<TapFinger>("Prefabs/FTUE/TapFinger");
+        GivePrefab<TapArrow>("Prefabs/FTUE/TapArrow");
+        GivePrefab<OverlayWithCutout>("Prefabs/FTUE/SpotlightOverlay");
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            CharacterDialog dialog = Fill(GivePrefab<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog"));
+            dialog.gameObject.AddComponent<CanvasGroup>();
+            dialog.possibleSprites = new[] { Resources.Load<Sprite>("Sprites/Characters/cena") };
+        }
+        EpicElement bigText = GivePrefab<EpicElement>("Prefabs/BigText");
+        bigText.gameObject.AddComponent<Text>();
+        Wire(BigTextManager.instance, "_epicElementPrefab", bigText);
+
+        GameObject dialogs = Node("DialogManager", null, false);
+        DialogManager manager = Fill(dialogs.AddComponent<DialogManager>());
+        Fill(manager.genericDialog);
+        ((GameObject)Field(manager.genericDialog, "dialog")).AddComponent<CanvasGroup>();
+        manager.genericDialog.gameObject.SetActive(false);
+        dialogs.SetActive(true);
+
+        GameObject menu = Node("BottomMenu", null, false);
+        foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
+        {
+            Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
+        }
+        menu.AddComponent<BottomMenu>();
+        menu.SetActive(true);
+
+        GameObject controller = Node("GameController", null, false);
+        GameController game = controller.AddComponent<GameController>();
+        foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
+        {
+            f.SetValue(game, Node(f.Name, null, false).AddComponent(f.FieldType));
+        }
+        game.rootCanvas = Node("RootCanvas").AddComponent<Canvas>();
+        game.hudCanvas = Node("HUDCanvas").AddComponent<Canvas>();
+        Node("Cash", game.hudCanvas.gameObject).AddComponent<CashContainer>();
+        game.dialogCanvas = Node("DialogCanvas").AddComponent<Canvas>();
+        game.iconLayerCanvas = Node("IconLayer").transform;
+        game.screenBlocker = Node("ScreenBlocker").AddComponent<SpriteRenderer>();
+        GenericPopup popup = Fill(GivePrefab<GenericPopup>("Prefabs/GenericPopup"));
+        GenericDialog popupDialog = popup.gameObject.AddComponent<GenericDialog>();
+        Wire(popupDialog, "dialog", popup.gameObject);
+        popup.gameObject.AddComponent<CanvasGroup>();
+        game.genericPopupPrefab = popup;
+        game.superstarDetailDialog = new AsyncDialog();
+        Wire(game.superstarDetailDialog, "_resourcePath", "Prefabs/Dialogs/SuperstarDetail");
+        controller.SetActive(true);
+        // The ring's opponent view registers itself for the guides to point at.
+        GuideManager.instance.SetComponentForKey("OpponentAnimation", Node("Opponent"));
+    }
+
+    // Runs frames, doing what a player does for each step, until the guide is on the step named.
+    static void Reach(object guide, string step)
+    {
+        TestGame.RunUntil(() =>
+        {
+            if (StepName(guide) == step)
+            {
+                return true;
+            }
+            Follow(guide);
+            TestGame.Frames(1);
+            return false;
+        });
+    }
+
+    static void Follow(object guide)
+    {
+        TapBlocker blocker = GuideManager.instance.Blocker;
+        TapFinger[] fingers = GuideManager.instance.Fingers;
+        if (blocker != null && blocker.gameObject.activeInHierarchy)
+        {
+            blocker.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+        else if (fingers != null && fingers.Length > 0 && fingers[0].gameObject.activeInHierarchy)
+        {
+            Program.Tap();
+        }
+        else if (StepName(guide) == "LevelPlayer" && InventoryManager.instance.CurrentCoins() >= PlayerManager.instance.Player.LevelUpgradeCost())
+        {
+            PlayerManager.instance.Player.LevelUp();
+        }
+    }
+
+    static int StepIndex(object guide) => (int)Field(guide, "_currentStepIndex");
+
+    static string StepName(object guide)
+    {
+        var steps = (List<GuideStep>)Field(guide, "_steps");
+        return StepIndex(guide) < steps.Count ? steps[StepIndex(guide)].GetType().Name : null;
+    }
+
+    static T GivePrefab<T>(string path) where T : Component
+    {
+        GameObject prefab = (GameObject)Resources.Load(path);
+        return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+    }
+
+    static GameObject Node(string name, GameObject parent = null, bool active = true)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(active);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent.transform, false);
+        }
+        return go;
+    }
+
+    // Fills the scene-wired fields still empty (a GameObject or a component) with blank children.
+    static T Fill<T>(T c) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                bool wired = f.IsPublic || f.IsDefined(typeof(SerializeField));
+                if (!wired || (f.GetValue(c) is UnityEngine.Object o && o != null) || f.FieldType.IsAbstract)
+                {
+                    continue;
+                }
+                if (f.FieldType == typeof(GameObject))
+                {
+                    f.SetValue(c, Node(f.Name, c.gameObject));
+                }
+                else if (typeof(Component).IsAssignableFrom(f.FieldType))
+                {
+                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(f.FieldType));
+                }
+            }
+        }
+        return c;
+    }
+
+    static FieldInfo FieldOf(object target, string field)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f != null)
+            {
+                return f;
+            }
+        }
+        throw new ArgumentException(field);
+    }
+
+    static object Field(object target, string field) => FieldOf(target, field).GetValue(target);
+
+    static void Wire(object target, string field, object value) => FieldOf(target, field).SetValue(target, value);
+}

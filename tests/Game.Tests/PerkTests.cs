@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using I2.Loc;
+using IdleEngine.Models;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PerkTests
+{
+    // T on a new object under parent, its unset engine fields (public or serialized) filled with
+    // blank children, a label with its localize parts; left inactive until the caller wires it.
+    static T Blank<T>(Transform parent = null, string name = null) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        T c = go.GetComponent<T>() ?? go.AddComponent<T>();
+        for (Type t = typeof(T); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type ft = f.FieldType;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as UnityEngine.Object != null
+                    || ft.Namespace == null || !ft.Namespace.StartsWith("UnityEngine") || ft.IsAbstract)
+                {
+                    continue;
+                }
+                if (ft == typeof(GameObject))
+                {
+                    f.SetValue(c, Label(go.transform, f.Name).gameObject);
+                }
+                else if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    var child = new GameObject(f.Name);
+                    child.transform.SetParent(go.transform, false);
+                    if (typeof(Text).IsAssignableFrom(ft))
+                    {
+                        child.AddComponent<Localize>();
+                        child.AddComponent<LocalizationParamsManager>();
+                    }
+                    f.SetValue(c, child.GetComponent(ft) ?? child.AddComponent(ft));
+                }
+            }
+        }
+        return c;
+    }
+
+    static Text Label(Transform parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<Localize>();
+        go.AddComponent<LocalizationParamsManager>();
+        return go.AddComponent<Text>();
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                f.SetValue(target, value);
+                return;
+            }
+        }
+        throw new ArgumentException(field);
+    }
+
+    static object Get(object target, string field)
+    {
+        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    // A dialog window as the scene holds it: GenericDialog with its body, title, close button.
+    static GenericDialog Window(GameObject go)
+    {
+        GenericDialog window = go.AddComponent<GenericDialog>();
+        var body = new GameObject("Dialog");
+        body.transform.SetParent(go.transform, false);
+        body.AddComponent<CanvasGroup>();
+        Set(window, "dialog", body);
+        Set(window, "title", Label(go.transform, "Title").GetComponent<Localize>());
+        Set(window, "_closeButton", new GameObject("Close").AddComponent<Button>());
+        Set(window, "header", new GameObject("Header"));
+        return window;
+    }
+
+    // What the main scene holds for these jobs: the dialog manager and the game controller with
+    // the dialogs they open, for a player past the tutorial who has had today's daily reward.
+    static GameController MainScene()
+    {
+        GuideManager.instance.GuideFinish();
+        DailyRewardManager.instance.AcceptDailyReward();
+        DialogManager dialogs = Blank<DialogManager>();
+        Set(dialogs, "_emptyGenericDialog", Window(new GameObject("GenericDialog")));
+        dialogs.gameObject.SetActive(true);
+
+        IdleCurrencyDialog idle = Blank<IdleCurrencyDialog>();
+        Window(idle.gameObject);
+        Text amount = Label(new GameObject("Reward").AddComponent<IconLabel>().transform, "Amount");
+        amount.transform.parent.SetParent(idle.transform, false);
+        Set(idle, "amountText", amount);
+        Set(idle, "_doubleButton", Blank<RequestAdViewButton>(idle.transform));
+        idle.GetComponentInChildren<RequestAdViewButton>(true).gameObject.AddComponent<Button>();
+        idle.GetComponentInChildren<RequestAdViewButton>(true).gameObject.SetActive(true);
+        Set(idle, "maxIncomeReachedObject", Label(idle.transform, "Max").gameObject);
+        Label(((Button)Get(idle, "collectButton")).transform, "Label");
+
+        GameController game = Blank<GameController>();
+        game.screenBlocker.gameObject.SetActive(false);
+        game.idleCurrencyDialog = idle;
+        game.dailyRewardDialog = Blank<DailyRewardDialog>();
+        game.postPrestigeDialog = Blank<PostPrestigeDialog>();
+        game.revealCardDialog = Blank<RevealCardDialog>();
+        Window(game.revealCardDialog.gameObject);
+        game.iconLayerCanvas = game.transform;
+        game.hudCanvas = new GameObject("HUD").AddComponent<Canvas>();
+        Blank<CashContainer>(game.hudCanvas.transform).gameObject.SetActive(true);
+        game.perkPointDisplay = Blank<CurrencyToast>(game.hudCanvas.transform);
+        game.perkPointDisplay.currency = PerkManager.PerkPointCurrency;
+        Label(game.perkPointDisplay.transform, "Amount");
+        game.perkPointDisplay.gameObject.SetActive(true);
+        game.gameObject.SetActive(true);
+        TestGame.Frames(2);
+        return game;
+    }
+
+    static void NoExceptions()
+    {
+        Assert.True(TestGame.Exceptions.Count == 0, string.Join("\n", TestGame.Exceptions));
+    }
+
+    static double Points()
+    {
+        return InventoryManager.instance.InventoryOfItem(PerkManager.PerkPointCurrency);
+    }
+
+    [Fact]
+    public void LevelingAPerkSpendsItsPointsAndRaisesItsBoost()
+    {
+        TestGame.Boot();
+        Perk perk = PerkManager.instance.PerkForIdentifier("player_power");
+        double damage = BoostManager.instance.GetConstantValue("player_damage");
+        int raised = 0;
+        PerkManager.instance.OnPerkLeveledUp += p => raised++;
+
+        InventoryManager.instance.ChangeInventory(PerkManager.PerkPointCurrency, perk.LevelUpgradeCost() - 1);
+        PerkManager.instance.LevelUpPerk(perk);
+        Assert.Equal(1, perk.Level);
+        Assert.Equal(perk.LevelUpgradeCost() - 1, Points());
+        Assert.Equal(damage, BoostManager.instance.GetConstantValue("player_damage"));
+
+        InventoryManager.instance.ChangeInventory(PerkManager.PerkPointCurrency, 1);
+        PerkManager.instance.LevelUpPerk(perk);
+        Assert.Equal(2, perk.Level);
+        Assert.Equal(0, Points());
+        Assert.Equal(damage + 0.1, BoostManager.instance.GetConstantValue("player_damage"), 9);
+        Assert.Equal(1, raised);
+    }
+
+    [Fact]
+    public void UpgradeButtonSpendsFragmentsOnTheCardsNextGradeOnlyWhenUnlocked()
+    {
+        TestGame.Boot();
+        var card = new GameObject("Card");
+        card.SetActive(false);
+        PerkPanel panel = card.AddComponent<PerkPanel>();
+        var holder = new GameObject("Upgrade");
+        holder.transform.SetParent(card.transform, false);
+        Button button = holder.AddComponent<Button>();
+        PerkUpgradeButton upgrade = holder.AddComponent<PerkUpgradeButton>();
+        Perk perk = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
+        panel.SetPerk(perk, PerkPanel.PerkState.Normal, null, null);
+        card.SetActive(true);
+        TestGame.Frames(1);
+
+        int cost = perk.FragmentsForNextGrade();
+        PerkManager.instance.AddFragmentsToPerk(perk, cost - 1);
+        upgrade.OnClick();
+        Assert.Equal(1, perk.Grade);
+        Assert.False(button.interactable);
+
+        PerkManager.instance.AddFragmentsToPerk(perk, 6);
+        upgrade.OnClick();
+        Assert.Equal(2, perk.Grade);
+        Assert.Equal(5, perk.Fragments);
+
+        // A perk still locked behind its prestige threshold keeps its fragments.
+        Perk locked = PerkManager.instance.PerkForIdentifier("player_precision");
+        panel.SetPerk(locked, PerkPanel.PerkState.Normal, null, null);
+        PerkManager.instance.AddFragmentsToPerk(locked, 100);
+        upgrade.OnClick();
+        Assert.Equal(1, locked.Grade);
+        Assert.Equal(100, locked.Fragments);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void PerkPointsSpawnUpToTheCapAndTheWidgetCollectsThem()
+    {
+        TestGame.Boot();
+        MainScene();
+        FreePerkPointsWidget widget = Blank<FreePerkPointsWidget>();
+        widget.gameObject.SetActive(true);
+        TestGame.Seconds(2);
+        int cap = ConfigManager.instance.PerkPointCachedMax;
+
+        BackendManager.instance.SetServerTime(DateTime.Now.AddDays(2).ToString("O"));
+        TestGame.Seconds(2);
+        Assert.Equal(cap, PerkManager.instance.GetCachedPerkPoints());
+        Assert.Equal(cap + "/" + cap, ((Text)Get(widget, "walletText")).text);
+        BackendManager.instance.SetServerTime(DateTime.Now.AddDays(4).ToString("O"));
+        TestGame.Seconds(2);
+        Assert.Equal(cap, PerkManager.instance.GetCachedPerkPoints());
+
+        widget.CollectButtonClicked();
+        TestGame.Seconds(3);
+        Assert.Equal(cap, Points());
+        Assert.Equal(0, PerkManager.instance.GetCachedPerkPoints());
+        NoExceptions();
+    }
+
+    [Fact]
+    public void TeammatePerkSlotsUnlockWithTheTeammatesGrade()
+    {
+        TestGame.Boot();
+        Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
+        CombatManager.instance.HireTeammate(enzo, 0, true);
+        List<Perk> perks = PerkManager.instance.GetPerksByCategory(Perk.PerkCategory.Teammate, "enzo_amore");
+        var unlocked = new List<Perk>();
+        PerkManager.instance.OnPerkUnlocked += unlocked.Add;
+        Assert.Equal(1, enzo.Grade);
+        Assert.True(perks[0].IsUnlocked());
+        Assert.False(perks[1].IsUnlocked());
+
+        for (int grade = 2; grade <= 3; grade++)
+        {
+            enzo.AddFragments(enzo.FragmentsForNextGrade());
+            TeammateManager.instance.UpgradeTeammate(enzo);
+        }
+        Assert.Equal(3, enzo.Grade);
+        Assert.True(perks[1].IsUnlocked());
+        Assert.False(perks[2].IsUnlocked());
+        Assert.Equal(new[] { perks[1] }, unlocked);
+    }
+
+    [Fact]
+    public void PrestigeStaysLockedBelowItsUnlockStage()
+    {
+        TestGame.Boot();
+        var panel = new GameObject("PrestigePanel");
+        var holder = new GameObject("PrestigeButton");
+        holder.SetActive(false);
+        holder.transform.SetParent(panel.transform, false);
+        Button button = holder.AddComponent<Button>();
+        Localize label = Label(holder.transform, "Label").GetComponent<Localize>();
+        holder.AddComponent<PrestigeButton>();
+        PrestigeProgressPanel progress = Blank<PrestigeProgressPanel>();
+        int unlock = (int)ConfigManager.instance.PrestigeUnlockStage;
+
+        InventoryManager.instance.ChangeInventory("fake_stages", unlock - 1);
+        holder.SetActive(true);
+        progress.gameObject.SetActive(true);
+        TestGame.Frames(1);
+        Assert.False(button.interactable);
+        Assert.Equal("Panels/Wrestler/Tabs/Prestige/Locked", label.Term);
+        Assert.Equal((unlock - 1) + "/" + unlock, ((Text)Get(progress, "stageProgressText")).text);
+
+        InventoryManager.instance.ChangeInventory("fake_stages", 1);
+        holder.SetActive(false);
+        holder.SetActive(true);
+        progress.gameObject.SetActive(false);
+        progress.gameObject.SetActive(true);
+        Assert.True(button.interactable);
+        Assert.Equal("Panels/Wrestler/Tabs/Prestige/Button", label.Term);
+        Assert.False(progress.gameObject.activeSelf);
+        NoExceptions();
+    }
+
+    // A player with a teammate leaves the game for the given time and comes back to it, as the
+    // engine tells the game when the app is suspended and resumed.
+    static IdleCurrencyDialog ComeBackAfter(double seconds, out double coins)
+    {
+        TestGame.Boot();
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
+        GameController game = MainScene();
+        TestGame.RunUntil(() => Get(game, "enteringGameRoutine") == null);
+        MethodInfo pause = typeof(GameController).GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.NonPublic);
+        pause.Invoke(game, new object[] { true });
+        BackendManager.instance.SetServerTime(DateTime.Now.AddSeconds(seconds).ToString("O"));
+        coins = Coins();
+        pause.Invoke(game, new object[] { false });
+        return game.idleCurrencyDialog;
+    }
+
+    static double Income(double seconds)
+    {
+        return OpponentManager.instance.TimeWarp(seconds, false, false) * ConfigManager.instance.IdleIncomePercent
+            * (1 + BoostManager.instance.GetConstantValue("offline_income"));
+    }
+
+    static double Coins()
+    {
+        return InventoryManager.instance.InventoryOfItem("coin");
+    }
+
+    [Fact]
+    public void ComingBackAfterTimeAwayOffersIdleIncomeToCollect()
+    {
+        IdleCurrencyDialog idle = ComeBackAfter(2 * 3600, out double coins);
+        TestGame.Seconds(4);
+        Assert.True(idle.gameObject.activeSelf);
+        double amount = (double)Get(idle, "amount");
+        Assert.InRange(amount, Income(2 * 3600), Income(2 * 3600 + 60));
+        Assert.Equal("+ " + InventoryManager.instance.FormatValueString(amount), ((Text)Get(idle, "amountText")).text);
+
+        idle.CollectClicked();
+        TestGame.Seconds(0.25);
+        Assert.Equal(coins + amount, Coins());
+        Assert.False(idle.gameObject.activeSelf);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void IdleIncomeStopsAtTheMaxTimeAndASpellBelowTheMinTimeIsPaidWithoutTheDialog()
+    {
+        double max = ConfigManager.instance.IdleIncomeMaxTime;
+        IdleCurrencyDialog idle = ComeBackAfter(max + 3 * 3600, out double coins);
+        TestGame.Seconds(1);
+        Assert.True(idle.gameObject.activeSelf);
+        Assert.Equal(Income(max), (double)Get(idle, "amount"));
+        foreach (string e in TestGame.Exceptions) System.Console.WriteLine("EXC " + e);
+
+        double min = ConfigManager.instance.IdleIncomeMinTime;
+        idle = ComeBackAfter(min / 2, out coins);
+        TestGame.Seconds(1);
+        Assert.False(idle.gameObject.activeSelf);
+        Assert.InRange(Coins() - coins, Income(min / 2), Income(min / 2 + 10));
+        Assert.True(Income(min / 2) > 0);
+    }
+
+    // What the prestige routine does once the screen is white: the reset, then the summary.
+    static PostPrestigeDialog PrestigeFrom(int stages, out List<Loot[]> rolls)
+    {
+        GameController game = MainScene();
+        PostPrestigeDialog summary = game.postPrestigeDialog;
+        Set(summary, "epicElements", new List<EpicElement>());
+        GameObject type = Label(summary.transform, "Type").gameObject;
+        Set(summary, "playerTypeLabel", type.AddComponent<CombatantTypeLabel>());
+        PrestigeGuide.instance.GuideFinish();
+        var rolled = rolls = new List<Loot[]>();
+        LootTableManager.instance.OnLootRolled += (loot, table) =>
+        {
+            Assert.Equal("prestige_pack", table);
+            rolled.Add(loot);
+        };
+        InventoryManager.instance.ChangeInventory("fake_stages", stages - PlayerManager.instance.GetStagesCompleted());
+        summary.cachedStagesCompleted = PlayerManager.instance.GetStagesCompleted();
+        game.PrestigeActions();
+        summary.gameObject.SetActive(true);
+        summary.PresentAnimation();
+        TestGame.Seconds(2);
+        return summary;
+    }
+
+    static string Param(Text label, string name)
+    {
+        var values = (Dictionary<string, string>)Get(label.GetComponent<LocalizationParamsManager>(), "_params");
+        return values[name];
+    }
+
+    [Fact]
+    public void PrestigeResetsTheRunAndGrantsCurrencyPerkPointsAndPacksFromTheConfig()
+    {
+        TestGame.Boot();
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
+        InventoryManager.instance.ChangeCoins(PlayerManager.instance.Player.LevelUpgradeCost() + 500);
+        PlayerManager.instance.LevelUpPlayer();
+        ConfigManager c = ConfigManager.instance;
+        int s = 120;
+        double baseBonus = Math.Floor(c.PrestigeStageMultiplier * (s * (s - 1) / c.PrestigeStageDivider) + c.PrestigeBaseTokens) / 100;
+        double gain = baseBonus + Math.Floor(baseBonus * TeammateManager.instance.GetTotalStars() * c.PrestigeStarMultiplier * 100) / 100;
+        double points = Math.Floor(Math.Pow((s - c.PerkPrestigeStageMin) / c.PerkPrestigeStageDivider, c.PerkPrestigeStageExp));
+
+        PostPrestigeDialog summary = PrestigeFrom(s, out List<Loot[]> rolls);
+        Assert.Equal(1, OpponentManager.instance.Stage);
+        Assert.Equal(1, PlayerManager.instance.Player.Level);
+        Assert.Equal(0, Coins());
+        Assert.Equal(0, PlayerManager.instance.GetStagesCompleted());
+        Assert.Equal(1, PlayerManager.instance.NumPrestiges());
+        Assert.Equal(gain, InventoryManager.instance.InventoryOfItem("prestige"), 9);
+        Assert.Equal(points, Points());
+        Assert.Equal(gain, BoostManager.instance.GetRunningBoost("prestige", "prestige", "global_damage").Amount, 9);
+        Assert.Single(rolls);
+        Assert.Equal((int)(gain / c.PrestigePackCost), rolls[0].Length);
+        Assert.Equal(points.ToString(), Param((Text)Get(summary, "perkPointLabel"), "AMOUNT"));
+        Assert.True(TestGame.Exceptions.TrueForAll(e => e.Contains("RevealCardDialog")), string.Join("\n", TestGame.Exceptions));
+    }
+
+    [Fact]
+    public void PostPrestigeShowsTheNewPerkLevelCapOnlyOnThePrestigeThatRaisesIt()
+    {
+        TestGame.Boot();
+        AchievementManager.instance.SetRecord("num_prestiges", 1);
+        PostPrestigeDialog second = PrestigeFrom(100, out _);
+        Assert.False(((Text)Get(second, "perkCapLabel")).gameObject.activeSelf);
+        Assert.True(((Text)Get(second, "perkUnlockLabel")).gameObject.activeSelf);
+
+        PostPrestigeDialog third = PrestigeFrom(100, out _);
+        Text cap = (Text)Get(third, "perkCapLabel");
+        Assert.True(cap.gameObject.activeSelf);
+        Assert.Equal("<color=#00FF00>" + ConfigManager.instance.GetPerkLevelCapForPrestige(3) + "</color>", Param(cap, "AMOUNT"));
+        Assert.NotEqual(ConfigManager.instance.GetPerkLevelCapForPrestige(2), ConfigManager.instance.GetPerkLevelCapForPrestige(3));
+        Assert.False(((Text)Get(third, "perkUnlockLabel")).gameObject.activeSelf);
+    }
+}

@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using IdleEngine.Models;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SocialTests
+{
+    // A scene's wiring of a private field.
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    // A scene's object of T: each serialized object field it holds is wired to a blank object, the
+    // game's own screens hidden, the engine's parts shown.
+    static T Scene<T>(bool showAll = false) where T : MonoBehaviour
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            Type t = f.FieldType;
+            bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized;
+            if (!serialized || (f.GetValue(c) as UnityEngine.Object) != null)
+            {
+                continue;
+            }
+            if (t == typeof(AsyncDialog))
+            {
+                f.SetValue(c, new AsyncDialog());
+            }
+            else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                var child = new GameObject(f.Name);
+                child.transform.SetParent(go.transform);
+                child.SetActive(showAll || t.Assembly != typeof(T).Assembly);
+                Component part = t == typeof(GameObject) ? null : child.AddComponent(t);
+                f.SetValue(c, part ?? (object)child);
+                if (part is Text)
+                {
+                    Label((Text)part);
+                }
+                else
+                {
+                    Label(new GameObject("Label").AddComponent<Text>()).transform.SetParent(child.transform);
+                }
+                if (t == typeof(Canvas))
+                {
+                    child.AddComponent<GraphicRaycaster>();
+                    child.AddComponent<CanvasScaler>();
+                }
+            }
+        }
+        go.SetActive(true);
+        return c;
+    }
+
+    static Text Label(Text text)
+    {
+        text.gameObject.AddComponent<I2.Loc.Localize>();
+        text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+        return text;
+    }
+
+    // Exceptions the engine logged, but for the guides' (their scene parts are not written).
+    static IEnumerable<string> Exceptions()
+    {
+        return TestGame.Exceptions.Where(e => !e.Contains("at GuideManager.AddBlocker"));
+    }
+
+    // The clock moved on, as the server's time would tell the game.
+    static void Later(double seconds)
+    {
+        BackendManager.instance.SetServerTime(BackendManager.instance.GetTime().AddSeconds(seconds).ToString("o"));
+    }
+
+    static void WinStages(int stages)
+    {
+        int target = OpponentManager.instance.Stage + stages;
+        for (int i = 0; i < 20000 && OpponentManager.instance.Stage < target; i++)
+        {
+            Program.Tap();
+            TestGame.Frames(2);
+        }
+        Assert.Equal(target, OpponentManager.instance.Stage);
+    }
+
+    static List<string> Analytics()
+    {
+        var events = new List<string>();
+        Application.logMessageReceived += (message, stack, type) =>
+        {
+            if (message.StartsWith("Localytics: event "))
+            {
+                events.Add(message.Substring("Localytics: event ".Length));
+            }
+        };
+        return events;
+    }
+
+    [Fact]
+    public void AJoinedEventScoresStagesAndItsFinishedTierPaysOnce()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        LiveEventsManager events = LiveEventsManager.instance;
+        LiveEvent liveEvent = events.FindActiveEvent();
+        bool? joined = null;
+        events.JoinLiveEvent(liveEvent, null, result => joined = result);
+        TestGame.RunUntil(() => joined != null);
+        Assert.True(joined.Value);
+        Assert.Equal(liveEvent.BucketSize(), liveEvent.leaderboard.Count);
+        Assert.Equal(0, liveEvent.playerEntry.score);
+
+        WinStages(2);
+        Assert.Equal(2, liveEvent.playerEntry.score);
+        Assert.Equal(1 + liveEvent.leaderboard.Count(e => e.score > 2), liveEvent.playerRank);
+
+        Scene<GameController>();
+        Scene<DialogManager>();
+        Later(liveEvent.config.duration + 60);
+        LiveEventRewardTier tier = liveEvent.GetCurrentRewardTier();
+        double gold = InventoryManager.instance.InventoryOfItem("gold");
+        double tokens = InventoryManager.instance.InventoryOfItem("event_point");
+        var go = new GameObject("LiveEventDialog");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        Set(go.AddComponent<GenericDialog>(), "dialog", go);
+        LiveEventDialog dialog = go.AddComponent<LiveEventDialog>();
+        Set(dialog, "liveEvent", liveEvent);
+        Set(dialog, "collectButton", new GameObject().AddComponent<Button>());
+        dialog.CollectButtonClicked();
+        TestGame.Frames(10);
+
+        Assert.Equal(gold + tier.rewards.GetValueOrDefault("gold"), InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.Equal(tokens + tier.rewards["event_point"], InventoryManager.instance.InventoryOfItem("event_point"));
+        Assert.DoesNotContain(liveEvent, events.GetSortedEvents());
+        Assert.False(events.InLiveEvent());
+        Assert.Empty(Exceptions());
+
+        EngineLoop.Quit();
+        TestGame.Boot(folder);
+        Assert.DoesNotContain(LiveEventsManager.instance.GetSortedEvents(), e => e.eventIdentifier == liveEvent.eventIdentifier);
+    }
+
+    [Fact]
+    public void AFriendGiftWaitsOutItsCooldownAndAReceivedGiftRunsTheGiftBoost()
+    {
+        string folder = TestGame.NewFolder();
+        File.WriteAllText(Path.Combine(folder, "playfab-friends.json"),
+            "[{\"id\":\"RIVAL1\",\"status\":\"f\",\"tags\":{\"name\":\"Rival\",\"stage\":\"7\"},\"gift_received\":true}]");
+        TestGame.Boot(folder);
+        List<string> analytics = Analytics();
+        FriendData friend = FriendManager.instance.allFriends["RIVAL1"];
+        var go = new GameObject("FriendDialog");
+        go.SetActive(false);
+        FriendDialog dialog = go.AddComponent<FriendDialog>();
+
+        dialog.OnGiftAllClicked();
+        Assert.Equal("a", friend.status);
+        Assert.Contains(analytics, a => a.StartsWith("Boost Sent {Count=1,"));
+        DateTime sent = friend.giftSentTime;
+        dialog.OnGiftAllClicked();
+        FriendManager.instance.Refresh();
+        friend = FriendManager.instance.allFriends["RIVAL1"];
+        Assert.Equal("a", friend.status);
+        Assert.Contains(analytics, a => a.StartsWith("Boost Sent {Count=0,"));
+
+        Later(FriendManager.instance.friendGiftCooldown + 60);
+        FriendManager.instance.Refresh();
+        friend = FriendManager.instance.allFriends["RIVAL1"];
+        Assert.Equal("f", friend.status);
+        dialog.OnGiftAllClicked();
+        Assert.True(friend.giftSentTime > sent.AddSeconds(FriendManager.instance.friendGiftCooldown));
+
+        double reward = OpponentManager.instance.RewardForKnockout(null);
+        dialog.OnCollectAllClicked();
+        Assert.Equal(0.05, BoostManager.instance.GetConstantValue("bonus_knockout_cash"), 6);
+        Assert.Equal(Math.Ceiling(reward * 1.05), OpponentManager.instance.RewardForKnockout(null));
+        Assert.False(FriendManager.instance.BoostAvailable("RIVAL1"));
+        dialog.OnCollectAllClicked();
+        Assert.Equal(0.05, BoostManager.instance.GetConstantValue("bonus_knockout_cash"), 6);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ASpinsWinningSliceRunsItsBoostAloneUntilItsDurationEnds()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        SpinnerManager spinner = SpinnerManager.instance;
+        spinner.CreateWinningBoost(3, 0);
+        Assert.Equal(2, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        spinner.CreateWinningBoost(4, 4);
+        Assert.Equal(3, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+
+        EngineLoop.Quit();
+        TestGame.Boot(folder);
+        Assert.True(SpinnerManager.instance.BoostRunning());
+        Assert.Equal(3, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        BoostManager.instance.UpdateFiniteBoosts(7200 - 60);
+        Assert.True(SpinnerManager.instance.BoostRunning());
+        BoostManager.instance.UpdateFiniteBoosts(120);
+        Assert.False(SpinnerManager.instance.BoostRunning());
+        Assert.Equal(0, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void ASpinnerUpgradeIsAStorePurchaseThatAlsoRaisesTheTvBonus()
+    {
+        TestGame.Boot();
+        SpinnerManager spinner = SpinnerManager.instance;
+        TestGame.Frames(1);
+        Package upgrade = spinner.spinnerIAPs[0];
+        var go = new GameObject("JeritronDialog");
+        go.SetActive(false);
+        JeritronDialog tv = go.AddComponent<JeritronDialog>();
+        int bonus = tv.GetCurrentBonus();
+
+        InventoryManager.instance.PurchasePackage(upgrade);
+        Assert.Equal(0, SpinnerManager.instance.OwnedSpinnerUpgrades());
+        try
+        {
+            AppStore.StoreService.TestPurchaseHook = id => id == upgrade.gpIAPIdentifier;
+            InventoryManager.instance.PurchasePackage(upgrade);
+        }
+        finally
+        {
+            AppStore.StoreService.TestPurchaseHook = null;
+        }
+        Assert.Equal(1, SpinnerManager.instance.OwnedSpinnerUpgrades());
+        Assert.Equal(bonus + 1, tv.GetCurrentBonus());
+        Assert.Equal(1e7, SpinnerManager.instance.GemCostOfSpinnerUpgrade());
+    }
+
+    [Fact]
+    public void TheTvBonusMultipliesKnockoutCashForItsIntervalAndPausingSchedulesItsEnd()
+    {
+        TestGame.Boot();
+        var go = new GameObject("JeritronDialog");
+        go.SetActive(false);
+        JeritronDialog tv = go.AddComponent<JeritronDialog>();
+        double reward = OpponentManager.instance.RewardForKnockout(null);
+        tv.CreateJeritronBoost();
+        Assert.Equal(tv.GetCurrentBonus(), BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        Assert.InRange(OpponentManager.instance.RewardForKnockout(null), 2 * reward - 1, 2 * reward);
+
+        Scene<GameController>();
+        DialogManager dialogs = Scene<DialogManager>();
+        Set(dialogs.genericDialog, "dialog", dialogs.genericDialog.gameObject.AddComponent<CanvasGroup>().gameObject);
+        new GameObject("NotificationPromptDialog").AddComponent<NotificationPromptDialog>().YesPressed();
+        Assert.True(NotificationManager.instance.NotificationsEnabled());
+        DateTime now = BackendManager.instance.GetTime();
+        EngineLoop.Quit();
+        var end = NotificationManager.instance.Scheduled.Single(n => n.id == NotificationManager.NotificationId.Spinner);
+        Assert.True(end.fireTimeUtc >= now.AddSeconds(ConfigManager.instance.JeritronInterval - 60));
+
+        BoostManager.instance.UpdateFiniteBoosts((float)ConfigManager.instance.JeritronInterval - 60);
+        Assert.Equal(tv.GetCurrentBonus(), BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        BoostManager.instance.UpdateFiniteBoosts(120);
+        Assert.Equal(0, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        Assert.Equal(reward, OpponentManager.instance.RewardForKnockout(null));
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void ARewardedAdThatIsNotAvailableGrantsNothing()
+    {
+        TestGame.Boot();
+        Scene<GameController>();
+        Scene<DialogManager>();
+        IntermittentAdDialog dialog = Scene<IntermittentAdDialog>(true);
+        Set(dialog, "_canvasGroup", dialog.gameObject.AddComponent<CanvasGroup>());
+        dialog.GetComponentInChildren<Spine.Unity.SkeletonGraphic>().skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        var reward = new IntermittentAdReward(true, new Boost(5, "gold", 0) { Identifier = "briefcase_gold_ad" }, 1);
+        dialog.Setup(reward);
+        Button watch = dialog.GetComponentInChildren<RequestAdViewButton>().GetComponent<Button>();
+        Assert.False(watch.interactable);
+        double gold = InventoryManager.instance.InventoryOfItem("gold");
+
+        List<string> analytics = Analytics();
+        Set(dialog.GetComponentInChildren<RequestAdViewButton>(), "source", "Drone");
+        dialog.GetComponentInChildren<RequestAdViewButton>().RequestAd();
+        TestGame.Seconds(1);
+        dialog.OnClick();
+        TestGame.Seconds(1);
+        Assert.Equal(gold, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.False(watch.interactable);
+        Assert.Contains(analytics, a => a.StartsWith("Video Ad Completed {Source=Drone, Completed=False"));
+        Assert.Equal(1, Time.timeScale);
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void ASignatureMoveNameThatIsEmptyOrSwearsIsRefusedAndARandomOneComesFromTheList()
+    {
+        TestGame.Boot();
+        var go = new GameObject("SignatureMoveName");
+        go.AddComponent<InputField>();
+        SignatureMoveName name = go.AddComponent<SignatureMoveName>();
+        TestGame.Frames(1);
+        Player player = PlayerManager.instance.Player;
+
+        name.ChangeName("Shitake Slam");
+        Assert.Equal("Shitake Slam", player.SignatureMoveName);
+        foreach (string refused in new[] { "", "Big SHIT Slam", "Bastard" })
+        {
+            go.GetComponent<InputField>().text = refused;
+            name.ChangeName(refused);
+            Assert.Equal("Shitake Slam", player.SignatureMoveName);
+            Assert.Equal("Shitake Slam", go.GetComponent<Text>().text);
+        }
+
+        name.RandomSignatureMove();
+        Assert.Contains(player.SignatureMoveName, new[] { "Thunder Slam", "Skyline Drop" });
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void TheLegalLinksKeepTheirDefaultsWhenTheirRequestFails()
+    {
+        TestGame.Boot();
+        LegalModule.instance.LoadData();
+        TestGame.Frames(10);
+        Assert.Equal("http://www.publisher.example/mprivacy", LegalModule.instance.PrivacyLink);
+        Assert.Equal("http://www.publisher.example/terms", LegalModule.instance.TermsLink);
+        Assert.Equal("https://legal.publisher.example/legals/english-us-faq/", LegalModule.instance.FAQLink);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void AJoinedEventsLeaderboardAndScoreSurviveASaveAndLoad()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        LiveEvent liveEvent = LiveEventsManager.instance.FindActiveEvent();
+        LiveEventsManager.instance.JoinLiveEvent(liveEvent, "rookie", result => { });
+        WinStages(1);
+        var scores = liveEvent.leaderboard.Select(e => e.playerId + "=" + e.score).ToList();
+        EngineLoop.Quit();
+
+        TestGame.Boot(folder);
+        LiveEvent loaded = LiveEventsManager.instance.MostRelevantEvent();
+        Assert.Equal(liveEvent.eventIdentifier, loaded.eventIdentifier);
+        Assert.Equal(scores, loaded.leaderboard.Select(e => e.playerId + "=" + e.score));
+        Assert.Equal(liveEvent.playerRank, loaded.playerRank);
+        Assert.Equal("rookie", loaded.skillPrefix);
+        WinStages(1);
+        Assert.Equal(2, loaded.playerEntry.score);
+    }
+
+    [Fact]
+    public void NotificationsAreMovedIntoTheAllowedHours()
+    {
+        TestGame.Boot();
+        NotificationManager notifications = NotificationManager.instance;
+        DateTime day = DateTime.Today;
+        notifications.ScheduleNotification(NotificationManager.NotificationId.Spinner, day.AddHours(3).ToUniversalTime());
+        notifications.ScheduleNotification(NotificationManager.NotificationId.Spinner, day.AddHours(12).ToUniversalTime());
+        notifications.ScheduleNotification(NotificationManager.NotificationId.Spinner, day.AddHours(22).ToUniversalTime());
+        Assert.Equal(new[] { day.AddHours(8), day.AddHours(12), day.AddDays(1).AddHours(8) },
+            notifications.Scheduled.Select(n => n.fireTimeUtc.ToLocalTime()));
+    }
+}
