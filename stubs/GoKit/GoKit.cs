@@ -436,6 +436,11 @@ public static class Go
         }
     }
 
+    internal static void Clear()
+    {
+        _tweens.Clear();
+    }
+
     internal static void Tick(float deltaTime)
     {
         foreach (AbstractGoTween tween in _tweens.ToArray())
@@ -453,5 +458,11 @@ internal class GoKitDriver : MonoBehaviour
     private void Update()
     {
         Go.Tick(Time.deltaTime);
+    }
+
+    // The tweens live with their driver, as GoKit's live with its object.
+    private void OnDestroy()
+    {
+        Go.Clear();
     }
 }

@@ -167,24 +167,24 @@ namespace UnityEngine
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        // Depth first, this object first; only active objects unless includeInactive.
+        // Depth first, this object first and always; its children only while active unless includeInactive.
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var found = new List<Component>();
-            CollectInChildren(type, includeInactive, found);
+            CollectInChildren(type, true, includeInactive, found);
             return found.ToArray();
         }
 
-        private void CollectInChildren(Type type, bool includeInactive, List<Component> found)
+        private void CollectInChildren(Type type, bool self, bool includeInactive, List<Component> found)
         {
-            if (!includeInactive && !activeInHierarchy)
+            if (!self && !includeInactive && !activeInHierarchy)
             {
                 return;
             }
             found.AddRange(GetComponents(type));
             foreach (Transform child in _transform._children.ToArray())
             {
-                child._gameObject.CollectInChildren(type, includeInactive, found);
+                child._gameObject.CollectInChildren(type, false, includeInactive, found);
             }
         }
 

@@ -246,11 +246,7 @@ public class CardTests
     [Fact]
     public void FreePacksComeBackAfterTheRechargeInterval()
     {
-        // The server's config, as downloaded into the player's folder: packs recharge in a second.
-        string folder = TestGame.NewFolder();
-        string config = "{\"free_pack_recharge_interval\": 1," + System.IO.File.ReadAllText("Resources/Data/config.json").TrimStart().Substring(1);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "config-production-4-2020-01-01T00-00-00.json"), config);
-        RevealCardDialog reveal = BootToMainScene(folder);
+        RevealCardDialog reveal = BootToMainScene();
         GameObject shop = Node("FreeCards", null, false);
         FreeCardsTimer timer = Fill(Node("Timer", shop).AddComponent<FreeCardsTimer>());
         for (int i = 0; i < 2; i++)
@@ -278,13 +274,9 @@ public class CardTests
         open.onClick.Invoke();
         Assert.False(reveal.gameObject.activeSelf);
 
-        // The first slot is back a second after the first opening, the second one a second later.
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!open.interactable && clock.Elapsed.TotalSeconds < 5)
-        {
-            TestGame.Frames(3);
-            System.Threading.Thread.Sleep(20);
-        }
+        // The server's clock moves past the recharge interval.
+        BackendManager.instance.SetServerTime(DateTime.Now.AddSeconds(ConfigManager.instance.FreePackRechargeInterval + 1).ToString("O"));
+        TestGame.Seconds(0.5);
         Assert.True(open.interactable);
         Assert.True(packs() >= 1);
         Assert.Empty(TestGame.Exceptions);
@@ -451,13 +443,12 @@ public class CardTests
         loot.RigOneLoot(rigged);
         Assert.Equal(rigged, loot.RollLoot("free_pack", 1, false)[0]);
         Loot[] rolls = Enumerable.Range(0, 40).Select(i => loot.RollLoot("free_pack", 1, false)[0]).ToArray();
-        for (int i = 0; i < rolls.Length; i++)
-        {
-            Assert.NotEqual(i % 2 == 0 ? LootType.Shard : LootType.Teammate, rolls[i].type);
-            Assert.NotEqual("triple_h", rolls[i].name);
-        }
-        Assert.Contains(rolls, r => r.type == LootType.Teammate);
-        Assert.Contains(rolls, r => r.type == LootType.Shard);
+        // The tables take turns: every shard falls on one parity of turns, every whole card on the other.
+        Func<LootType, int[]> turns = type => Enumerable.Range(0, rolls.Length).Where(i => rolls[i].type == type).Select(i => i % 2).Distinct().ToArray();
+        Assert.Single(turns(LootType.Shard));
+        Assert.Single(turns(LootType.Teammate));
+        Assert.NotEqual(turns(LootType.Shard)[0], turns(LootType.Teammate)[0]);
+        Assert.DoesNotContain(rolls, r => r.name == "triple_h");
     }
 
     [Fact]

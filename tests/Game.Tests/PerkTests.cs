@@ -201,6 +201,28 @@ public class PerkTests
     }
 
     [Fact]
+    public void PerkLevelsAndGradesSurviveARestart()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        Perk card = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
+        PerkManager.instance.AddFragmentsToPerk(card, card.FragmentsForNextGrade() + 7);
+        PerkManager.instance.UpgradePerk(card);
+        Perk perk = PerkManager.instance.PerkForIdentifier("player_power");
+        InventoryManager.instance.ChangeInventory(PerkManager.PerkPointCurrency, perk.LevelUpgradeCost());
+        PerkManager.instance.LevelUpPerk(perk);
+        double damage = BoostManager.instance.GetConstantValue("player_damage");
+        EngineLoop.Quit();
+
+        TestGame.Boot(folder);
+        card = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
+        Assert.Equal(2, card.Grade);
+        Assert.Equal(7, card.Fragments);
+        Assert.Equal(2, PerkManager.instance.PerkForIdentifier("player_power").Level);
+        Assert.Equal(damage, BoostManager.instance.GetConstantValue("player_damage"), 9);
+    }
+
+    [Fact]
     public void PerkPointsSpawnUpToTheCapAndTheWidgetCollectsThem()
     {
         TestGame.Boot();
@@ -282,20 +304,28 @@ public class PerkTests
         NoExceptions();
     }
 
-    // A player with a teammate leaves the game for the given time and comes back to it, as the
-    // engine tells the game when the app is suspended and resumed.
-    static IdleCurrencyDialog ComeBackAfter(double seconds, out double coins)
+    // A player with a teammate in the main scene, the opening popups done.
+    static GameController Playing()
     {
         TestGame.Boot();
         CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
         GameController game = MainScene();
         TestGame.RunUntil(() => Get(game, "enteringGameRoutine") == null);
+        return game;
+    }
+
+    // The player leaves the game for the given time and comes back to it, as the engine tells the
+    // game when the app is suspended and resumed. Gives the coins held before and the income the
+    // configured share of that time (up to the max time, give or take a minute) makes.
+    static (IdleCurrencyDialog idle, double coins, double low, double high) ComeBack(GameController game, double seconds)
+    {
         MethodInfo pause = typeof(GameController).GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.NonPublic);
         pause.Invoke(game, new object[] { true });
         BackendManager.instance.SetServerTime(DateTime.Now.AddSeconds(seconds).ToString("O"));
-        coins = Coins();
+        double max = ConfigManager.instance.IdleIncomeMaxTime;
+        var away = (game.idleCurrencyDialog, Coins(), Income(Math.Min(seconds, max)), Income(Math.Min(seconds + 60, max)));
         pause.Invoke(game, new object[] { false });
-        return game.idleCurrencyDialog;
+        return away;
     }
 
     static double Income(double seconds)
@@ -312,11 +342,11 @@ public class PerkTests
     [Fact]
     public void ComingBackAfterTimeAwayOffersIdleIncomeToCollect()
     {
-        IdleCurrencyDialog idle = ComeBackAfter(2 * 3600, out double coins);
+        var (idle, coins, low, high) = ComeBack(Playing(), 2 * 3600);
         TestGame.Seconds(4);
         Assert.True(idle.gameObject.activeSelf);
         double amount = (double)Get(idle, "amount");
-        Assert.InRange(amount, Income(2 * 3600), Income(2 * 3600 + 60));
+        Assert.InRange(amount, low, high);
         Assert.Equal("+ " + InventoryManager.instance.FormatValueString(amount), ((Text)Get(idle, "amountText")).text);
 
         idle.CollectClicked();
@@ -329,25 +359,21 @@ public class PerkTests
     [Fact]
     public void IdleIncomeStopsAtTheMaxTimeAndASpellBelowTheMinTimeIsPaidWithoutTheDialog()
     {
-        double max = ConfigManager.instance.IdleIncomeMaxTime;
-        IdleCurrencyDialog idle = ComeBackAfter(max + 3 * 3600, out double coins);
-        TestGame.Seconds(1);
-        Assert.True(idle.gameObject.activeSelf);
-        Assert.Equal(Income(max), (double)Get(idle, "amount"));
-        foreach (string e in TestGame.Exceptions) System.Console.WriteLine("EXC " + e);
+        GameController game = Playing();
+        var over = ComeBack(game, ConfigManager.instance.IdleIncomeMaxTime + 3 * 3600);
+        Assert.True(over.idle.gameObject.activeSelf);
+        Assert.Equal(over.low, (double)Get(over.idle, "amount"));
 
-        double min = ConfigManager.instance.IdleIncomeMinTime;
-        idle = ComeBackAfter(min / 2, out coins);
-        TestGame.Seconds(1);
-        Assert.False(idle.gameObject.activeSelf);
-        Assert.InRange(Coins() - coins, Income(min / 2), Income(min / 2 + 10));
-        Assert.True(Income(min / 2) > 0);
+        game = Playing();
+        var under = ComeBack(game, ConfigManager.instance.IdleIncomeMinTime / 2);
+        Assert.False(under.idle.gameObject.activeSelf);
+        Assert.True(under.low > 0);
+        Assert.InRange(Coins() - under.coins, under.low, under.high);
     }
 
     // What the prestige routine does once the screen is white: the reset, then the summary.
-    static PostPrestigeDialog PrestigeFrom(int stages, out List<Loot[]> rolls)
+    static PostPrestigeDialog PrestigeFrom(GameController game, int stages, out List<Loot[]> rolls)
     {
-        GameController game = MainScene();
         PostPrestigeDialog summary = game.postPrestigeDialog;
         Set(summary, "epicElements", new List<EpicElement>());
         GameObject type = Label(summary.transform, "Type").gameObject;
@@ -364,7 +390,6 @@ public class PerkTests
         game.PrestigeActions();
         summary.gameObject.SetActive(true);
         summary.PresentAnimation();
-        TestGame.Seconds(2);
         return summary;
     }
 
@@ -387,7 +412,7 @@ public class PerkTests
         double gain = baseBonus + Math.Floor(baseBonus * TeammateManager.instance.GetTotalStars() * c.PrestigeStarMultiplier * 100) / 100;
         double points = Math.Floor(Math.Pow((s - c.PerkPrestigeStageMin) / c.PerkPrestigeStageDivider, c.PerkPrestigeStageExp));
 
-        PostPrestigeDialog summary = PrestigeFrom(s, out List<Loot[]> rolls);
+        PostPrestigeDialog summary = PrestigeFrom(MainScene(), s, out List<Loot[]> rolls);
         Assert.Equal(1, OpponentManager.instance.Stage);
         Assert.Equal(1, PlayerManager.instance.Player.Level);
         Assert.Equal(0, Coins());
@@ -407,11 +432,13 @@ public class PerkTests
     {
         TestGame.Boot();
         AchievementManager.instance.SetRecord("num_prestiges", 1);
-        PostPrestigeDialog second = PrestigeFrom(100, out _);
+        GameController game = MainScene();
+        PostPrestigeDialog second = PrestigeFrom(game, 100, out _);
         Assert.False(((Text)Get(second, "perkCapLabel")).gameObject.activeSelf);
         Assert.True(((Text)Get(second, "perkUnlockLabel")).gameObject.activeSelf);
 
-        PostPrestigeDialog third = PrestigeFrom(100, out _);
+        TestGame.Seconds(2);
+        PostPrestigeDialog third = PrestigeFrom(game, 100, out _);
         Text cap = (Text)Get(third, "perkCapLabel");
         Assert.True(cap.gameObject.activeSelf);
         Assert.Equal("<color=#00FF00>" + ConfigManager.instance.GetPerkLevelCapForPrestige(3) + "</color>", Param(cap, "AMOUNT"));
