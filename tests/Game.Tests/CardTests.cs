@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using I2.Loc;
 using IdleEngine.Models;
+using IdleEngine.Helpers;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
@@ -483,6 +484,247 @@ public class CardTests
         skip.onClick.Invoke();
         TestGame.Seconds(3);
         Assert.All(names, name => Assert.True(TeammateManager.instance.TeammateForIdentifier(name).IsUnlocked()));
+        TapThrough(reveal);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    // The shop as the scene holds it: its scroll and content, the category, free-cards and boost prefabs.
+    static ShopPanel Shop()
+    {
+        GameObject root = Node("ShopPanel", null, false);
+        GameObject scroll = Holder("Scroll", root, typeof(ScrollRect));
+        GameObject content = Node("Content", scroll);
+        Node("Placeholder", content);
+        ShopPanel shop = root.AddComponent<ShopPanel>();
+        Wire(shop, "packContentRect", (RectTransform)content.transform);
+        GameObject free = Asset("FreeCards");
+        GameObject card = Node("Card", free);
+        Fill(card.AddComponent<FreeCardPanel>());
+        Fill(Holder("PackName", card, typeof(CardPackNameContainer)).GetComponent<CardPackNameContainer>());
+        Fill(Node("Timer", free).AddComponent<FreeCardsTimer>());
+        Wire(shop, "freeCardsPrefab", free.AddComponent<FreeCardsCategoryWidget>());
+        Wire(shop, "boostItemPrefab", Asset("Boosts"));
+        GameObject category = Asset("PackCategory");
+        Child<Text>(category, "Title");
+        GameObject grid = Holder("Packs", category, typeof(GridLayoutGroup));
+        PackCategoryContentPanel packs = grid.AddComponent<PackCategoryContentPanel>();
+        GameObject packButton = Asset("CardPackButton");
+        Fill(packButton.AddComponent<CardPackButton>(), 1, "purchaseDialog");
+        Wire(packs, "packButtonPrefab", packButton);
+        GameObject packageButton = Asset("PackageButton");
+        packageButton.AddComponent<Button>();
+        Fill(packageButton.AddComponent<PackageButton>(), 0);
+        Wire(packs, "packageButtonPrefab", packageButton);
+        SpecialDealPanel deals = Node("Deals", category).AddComponent<SpecialDealPanel>();
+        GameObject promo = Asset("Promo");
+        Holder("Viewport", promo);
+        PromoPackagePanel promoPanel = Fill(promo.AddComponent<PromoPackagePanel>(), 1, "cardContainer", "cardPreviewPrefab");
+        Wire(promoPanel, "cardContainer", Node("Cards", promo.transform.GetChild(0).gameObject));
+        Wire(promoPanel, "cardPreviewPrefab", Fill(Asset("CardPreview").AddComponent<CardPreview>()));
+        Wire(Wire(promoPanel, "timerBackgroundBlue", Resources.Load<Sprite>("Blue")), "timerBackgroundRed", Resources.Load<Sprite>("Red"));
+        Wire(deals, "promoPrefab", promoPanel);
+        Wire(shop, "packCategoryPrefab", category.AddComponent<PackCategoryWidget>());
+        return shop;
+    }
+
+    // A scheduled package's first slot not yet ended (live or next).
+    static SchedulerItem Slot(string package)
+    {
+        return InventoryManager.instance.scheduledPackages.First(s => s.identifier == package);
+    }
+
+    // Sets the server's clock (the schedule's time) to a UTC time.
+    static void Clock(DateTime utc)
+    {
+        BackendManager.instance.SetServerTime(utc.ToString("O"));
+    }
+
+    // The package a shop tile or the pack dialog holds (a private field).
+    static Package PackOf(Component c)
+    {
+        return (Package)c.GetType().GetField("pack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+    }
+
+    static Package[] Shown(PackCategoryWidget section)
+    {
+        return section.GetComponentsInChildren<CardPackButton>().Select(PackOf).Concat(section.GetComponentsInChildren<PackageButton>().Select(PackOf))
+            .Concat(section.GetComponentsInChildren<PromoPackagePanel>().Select(p => p.pack)).ToArray();
+    }
+
+    [Fact]
+    public void TheShopListsItsSectionsInOrderAndASpecialDealOnlyWhileItsSlotIsLive()
+    {
+        BootToMainScene();
+        SchedulerItem deal = Slot("starter_deal");
+        Clock(deal.end.AddMinutes(1));
+        ShopPanel shop = Shop();
+        shop.gameObject.SetActive(true);
+        TestGame.Frames(2);
+        Transform content = shop.GetComponentInChildren<ScrollRect>().transform.GetChild(0);
+        Assert.Equal(6, content.childCount);
+        Assert.NotNull(content.GetChild(0).GetComponent<FreeCardsCategoryWidget>());
+        Assert.Equal("Boosts", content.GetChild(4).name.Substring(0, 6));
+        Func<int, PackCategoryWidget> section = i => content.GetChild(i).GetComponent<PackCategoryWidget>();
+        Func<string, Package> pack = id => InventoryManager.instance.packages[id];
+        Assert.False(section(1).gameObject.activeSelf);
+        Assert.Equal(new[] { pack("event_pack_1") }, Shown(section(2)));
+        Assert.Equal(new[] { pack("premium_pack"), pack("premium_pack_x5") }, Shown(section(3)));
+        Assert.Equal(new[] { pack("gold_small"), pack("gold_medium"), pack("gold_large") }, Shown(section(5)));
+        Assert.Same(section(3), GuideManager.instance.ComponentForKey("PackCategoryWidget"));
+
+        // The deal's slot opens: within a second the special deals show it with its time left.
+        Clock(deal.start.AddMinutes(1));
+        TestGame.Seconds(1.2);
+        Assert.True(section(1).gameObject.activeSelf);
+        PromoPackagePanel promo = section(1).GetComponentInChildren<PromoPackagePanel>();
+        Assert.Same(pack("starter_deal"), promo.pack);
+        Assert.Equal(StringFormatter.TimeStringForSeconds((int)(deal.end - deal.start).TotalSeconds - 61, true),
+            promo.GetComponentsInChildren<Text>().First(t => t.name == "timerLabel").text);
+        Assert.Equal(new[] { pack("event_pack_1") }, Shown(section(2)));
+
+        Clock(deal.end.AddMinutes(1));
+        TestGame.Seconds(1.2);
+        Assert.False(section(1).gameObject.activeSelf);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    // An IAP overlay as a screen holds it: the controller and its (hidden) overlay.
+    static GameObject Overlay(GameObject screen)
+    {
+        GameObject overlay = Node("IAPOverlay", screen);
+        Wire(Node("IAPWidget", screen).AddComponent<IAPPurchaseWidgetController>(), "widget", overlay);
+        return overlay;
+    }
+
+    [Fact]
+    public void ASpecialDealIsGrantedOnlyWhenPaidWithTheTopOverlayShownMeanwhile()
+    {
+        RevealCardDialog reveal = BootToMainScene();
+        SchedulerItem deal = Slot("starter_deal");
+        Clock(deal.start.AddMinutes(1));
+        ShopPanel shop = Shop();
+        GameObject shopOverlay = Overlay(shop.gameObject);
+        shop.gameObject.SetActive(true);
+        TestGame.Frames(2);
+        GameObject dialog = Node("Dialog");
+        GameObject dialogOverlay = Overlay(dialog);
+        TestGame.Frames(2);
+        PromoPackagePanel promo = shop.GetComponentInChildren<PromoPackagePanel>();
+        Button buy = promo.GetComponentsInChildren<Button>().First(b => b.name == "buyButton");
+        Package starter = promo.pack;
+        double gold = InventoryManager.instance.InventoryOfItem("gold");
+        var overlays = new System.Collections.Generic.List<(bool, bool)>();
+        AppStore.StoreService.TestPurchaseHook = product =>
+        {
+            overlays.Add((shopOverlay.activeSelf, dialogOverlay.activeSelf));
+            return false;
+        };
+        try
+        {
+            // Unpaid: nothing granted; only the overlay of the screen on top showed, and it hides again.
+            buy.onClick.Invoke();
+            Assert.Equal(new[] { (false, true) }, overlays);
+            Assert.False(dialogOverlay.activeSelf);
+            Assert.Equal(gold, InventoryManager.instance.InventoryOfItem("gold"));
+            Assert.False(reveal.gameObject.activeSelf);
+
+            // The dialog closes: the shop's overlay is on top; paid, the deal's gold and cards come and it sells out.
+            dialog.SetActive(false);
+            AppStore.StoreService.TestPurchaseHook = product =>
+            {
+                overlays.Add((shopOverlay.activeSelf, dialogOverlay.activeSelf));
+                return product == starter.gpIAPIdentifier;
+            };
+            buy.onClick.Invoke();
+        }
+        finally
+        {
+            AppStore.StoreService.TestPurchaseHook = null;
+        }
+        Assert.Equal((true, false), overlays[1]);
+        Assert.False(shopOverlay.activeSelf);
+        Assert.Equal(gold + 300, InventoryManager.instance.InventoryOfItem("gold"));
+        Assert.True(reveal.gameObject.activeSelf);
+        TapThrough(reveal);
+        Assert.True(InventoryManager.instance.IsPackageSoldOut(starter));
+        Assert.False(buy.interactable);
+        Assert.True(promo.GetComponentsInChildren<Image>(true).First(i => i.name == "soldOutSash").gameObject.activeSelf);
+
+        // The timer turns red once the time left is within the configured threshold.
+        Image timer = promo.GetComponentsInChildren<Image>().First(i => i.name == "timerBackground");
+        Assert.Equal("Blue", timer.sprite.name);
+        Clock(deal.end.AddSeconds(-ConfigManager.instance.LimitedTimePackAlmostGone + 60));
+        TestGame.Seconds(1.2);
+        Assert.Equal("Red", timer.sprite.name);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void AnEventPackageShowsExampleCardsOrItsBundleAndALootPackOpensThePackDialog()
+    {
+        BootToMainScene();
+        GameObject root = Node("EventPackagePanel", null, false);
+        EventPackagePanel panel = Fill(root.AddComponent<EventPackagePanel>(), 1, "packageYieldItemPrefab");
+        GameObject item = Asset("PackageYieldItem");
+        Child<Image>(item, "Icon");
+        Child<Text>(item, "Label");
+        Wire(panel, "packageYieldItemPrefab", item);
+        PurchasePackDialog dialog = Dialog<PurchasePackDialog>(null, "shopPanel");
+        GameController.instance.purchasePackDialog = dialog;
+        root.SetActive(true);
+        TestGame.Frames(1);
+        Func<string, Transform> container = name => root.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+
+        // A loot pack: three of its table's cards as examples; buying opens the pack dialog on it.
+        panel.SetPack(InventoryManager.instance.packages["event_pack_1"]);
+        TestGame.Frames(1);
+        Assert.Equal(3, container("packContentsContainer").GetComponentsInChildren<CardPanel>().Length);
+        Assert.False(container("bundleContentsContainer").gameObject.activeSelf);
+        panel.GetComponentsInChildren<Button>().First(b => b.name == "buyButton").onClick.Invoke();
+        TestGame.Frames(2);
+        Assert.True(dialog.gameObject.activeSelf);
+        Assert.Same(panel.pack, PackOf(dialog));
+
+        // A bundle shows its yields as cards; a new pack replaces the last one's contents.
+        Transform bundle = container("bundleContentsContainer");
+        panel.SetPack(InventoryManager.instance.packages["gold_small"]);
+        TestGame.Frames(1);
+        Assert.True(bundle.gameObject.activeSelf);
+        Assert.Equal(0, container("packContentsContainer").childCount);
+        Assert.IsType<HardCurrencyPanel>(bundle.GetComponentInChildren<CardPanel>());
+        panel.SetPack(InventoryManager.instance.packages["jeritron_upgrade"]);
+        TestGame.Frames(1);
+        Assert.Equal(1, bundle.childCount);
+        Assert.IsType<CurrencyPanel>(bundle.GetComponentInChildren<CardPanel>());
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void TheRevealsCardInfoShowsATeammatesTypeAndStarsButNoneForCurrency()
+    {
+        RevealCardDialog reveal = BootToMainScene();
+        CardInfoPanel info = reveal.GetComponentInChildren<CardInfoPanel>(true);
+        StarContainer stars = info.GetComponentInChildren<StarContainer>(true);
+        Node("Star", stars.gameObject);
+        Image type = info.GetComponentsInChildren<Image>(true).First(i => i.name == "typeIcon");
+        Teammate cass = TeammateManager.instance.TeammateForIdentifier("big_cass");
+        InventoryManager.instance.ChangeInventory("gold", 200);
+        Package pack = InventoryManager.instance.packages["premium_pack"];
+
+        LootTableManager.instance.RigOneLoot(new Loot(LootType.Teammate, "big_cass", 1, 0));
+        InventoryManager.instance.PurchasePackage(pack);
+        TestGame.Seconds(3);
+        Assert.True(type.gameObject.activeSelf);
+        Assert.Equal("icon-type-" + cass.CombatantTypeId, type.sprite.name);
+        Assert.True(stars.gameObject.activeSelf);
+        Assert.NotEmpty(stars.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Star")));
+        TapThrough(reveal);
+
+        LootTableManager.instance.RigOneLoot(new Loot(LootType.HardCurrency, "gold", 5, 0));
+        InventoryManager.instance.PurchasePackage(pack);
+        TestGame.Seconds(3);
+        Assert.False(type.gameObject.activeSelf);
+        Assert.False(stars.gameObject.activeSelf);
         TapThrough(reveal);
         Assert.Empty(TestGame.Exceptions);
     }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using IdleEngine.Models;
+using I2.Loc;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
@@ -214,29 +215,26 @@ public class SocialTests
     }
 
     [Fact]
-    public void ASpinnerUpgradeIsAStorePurchaseThatAlsoRaisesTheTvBonus()
+    public void ASpinnerUpgradeChargesItsGemCostAndAlsoRaisesTheTvBonus()
     {
         TestGame.Boot();
         SpinnerManager spinner = SpinnerManager.instance;
         TestGame.Frames(1);
         Package upgrade = spinner.spinnerIAPs[0];
+        double cost = spinner.GemCostOfSpinnerUpgrade();
+        Assert.Equal((GameManager.PREMIUM_CURRENCY_ID, cost), (upgrade.CostCurrency, upgrade.CostAmount));
         var go = new GameObject("JeritronDialog");
         go.SetActive(false);
         JeritronDialog tv = go.AddComponent<JeritronDialog>();
         int bonus = tv.GetCurrentBonus();
 
+        InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, cost - 1);
         InventoryManager.instance.PurchasePackage(upgrade);
         Assert.Equal(0, SpinnerManager.instance.OwnedSpinnerUpgrades());
-        try
-        {
-            AppStore.StoreService.TestPurchaseHook = id => id == upgrade.gpIAPIdentifier;
-            InventoryManager.instance.PurchasePackage(upgrade);
-        }
-        finally
-        {
-            AppStore.StoreService.TestPurchaseHook = null;
-        }
+        InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, 1);
+        InventoryManager.instance.PurchasePackage(upgrade);
         Assert.Equal(1, SpinnerManager.instance.OwnedSpinnerUpgrades());
+        Assert.Equal(0, InventoryManager.instance.InventoryOfItem(GameManager.PREMIUM_CURRENCY_ID));
         Assert.Equal(bonus + 1, tv.GetCurrentBonus());
         Assert.Equal(1e7, SpinnerManager.instance.GemCostOfSpinnerUpgrade());
     }
@@ -368,5 +366,64 @@ public class SocialTests
         notifications.ScheduleNotification(NotificationManager.NotificationId.Spinner, day.AddHours(22).ToUniversalTime());
         Assert.Equal(new[] { day.AddHours(8), day.AddHours(12), day.AddDays(1).AddHours(8) },
             notifications.Scheduled.Select(n => n.fireTimeUtc.ToLocalTime()));
+    }
+
+    // The main scene's dialog manager, its shared window and the game controller's dialogs.
+    static DialogManager Dialogs()
+    {
+        DailyRewardManager.instance.AcceptDailyReward();
+        Scene<GameController>();
+        DialogManager dialogs = Scene<DialogManager>();
+        GenericDialog window = Scene<GenericDialog>(true);
+        window.gameObject.SetActive(false);
+        window.GetComponentInChildren<Localize>(true).transform.parent.gameObject.AddComponent<CanvasGroup>();
+        Set(dialogs, "_emptyGenericDialog", window);
+        return dialogs;
+    }
+
+    [Fact]
+    public void TheRatingsPromptComesOnlyPastEachStageAndRatingEndsIt()
+    {
+        TestGame.Boot();
+        List<string> analytics = Analytics();
+        List<int> stages = ConfigManager.instance.RatingsPromptStages;
+        stages.Clear();
+        stages.AddRange(new[] { 1, 2 });
+        WinStages(1);
+        DialogManager dialogs = Dialogs();
+        RatingsPromptManager ratings = Scene<RatingsPromptManager>();
+        var go = new GameObject("RatingsPrompt");
+        go.SetActive(false);
+        go.transform.SetParent(dialogs.genericDialog.transform);
+        RatingsPrompt prompt = go.AddComponent<RatingsPrompt>();
+        foreach (string field in new[] { "_noButtonText", "_yesButtonText" })
+        {
+            Set(prompt, field, Label(new GameObject(field).AddComponent<Text>()).GetComponent<Localize>());
+        }
+        foreach (string field in new[] { "_areYouEnjoying", "_reviewGame", "_leaveFeedback" })
+        {
+            var state = new GameObject(field);
+            state.transform.SetParent(go.transform);
+            Set(prompt, field, new RatingsPrompt.DialogState { gameObject = state, noButtonTerm = "No", yesButtonTerm = "Yes" });
+        }
+        ((AsyncDialog)typeof(RatingsPromptManager).GetField("_ratingsDialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ratings)).SetInstance(go);
+        TestGame.Frames(1);
+
+        ratings.OnOpponentKnockedOut(OpponentManager.instance.CurrentOpponent, 0);
+        TestGame.Frames(10);
+        Assert.True(go.activeInHierarchy);
+        Assert.Equal(1, AchievementManager.instance.GetRecord("times_prompted_for_ratings"));
+        dialogs.genericDialog.SetDialogVisible(false);
+        TestGame.Frames(10);
+        ratings.OnOpponentKnockedOut(OpponentManager.instance.CurrentOpponent, 0);
+        TestGame.Frames(10);
+        Assert.False(go.activeInHierarchy);
+
+        prompt.OnNoClicked();
+        prompt.OnYesClicked();
+        TestGame.Frames(10);
+        Assert.Contains(analytics, a => a.StartsWith("Ratings Prompt Dismissed {Result=Took Action, Enjoying Game=False"));
+        Assert.Equal(1, AchievementManager.instance.GetRecord("squelch_ratings_prompt"));
+        Assert.True(!Exceptions().Any(), string.Join("\n", Exceptions()));
     }
 }
