@@ -40,11 +40,12 @@ namespace Spine
         }
     }
 
-    public class EventData
+    // The named parts of skeleton data (event kinds, skins, animations) show as their names.
+    public abstract class NamedData
     {
         public string Name { get; private set; }
 
-        public EventData(string name)
+        protected NamedData(string name)
         {
             Name = name;
         }
@@ -52,6 +53,13 @@ namespace Spine
         public override string ToString()
         {
             return Name;
+        }
+    }
+
+    public class EventData : NamedData
+    {
+        public EventData(string name) : base(name)
+        {
         }
     }
 
@@ -75,37 +83,22 @@ namespace Spine
         }
     }
 
-    public class Skin
+    public class Skin : NamedData
     {
-        public string Name { get; private set; }
-
-        public Skin(string name)
+        public Skin(string name) : base(name)
         {
-            Name = name;
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
-    public class Animation
+    public class Animation : NamedData
     {
-        public string Name { get; private set; }
         public float Duration { get; set; }
         // The key frames of the event timeline, in time order.
         internal readonly List<Event> events = new List<Event>();
 
-        public Animation(string name, float duration)
+        public Animation(string name, float duration) : base(name)
         {
-            Name = name;
             Duration = duration;
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
@@ -134,47 +127,38 @@ namespace Spine
             {
                 throw new ArgumentNullException(nameof(animationName));
             }
-            foreach (Animation animation in Animations)
+            return FindOrAdd(Animations, animationName, name =>
             {
-                if (animation.Name == animationName)
+                Animation created = new Animation(name, DefaultDuration);
+                if (!name.StartsWith("idle", StringComparison.OrdinalIgnoreCase))
                 {
-                    return animation;
+                    created.events.Add(new Event(DefaultDuration * 0.5f, FindEvent("hit")));
                 }
-            }
-            Animation created = new Animation(animationName, DefaultDuration);
-            if (!animationName.StartsWith("idle", StringComparison.OrdinalIgnoreCase))
-            {
-                created.events.Add(new Event(DefaultDuration * 0.5f, FindEvent("hit")));
-            }
-            Animations.Add(created);
-            return created;
+                return created;
+            });
         }
 
         public Skin FindSkin(string skinName)
         {
-            foreach (Skin skin in Skins)
-            {
-                if (skin.Name == skinName)
-                {
-                    return skin;
-                }
-            }
-            Skin created = new Skin(skinName);
-            Skins.Add(created);
-            return created;
+            return FindOrAdd(Skins, skinName, name => new Skin(name));
         }
 
         public EventData FindEvent(string eventDataName)
         {
-            foreach (EventData data in Events)
+            return FindOrAdd(Events, eventDataName, name => new EventData(name));
+        }
+
+        private static T FindOrAdd<T>(ExposedList<T> list, string name, Func<string, T> create) where T : NamedData
+        {
+            foreach (T item in list)
             {
-                if (data.Name == eventDataName)
+                if (item.Name == name)
                 {
-                    return data;
+                    return item;
                 }
             }
-            EventData created = new EventData(eventDataName);
-            Events.Add(created);
+            T created = create(name);
+            list.Add(created);
             return created;
         }
 

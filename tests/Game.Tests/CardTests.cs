@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using I2.Loc;
 using IdleEngine.Models;
 using IdleEngine.Helpers;
@@ -8,123 +7,18 @@ using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class CardTests
 {
-    // Sets a field a scene would wire (private serialized fields included).
-    static T Wire<T>(T target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
-    static GameObject Node(string name, GameObject parent = null, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.SetActive(active);
-        if (parent != null)
-        {
-            go.transform.SetParent(parent.transform, false);
-        }
-        return go;
-    }
-
-    // A blank child holding T; a label also gets its localize parts.
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = Node(name, parent);
-        if (typeof(Text).IsAssignableFrom(typeof(T)))
-        {
-            go.AddComponent<Localize>();
-            go.AddComponent<LocalizationParamsManager>();
-        }
-        return go.AddComponent<T>();
-    }
-
-    // Fills the scene-wired fields (public or [SerializeField], a component or object, still empty)
-    // with blank children, and theirs in turn down to depth.
-    static T Fill<T>(T c, int depth = 1, params string[] skip) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                bool wired = f.IsPublic || f.IsDefined(typeof(SerializeField));
-                if (!wired || (f.GetValue(c) is UnityEngine.Object o && o != null) || ft.IsAbstract || skip.Contains(f.Name))
-                {
-                    continue;
-                }
-                if (ft == typeof(GameObject))
-                {
-                    f.SetValue(c, Node(f.Name, c.gameObject));
-                }
-                else if (typeof(Component).IsAssignableFrom(ft))
-                {
-                    Component child = (Component)typeof(CardTests).GetMethod(nameof(Child), BindingFlags.Static | BindingFlags.NonPublic)
-                        .MakeGenericMethod(ft).Invoke(null, new object[] { c.gameObject, f.Name });
-                    if (depth > 0)
-                    {
-                        Fill(child, depth - 1);
-                    }
-                    f.SetValue(c, child);
-                }
-            }
-        }
-        return c;
-    }
-
-    static int _assets;
-
-    // A prefab as the scene's assets hold it: a blank asset object (a new one for each world).
-    static GameObject Asset(string name)
-    {
-        return (GameObject)Resources.Load("Prefabs/Tests/" + name + ++_assets);
-    }
-
-    static GameObject Holder(string name, GameObject parent, params Type[] parts)
-    {
-        GameObject go = Node(name, parent);
-        foreach (Type part in parts)
-        {
-            go.AddComponent(part);
-        }
-        return go;
-    }
-
-    // A dialog as a scene holds it (hidden until shown): T on a generic dialog, T's fields filled.
-    static T Dialog<T>(GameObject root = null, params string[] skip) where T : Component
-    {
-        root = root ?? Node(typeof(T).Name, null, false);
-        Wire(root.AddComponent<GenericDialog>(), "dialog", Holder("Dialog", root, typeof(CanvasGroup)));
-        return Fill(root.GetComponent<T>() ?? root.AddComponent<T>(), 1, skip);
-    }
-
     // What the main scene holds for the card jobs: the controller with its dialogs (the reveal one
     // built out), the generic popup and the card prefabs the card manager builds cards from.
     static RevealCardDialog OpenMainScene()
     {
         GuideManager.instance.GuideFinish();
-        GameObject dialogs = Node("DialogManager", null, false);
-        Fill(dialogs.AddComponent<DialogManager>());
-        dialogs.SetActive(true);
-        GameController game = Node("GameController").AddComponent<GameController>();
-        game.rootCanvas = Node("RootCanvas").AddComponent<Canvas>();
-        game.hudCanvas = Node("HUDCanvas").AddComponent<Canvas>();
-        game.dialogCanvas = Node("DialogCanvas").AddComponent<Canvas>();
-        game.screenBlocker = Node("ScreenBlocker").AddComponent<SpriteRenderer>();
-        foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
-        {
-            f.SetValue(game, Fill((Component)Node(f.Name, null, false).AddComponent(f.FieldType), 0));
-        }
+        Dialogs();
+        GameController game = Controller();
+        game.gameObject.SetActive(true);
         game.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
 
         CardManager cards = CardManager.instance;
@@ -203,8 +97,7 @@ public class CardTests
 
     static RevealCardDialog BootToMainScene(string folder = null)
     {
-        TestGame.Boot(folder);
-        TestGame.Frames(10);
+        Boot(folder);
         return OpenMainScene();
     }
 
@@ -276,7 +169,7 @@ public class CardTests
         Assert.False(reveal.gameObject.activeSelf);
 
         // The server's clock moves past the recharge interval.
-        BackendManager.instance.SetServerTime(DateTime.Now.AddSeconds(ConfigManager.instance.FreePackRechargeInterval + 1).ToString("O"));
+        Clock(DateTime.Now.AddSeconds(ConfigManager.instance.FreePackRechargeInterval + 1));
         TestGame.Seconds(0.5);
         Assert.True(open.interactable);
         Assert.True(packs() >= 1);
@@ -533,16 +426,10 @@ public class CardTests
         return InventoryManager.instance.scheduledPackages.First(s => s.identifier == package);
     }
 
-    // Sets the server's clock (the schedule's time) to a UTC time.
-    static void Clock(DateTime utc)
-    {
-        BackendManager.instance.SetServerTime(utc.ToString("O"));
-    }
-
     // The package a shop tile or the pack dialog holds (a private field).
     static Package PackOf(Component c)
     {
-        return (Package)c.GetType().GetField("pack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c);
+        return Field<Package>(c, "pack");
     }
 
     static Package[] Shown(PackCategoryWidget section)

@@ -6,6 +6,7 @@ using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class CombatTests : System.IDisposable
 {
@@ -28,22 +29,13 @@ public class CombatTests : System.IDisposable
         T screen = go.AddComponent<T>();
         foreach (var (field, value) in fields)
         {
-            typeof(T).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(screen, value);
+            Wire(screen, field, value);
         }
         go.SetActive(true);
         return screen;
     }
 
     static Text NewText() => new GameObject("Text").AddComponent<Text>();
-
-    static void TapUntil(System.Func<bool> done, double maxSeconds = 60)
-    {
-        TestGame.RunUntil(() =>
-        {
-            Program.Tap();
-            return done();
-        }, maxSeconds);
-    }
 
     [Fact]
     public void TapsKnockOutTheOpponentPayItsRewardAndAdvanceTheMatch()

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using IdleEngine.Guides;
 using IdleEngine.Models;
 using IdleEngine.Modules;
@@ -9,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class GuideTests
 {
@@ -238,8 +237,7 @@ public class GuideTests
         LoadingScene loading = screen.AddComponent<LoadingScene>();
         loading.genericPopupPrefab = GivePrefab<GenericPopup>("Prefabs/GenericPopup");
         Fill(loading);
-        loading.GetType().GetField("earlyFadeElements", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(loading, new List<CanvasGroup> { Node("Fade1", screen).AddComponent<CanvasGroup>(), Node("Fade2", screen).AddComponent<CanvasGroup>() });
+        Wire(loading, "earlyFadeElements", new List<CanvasGroup> { Node("Fade1", screen).AddComponent<CanvasGroup>(), Node("Fade2", screen).AddComponent<CanvasGroup>() });
         Node("LoadingCamera", screen).AddComponent<Camera>().tag = "MainCamera";
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
         {
@@ -277,12 +275,7 @@ public class GuideTests
         bigText.gameObject.AddComponent<Text>();
         Wire(BigTextManager.instance, "_epicElementPrefab", bigText);
 
-        GameObject dialogs = Node("DialogManager", null, false);
-        DialogManager manager = Fill(dialogs.AddComponent<DialogManager>());
-        Fill(manager.genericDialog);
-        ((GameObject)Field(manager.genericDialog, "dialog")).AddComponent<CanvasGroup>();
-        manager.genericDialog.gameObject.SetActive(false);
-        dialogs.SetActive(true);
+        Dialogs();
 
         GameObject menu = Node("BottomMenu", null, false);
         foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
@@ -292,26 +285,12 @@ public class GuideTests
         menu.AddComponent<BottomMenu>();
         menu.SetActive(true);
 
-        GameObject controller = Node("GameController", null, false);
-        GameController game = controller.AddComponent<GameController>();
-        foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
-        {
-            f.SetValue(game, Node(f.Name, null, false).AddComponent(f.FieldType));
-        }
-        game.rootCanvas = Node("RootCanvas").AddComponent<Canvas>();
-        game.hudCanvas = Node("HUDCanvas").AddComponent<Canvas>();
+        GameController game = Controller();
         Node("Cash", game.hudCanvas.gameObject).AddComponent<CashContainer>();
-        game.dialogCanvas = Node("DialogCanvas").AddComponent<Canvas>();
-        game.iconLayerCanvas = Node("IconLayer").transform;
-        game.screenBlocker = Node("ScreenBlocker").AddComponent<SpriteRenderer>();
-        GenericPopup popup = Fill(GivePrefab<GenericPopup>("Prefabs/GenericPopup"));
-        GenericDialog popupDialog = popup.gameObject.AddComponent<GenericDialog>();
-        Wire(popupDialog, "dialog", popup.gameObject);
-        popup.gameObject.AddComponent<CanvasGroup>();
-        game.genericPopupPrefab = popup;
+        game.genericPopupPrefab = Dialog<GenericPopup>(GivePrefab<GenericPopup>("Prefabs/GenericPopup").gameObject);
         game.superstarDetailDialog = new AsyncDialog();
         Wire(game.superstarDetailDialog, "_resourcePath", "Prefabs/Dialogs/SuperstarDetail");
-        controller.SetActive(true);
+        game.gameObject.SetActive(true);
         // The ring's opponent view registers itself for the guides to point at.
         GuideManager.instance.SetComponentForKey("OpponentAnimation", Node("Opponent"));
     }
@@ -349,11 +328,11 @@ public class GuideTests
         }
     }
 
-    static int StepIndex(object guide) => (int)Field(guide, "_currentStepIndex");
+    static int StepIndex(object guide) => Field<int>(guide, "_currentStepIndex");
 
     static string StepName(object guide)
     {
-        var steps = (List<GuideStep>)Field(guide, "_steps");
+        var steps = Field<List<GuideStep>>(guide, "_steps");
         return StepIndex(guide) < steps.Count ? steps[StepIndex(guide)].GetType().Name : null;
     }
 
@@ -362,57 +341,4 @@ public class GuideTests
         GameObject prefab = (GameObject)Resources.Load(path);
         return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
     }
-
-    static GameObject Node(string name, GameObject parent = null, bool active = true)
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(active);
-        if (parent != null)
-        {
-            go.transform.SetParent(parent.transform, false);
-        }
-        return go;
-    }
-
-    // Fills the scene-wired fields still empty (a GameObject or a component) with blank children.
-    static T Fill<T>(T c) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                bool wired = f.IsPublic || f.IsDefined(typeof(SerializeField));
-                if (!wired || (f.GetValue(c) is UnityEngine.Object o && o != null) || f.FieldType.IsAbstract)
-                {
-                    continue;
-                }
-                if (f.FieldType == typeof(GameObject))
-                {
-                    f.SetValue(c, Node(f.Name, c.gameObject));
-                }
-                else if (typeof(Component).IsAssignableFrom(f.FieldType))
-                {
-                    f.SetValue(c, Node(f.Name, c.gameObject).AddComponent(f.FieldType));
-                }
-            }
-        }
-        return c;
-    }
-
-    static FieldInfo FieldOf(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null)
-            {
-                return f;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
-    static object Field(object target, string field) => FieldOf(target, field).GetValue(target);
-
-    static void Wire(object target, string field, object value) => FieldOf(target, field).SetValue(target, value);
 }

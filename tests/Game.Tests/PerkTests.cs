@@ -7,75 +7,10 @@ using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class PerkTests
 {
-    // T on a new object under parent, its unset engine fields (public or serialized) filled with
-    // blank children, a label with its localize parts; left inactive until the caller wires it.
-    static T Blank<T>(Transform parent = null, string name = null) where T : Component
-    {
-        var go = new GameObject(name ?? typeof(T).Name);
-        go.SetActive(false);
-        go.transform.SetParent(parent, false);
-        T c = go.GetComponent<T>() ?? go.AddComponent<T>();
-        for (Type t = typeof(T); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                Type ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as UnityEngine.Object != null
-                    || ft.Namespace == null || !ft.Namespace.StartsWith("UnityEngine") || ft.IsAbstract)
-                {
-                    continue;
-                }
-                if (ft == typeof(GameObject))
-                {
-                    f.SetValue(c, Label(go.transform, f.Name).gameObject);
-                }
-                else if (typeof(Component).IsAssignableFrom(ft))
-                {
-                    var child = new GameObject(f.Name);
-                    child.transform.SetParent(go.transform, false);
-                    if (typeof(Text).IsAssignableFrom(ft))
-                    {
-                        child.AddComponent<Localize>();
-                        child.AddComponent<LocalizationParamsManager>();
-                    }
-                    f.SetValue(c, child.GetComponent(ft) ?? child.AddComponent(ft));
-                }
-            }
-        }
-        return c;
-    }
-
-    static Text Label(Transform parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<Localize>();
-        go.AddComponent<LocalizationParamsManager>();
-        return go.AddComponent<Text>();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
-    static object Get(object target, string field)
-    {
-        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-    }
-
     // A dialog window as the scene holds it: GenericDialog with its body, title, close button.
     static GenericDialog Window(GameObject go)
     {
@@ -83,10 +18,10 @@ public class PerkTests
         var body = new GameObject("Dialog");
         body.transform.SetParent(go.transform, false);
         body.AddComponent<CanvasGroup>();
-        Set(window, "dialog", body);
-        Set(window, "title", Label(go.transform, "Title").GetComponent<Localize>());
-        Set(window, "_closeButton", new GameObject("Close").AddComponent<Button>());
-        Set(window, "header", new GameObject("Header"));
+        Wire(window, "dialog", body);
+        Wire(window, "title", Child<Text>(go, "Title").GetComponent<Localize>());
+        Wire(window, "_closeButton", new GameObject("Close").AddComponent<Button>());
+        Wire(window, "header", new GameObject("Header"));
         return window;
     }
 
@@ -96,22 +31,20 @@ public class PerkTests
     {
         GuideManager.instance.GuideFinish();
         DailyRewardManager.instance.AcceptDailyReward();
-        DialogManager dialogs = Blank<DialogManager>();
-        Set(dialogs, "_emptyGenericDialog", Window(new GameObject("GenericDialog")));
-        dialogs.gameObject.SetActive(true);
+        Dialogs();
 
         IdleCurrencyDialog idle = Blank<IdleCurrencyDialog>();
         Window(idle.gameObject);
-        Text amount = Label(new GameObject("Reward").AddComponent<IconLabel>().transform, "Amount");
+        Text amount = Child<Text>(new GameObject("Reward").AddComponent<IconLabel>().gameObject, "Amount");
         amount.transform.parent.SetParent(idle.transform, false);
-        Set(idle, "amountText", amount);
-        Set(idle, "_doubleButton", Blank<RequestAdViewButton>(idle.transform));
+        Wire(idle, "amountText", amount);
+        Wire(idle, "_doubleButton", Blank<RequestAdViewButton>(idle.transform));
         idle.GetComponentInChildren<RequestAdViewButton>(true).gameObject.AddComponent<Button>();
         idle.GetComponentInChildren<RequestAdViewButton>(true).gameObject.SetActive(true);
-        Set(idle, "maxIncomeReachedObject", Label(idle.transform, "Max").gameObject);
-        Label(((Button)Get(idle, "collectButton")).transform, "Label");
+        Wire(idle, "maxIncomeReachedObject", Child<Text>(idle.gameObject, "Max").gameObject);
+        Child<Text>(Field<Button>(idle, "collectButton").gameObject, "Label");
 
-        GameController game = Blank<GameController>();
+        GameController game = Controller();
         game.screenBlocker.gameObject.SetActive(false);
         game.idleCurrencyDialog = idle;
         game.dailyRewardDialog = Blank<DailyRewardDialog>();
@@ -119,11 +52,10 @@ public class PerkTests
         game.revealCardDialog = Blank<RevealCardDialog>();
         Window(game.revealCardDialog.gameObject);
         game.iconLayerCanvas = game.transform;
-        game.hudCanvas = new GameObject("HUD").AddComponent<Canvas>();
         Blank<CashContainer>(game.hudCanvas.transform).gameObject.SetActive(true);
         game.perkPointDisplay = Blank<CurrencyToast>(game.hudCanvas.transform);
         game.perkPointDisplay.currency = PerkManager.PerkPointCurrency;
-        Label(game.perkPointDisplay.transform, "Amount");
+        Child<Text>(game.perkPointDisplay.gameObject, "Amount");
         game.perkPointDisplay.gameObject.SetActive(true);
         game.gameObject.SetActive(true);
         TestGame.Frames(2);
@@ -232,11 +164,11 @@ public class PerkTests
         TestGame.Seconds(2);
         int cap = ConfigManager.instance.PerkPointCachedMax;
 
-        BackendManager.instance.SetServerTime(DateTime.Now.AddDays(2).ToString("O"));
+        Clock(DateTime.Now.AddDays(2));
         TestGame.Seconds(2);
         Assert.Equal(cap, PerkManager.instance.GetCachedPerkPoints());
-        Assert.Equal(cap + "/" + cap, ((Text)Get(widget, "walletText")).text);
-        BackendManager.instance.SetServerTime(DateTime.Now.AddDays(4).ToString("O"));
+        Assert.Equal(cap + "/" + cap, Field<Text>(widget, "walletText").text);
+        Clock(DateTime.Now.AddDays(4));
         TestGame.Seconds(2);
         Assert.Equal(cap, PerkManager.instance.GetCachedPerkPoints());
 
@@ -280,7 +212,7 @@ public class PerkTests
         holder.SetActive(false);
         holder.transform.SetParent(panel.transform, false);
         Button button = holder.AddComponent<Button>();
-        Localize label = Label(holder.transform, "Label").GetComponent<Localize>();
+        Localize label = Child<Text>(holder, "Label").GetComponent<Localize>();
         holder.AddComponent<PrestigeButton>();
         PrestigeProgressPanel progress = Blank<PrestigeProgressPanel>();
         int unlock = (int)ConfigManager.instance.PrestigeUnlockStage;
@@ -291,7 +223,7 @@ public class PerkTests
         TestGame.Frames(1);
         Assert.False(button.interactable);
         Assert.Equal("Panels/Wrestler/Tabs/Prestige/Locked", label.Term);
-        Assert.Equal((unlock - 1) + "/" + unlock, ((Text)Get(progress, "stageProgressText")).text);
+        Assert.Equal((unlock - 1) + "/" + unlock, Field<Text>(progress, "stageProgressText").text);
 
         InventoryManager.instance.ChangeInventory("fake_stages", 1);
         holder.SetActive(false);
@@ -310,7 +242,7 @@ public class PerkTests
         TestGame.Boot();
         CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
         GameController game = MainScene();
-        TestGame.RunUntil(() => Get(game, "enteringGameRoutine") == null);
+        TestGame.RunUntil(() => Field<Coroutine>(game, "enteringGameRoutine") == null);
         return game;
     }
 
@@ -321,7 +253,7 @@ public class PerkTests
     {
         MethodInfo pause = typeof(GameController).GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.NonPublic);
         pause.Invoke(game, new object[] { true });
-        BackendManager.instance.SetServerTime(DateTime.Now.AddSeconds(seconds).ToString("O"));
+        Clock(DateTime.Now.AddSeconds(seconds));
         double max = ConfigManager.instance.IdleIncomeMaxTime;
         var away = (game.idleCurrencyDialog, Coins(), Income(Math.Min(seconds, max)), Income(Math.Min(seconds + 60, max)));
         pause.Invoke(game, new object[] { false });
@@ -334,20 +266,15 @@ public class PerkTests
             * (1 + BoostManager.instance.GetConstantValue("offline_income"));
     }
 
-    static double Coins()
-    {
-        return InventoryManager.instance.InventoryOfItem("coin");
-    }
-
     [Fact]
     public void ComingBackAfterTimeAwayOffersIdleIncomeToCollect()
     {
         var (idle, coins, low, high) = ComeBack(Playing(), 2 * 3600);
         TestGame.Seconds(4);
         Assert.True(idle.gameObject.activeSelf);
-        double amount = (double)Get(idle, "amount");
+        double amount = Field<double>(idle, "amount");
         Assert.InRange(amount, low, high);
-        Assert.Equal("+ " + InventoryManager.instance.FormatValueString(amount), ((Text)Get(idle, "amountText")).text);
+        Assert.Equal("+ " + InventoryManager.instance.FormatValueString(amount), Field<Text>(idle, "amountText").text);
 
         idle.CollectClicked();
         TestGame.Seconds(0.25);
@@ -362,7 +289,7 @@ public class PerkTests
         GameController game = Playing();
         var over = ComeBack(game, ConfigManager.instance.IdleIncomeMaxTime + 3 * 3600);
         Assert.True(over.idle.gameObject.activeSelf);
-        Assert.Equal(over.low, (double)Get(over.idle, "amount"));
+        Assert.Equal(over.low, Field<double>(over.idle, "amount"));
 
         game = Playing();
         var under = ComeBack(game, ConfigManager.instance.IdleIncomeMinTime / 2);
@@ -375,9 +302,9 @@ public class PerkTests
     static PostPrestigeDialog PrestigeFrom(GameController game, int stages, out List<Loot[]> rolls)
     {
         PostPrestigeDialog summary = game.postPrestigeDialog;
-        Set(summary, "epicElements", new List<EpicElement>());
-        GameObject type = Label(summary.transform, "Type").gameObject;
-        Set(summary, "playerTypeLabel", type.AddComponent<CombatantTypeLabel>());
+        Wire(summary, "epicElements", new List<EpicElement>());
+        GameObject type = Child<Text>(summary.gameObject, "Type").gameObject;
+        Wire(summary, "playerTypeLabel", type.AddComponent<CombatantTypeLabel>());
         PrestigeGuide.instance.GuideFinish();
         var rolled = rolls = new List<Loot[]>();
         LootTableManager.instance.OnLootRolled += (loot, table) =>
@@ -395,7 +322,7 @@ public class PerkTests
 
     static string Param(Text label, string name)
     {
-        var values = (Dictionary<string, string>)Get(label.GetComponent<LocalizationParamsManager>(), "_params");
+        var values = Field<Dictionary<string, string>>(label.GetComponent<LocalizationParamsManager>(), "_params");
         return values[name];
     }
 
@@ -423,7 +350,7 @@ public class PerkTests
         Assert.Equal(gain, BoostManager.instance.GetRunningBoost("prestige", "prestige", "global_damage").Amount, 9);
         Assert.Single(rolls);
         Assert.Equal((int)(gain / c.PrestigePackCost), rolls[0].Length);
-        Assert.Equal(points.ToString(), Param((Text)Get(summary, "perkPointLabel"), "AMOUNT"));
+        Assert.Equal(points.ToString(), Param(Field<Text>(summary, "perkPointLabel"), "AMOUNT"));
         Assert.True(TestGame.Exceptions.TrueForAll(e => e.Contains("RevealCardDialog")), string.Join("\n", TestGame.Exceptions));
     }
 
@@ -434,15 +361,15 @@ public class PerkTests
         AchievementManager.instance.SetRecord("num_prestiges", 1);
         GameController game = MainScene();
         PostPrestigeDialog second = PrestigeFrom(game, 100, out _);
-        Assert.False(((Text)Get(second, "perkCapLabel")).gameObject.activeSelf);
-        Assert.True(((Text)Get(second, "perkUnlockLabel")).gameObject.activeSelf);
+        Assert.False(Field<Text>(second, "perkCapLabel").gameObject.activeSelf);
+        Assert.True(Field<Text>(second, "perkUnlockLabel").gameObject.activeSelf);
 
         TestGame.Seconds(2);
         PostPrestigeDialog third = PrestigeFrom(game, 100, out _);
-        Text cap = (Text)Get(third, "perkCapLabel");
+        Text cap = Field<Text>(third, "perkCapLabel");
         Assert.True(cap.gameObject.activeSelf);
         Assert.Equal("<color=#00FF00>" + ConfigManager.instance.GetPerkLevelCapForPrestige(3) + "</color>", Param(cap, "AMOUNT"));
         Assert.NotEqual(ConfigManager.instance.GetPerkLevelCapForPrestige(2), ConfigManager.instance.GetPerkLevelCapForPrestige(3));
-        Assert.False(((Text)Get(third, "perkUnlockLabel")).gameObject.activeSelf);
+        Assert.False(Field<Text>(third, "perkUnlockLabel").gameObject.activeSelf);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using I2.Loc;
 using IdleEngine.Guides;
 using IdleEngine.Models;
@@ -10,6 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class ProgressTests
 {
@@ -21,7 +21,7 @@ public class ProgressTests
     {
         Boot();
         MainScreen();
-        SetClock(Day1);
+        Clock(Day1);
         DailyRewardDialog dialog = DailyDialog();
         double coins = Coins();
 
@@ -51,16 +51,16 @@ public class ProgressTests
         string folder = TestGame.NewFolder();
         Boot(folder);
         NoRevealScreen();
-        SetClock(Day1);
+        Clock(Day1);
         Assert.Equal(1, CheckIn());
-        SetClock(Day1.AddDays(1));
+        Clock(Day1.AddDays(1));
         double gold = Gold();
         Assert.Equal(1, DailyRewardManager.instance.DaysCheckedIn());
         Assert.Equal(1, CheckIn());
         Assert.Equal(gold + 5, Gold());
 
         // Two days missed: the run goes on at day 3, which holds two rewards.
-        SetClock(Day1.AddDays(4));
+        Clock(Day1.AddDays(4));
         Assert.Equal(2, CheckIn());
         Assert.Equal(26, DailyRewardManager.instance.DaysUntilReset());
         EngineLoop.Quit();
@@ -71,7 +71,7 @@ public class ProgressTests
         Assert.Equal(2, DailyRewardManager.instance.DaysCheckedIn());
 
         // Past max_days_passed_for_daily_reward (30) from the run's first day, it starts again.
-        SetClock(Day1.AddDays(30));
+        Clock(Day1.AddDays(30));
         Assert.Equal(0, DailyRewardManager.instance.DaysCheckedIn());
         double coins = Coins();
         Assert.Equal(1, CheckIn());
@@ -80,10 +80,10 @@ public class ProgressTests
         // Once every day of the calendar is collected, the next day starts it again.
         for (int day = 31; day < 37; day++)
         {
-            SetClock(Day1.AddDays(day));
+            Clock(Day1.AddDays(day));
             Assert.NotEqual(0, CheckIn());
         }
-        SetClock(Day1.AddDays(37));
+        Clock(Day1.AddDays(37));
         Assert.Equal(0, DailyRewardManager.instance.DaysCheckedIn());
     }
 
@@ -94,8 +94,8 @@ public class ProgressTests
         Boot(folder);
         ObjectiveTab tab = Scene<ObjectiveTab>(null, t =>
         {
-            Set(t, "_objectivePanelPrefab", Prefab<ObjectivePanel>());
-            Set(t, "_objectiveOnCooldownPrefab", Prefab<ObjectiveOnCooldownPanel>());
+            Wire(t, "_objectivePanelPrefab", Prefab<ObjectivePanel>());
+            Wire(t, "_objectiveOnCooldownPrefab", Prefab<ObjectiveOnCooldownPanel>());
         });
         TestGame.Frames(1);
         Transform root = Field<RectTransform>(tab, "_panelRoot");
@@ -106,7 +106,7 @@ public class ProgressTests
 
         NoRevealScreen();
         tab.gameObject.SetActive(false);
-        Play(() => cash.completed, 120);
+        TapUntil(() => cash.completed, 120);
         tab.gameObject.SetActive(true);
         Assert.True(Field<Button>(panel, "_collectButton").gameObject.activeSelf);
         double gold = Gold();
@@ -141,13 +141,13 @@ public class ProgressTests
         AchievementToast toast = Scene<AchievementToast>(null, t => Field<Animator>(t, "_toastAnimator").gameObject.SetActive(false));
         double gold = Gold();
         OpponentManager.instance.ChallengeBoss();
-        Play(() => OpponentManager.instance.Stage == 2, 60);
+        TapUntil(() => OpponentManager.instance.Stage == 2, 60);
         Assert.Equal(2, AchievementManager.instance.GetRecord("highest_stage"));
         Assert.Equal(gold + 5, Gold());
         TestGame.Frames(1);
         Assert.Equal("Reach stage 2", Field<Text>(toast, "_toastText").text);
 
-        AchievementDialog dialog = Scene<AchievementDialog>(null, d => Set(d, "_achievementPanelPrefab", Prefab<AchievementPanel>().gameObject));
+        AchievementDialog dialog = Scene<AchievementDialog>(null, d => Wire(d, "_achievementPanelPrefab", Prefab<AchievementPanel>().gameObject));
         TestGame.Frames(1);
         AchievementPanel[] panels = dialog.GetComponentsInChildren<AchievementPanel>();
         Assert.Equal(6, panels.Length);
@@ -170,8 +170,8 @@ public class ProgressTests
         Boot(folder);
         AttireCollection heads = Scene<AttireCollection>(null, c =>
         {
-            Set(c, "_attirePrefab", Prefab<AttirePanel>(p => Field<Button>(p, "buyButton").gameObject.AddComponent<Text>()));
-            Set(c, "_category", Attire.Category.Head);
+            Wire(c, "_attirePrefab", Prefab<AttirePanel>(p => Field<Button>(p, "buyButton").gameObject.AddComponent<Text>()));
+            Wire(c, "_category", Attire.Category.Head);
         });
         TestGame.Frames(1);
         AttirePanel mask = heads.GetComponentsInChildren<AttirePanel>()[1];
@@ -212,7 +212,7 @@ public class ProgressTests
         // Reaching its callout stage, the challenger calls the player out.
         GoToStage(2);
         OpponentManager.instance.ChallengeBoss();
-        Play(() => OpponentManager.instance.Stage == 3, 60);
+        TapUntil(() => OpponentManager.instance.Stage == 3, 60);
         Assert.Null(GuideManager.instance.GetActiveCharacterDialog());
         TestGame.Seconds(1);
         Assert.Equal("You're climbing fast. I'll be waiting at stage 5.", TapThrough());
@@ -241,7 +241,7 @@ public class ProgressTests
     {
         string folder = TestGame.NewFolder();
         Boot(folder);
-        Play(() => ObjectiveManager.instance.activeObjectives[0].GetCurrentAmount() > 0, 30);
+        TapUntil(() => ObjectiveManager.instance.activeObjectives[0].GetCurrentAmount() > 0, 30);
         string[] before = ObjectiveManager.instance.activeObjectives.Select(Describe).ToArray();
         EngineLoop.Quit();
 
@@ -249,7 +249,7 @@ public class ProgressTests
         Assert.Equal(before, ObjectiveManager.instance.activeObjectives.Select(Describe).ToArray());
         Objective cash = ObjectiveManager.instance.activeObjectives[0];
         double done = cash.GetCurrentAmount();
-        Play(() => cash.GetCurrentAmount() > done, 30);
+        TapUntil(() => cash.GetCurrentAmount() > done, 30);
     }
 
     [Fact]
@@ -307,29 +307,12 @@ public class ProgressTests
         return text;
     }
 
-    static void Boot(string folder = null)
-    {
-        TestGame.Boot(folder);
-        // The loading routine goes on a few frames past the save's load (the instant boosts' sizes).
-        TestGame.Frames(10);
-    }
-
     // The card reveal screen is not in these scenes: the test takes the rolls it would present,
     // which stay pending until it does (or the next load grants them).
     static void NoRevealScreen()
     {
         Rolled.Clear();
         LootTableManager.instance.OnLootRolled = (loot, table) => Rolled.AddRange(loot);
-    }
-
-    static double Coins() => InventoryManager.instance.InventoryOfItem("coin");
-
-    static double Gold() => InventoryManager.instance.InventoryOfItem("gold");
-
-    // The server's clock, as the server tells it at login.
-    static void SetClock(DateTime time)
-    {
-        BackendManager.instance.SetServerTime(time.ToString("s"));
     }
 
     // What the game's launch popups do (GameController): check in and run the day's rewards; tells
@@ -346,15 +329,6 @@ public class ProgressTests
         DailyRewardManager.instance.AcceptDailyReward();
         DailyRewardManager.instance.OnAcceptBoost -= grant;
         return granted;
-    }
-
-    static void Play(Func<bool> done, double maxSeconds)
-    {
-        TestGame.RunUntil(() =>
-        {
-            Program.Tap();
-            return done();
-        }, maxSeconds);
     }
 
     // A save's stage, as the ladder loads it.
@@ -380,7 +354,7 @@ public class ProgressTests
     // start (guides, launch popups) is not part of these jobs, so it is left off.
     static void MainScreen()
     {
-        Scene<DialogManager>(null);
+        Dialogs();
         Scene<EncounterManager>(null);
         GuideManager.instance.Blocker = Scene<TapBlocker>(null, b => b.gameObject.AddComponent<CanvasGroup>(), false);
         GuideManager.instance.LeftCharacterDialog = Scene<CharacterDialog>(null, d =>
@@ -388,86 +362,28 @@ public class ProgressTests
             d.gameObject.AddComponent<CanvasGroup>();
             d.HeaderText.gameObject.AddComponent<Localize>();
         }, false);
-        Scene<GameController>(null, c =>
-        {
-            c.enabled = false;
-            c.dailyRewardDialog = Scene<DailyRewardDialog>(c.dialogCanvas.transform, null, false);
-            c.idleCurrencyDialog = Scene<IdleCurrencyDialog>(c.dialogCanvas.transform, null, false);
-            c.postPrestigeDialog = Scene<PostPrestigeDialog>(c.dialogCanvas.transform, null, false);
-        });
+        GameController c = Controller();
+        c.enabled = false;
+        c.dailyRewardDialog = Scene<DailyRewardDialog>(c.dialogCanvas.transform, null, false);
+        c.idleCurrencyDialog = Scene<IdleCurrencyDialog>(c.dialogCanvas.transform, null, false);
+        c.postPrestigeDialog = Scene<PostPrestigeDialog>(c.dialogCanvas.transform, null, false);
+        c.gameObject.SetActive(true);
     }
 
     static T Prefab<T>(Action<T> wire = null) where T : Component
     {
-        T prefab = Resources.Load<T>("Prefabs/Tests/" + typeof(T).Name + Guid.NewGuid().ToString("N"));
-        Fill(prefab, wire);
+        T prefab = FillEngine(Asset(typeof(T).Name).AddComponent<T>());
+        wire?.Invoke(prefab);
         return prefab;
     }
 
     // A scene object as its prefab holds it: T on its own object, its unset engine and
-    // localization references (texts, images, buttons, canvases, objects, sprites) filled with
-    // blank ones, then set active.
+    // localization references filled with blank ones, then set active.
     static T Scene<T>(Transform parent, Action<T> wire = null, bool active = true) where T : Component
     {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        go.transform.SetParent(parent, false);
-        T c = go.AddComponent<T>();
-        Fill(c, wire);
-        go.SetActive(active);
-        return c;
-    }
-
-    static void Fill<T>(T c, Action<T> wire) where T : Component
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                string space = f.FieldType.Namespace ?? "";
-                if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as UnityEngine.Object != null || !(space.StartsWith("UnityEngine") || space == "I2.Loc"))
-                {
-                    continue;
-                }
-                if (f.FieldType == typeof(Sprite) || f.FieldType == typeof(Sprite[]))
-                {
-                    Sprite sprite = Resources.Load<Sprite>(f.Name);
-                    f.SetValue(c, f.FieldType.IsArray ? new[] { sprite } : (object)sprite);
-                    continue;
-                }
-                if (f.FieldType != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract))
-                {
-                    continue;
-                }
-                var child = new GameObject(f.Name);
-                child.SetActive(false);
-                child.transform.SetParent(c.transform, false);
-                if (f.FieldType == typeof(GameObject))
-                {
-                    f.SetValue(c, child);
-                }
-                else
-                {
-                    if (f.FieldType == typeof(Localize))
-                    {
-                        child.AddComponent<Text>();
-                        child.AddComponent<LocalizationParamsManager>();
-                    }
-                    f.SetValue(c, child.GetComponent(f.FieldType) ?? child.AddComponent(f.FieldType));
-                }
-                child.SetActive(true);
-            }
-        }
+        T c = Blank<T>(parent);
         wire?.Invoke(c);
-    }
-
-    static void Set(object target, string name, object value)
-    {
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        c.gameObject.SetActive(active);
+        return c;
     }
 }

@@ -9,21 +9,15 @@ using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class SocialTests
 {
-    // A scene's wiring of a private field.
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
     // A scene's object of T: each serialized object field it holds is wired to a blank object, the
     // game's own screens hidden, the engine's parts shown.
     static T Scene<T>(bool showAll = false) where T : MonoBehaviour
     {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
+        GameObject go = Node(typeof(T).Name, null, false);
         T c = go.AddComponent<T>();
         foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
         {
@@ -39,18 +33,13 @@ public class SocialTests
             }
             else if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract))
             {
-                var child = new GameObject(f.Name);
-                child.transform.SetParent(go.transform);
+                Component part = t == typeof(GameObject) ? null : Child(go, f.Name, t);
+                GameObject child = part?.gameObject ?? Node(f.Name, go);
                 child.SetActive(showAll || t.Assembly != typeof(T).Assembly);
-                Component part = t == typeof(GameObject) ? null : child.AddComponent(t);
                 f.SetValue(c, part ?? (object)child);
-                if (part is Text)
+                if (!(part is Text))
                 {
-                    Label((Text)part);
-                }
-                else
-                {
-                    Label(new GameObject("Label").AddComponent<Text>()).transform.SetParent(child.transform);
+                    Child<Text>(child, "Label");
                 }
                 if (t == typeof(Canvas))
                 {
@@ -63,13 +52,6 @@ public class SocialTests
         return c;
     }
 
-    static Text Label(Text text)
-    {
-        text.gameObject.AddComponent<I2.Loc.Localize>();
-        text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-        return text;
-    }
-
     // Exceptions the engine logged, but for the guides' (their scene parts are not written).
     static IEnumerable<string> Exceptions()
     {
@@ -77,10 +59,7 @@ public class SocialTests
     }
 
     // The clock moved on, as the server's time would tell the game.
-    static void Later(double seconds)
-    {
-        BackendManager.instance.SetServerTime(BackendManager.instance.GetTime().AddSeconds(seconds).ToString("o"));
-    }
+    static void Later(double seconds) => Clock(BackendManager.instance.GetTime().AddSeconds(seconds));
 
     static void WinStages(int stages)
     {
@@ -125,7 +104,7 @@ public class SocialTests
         Assert.Equal(1 + liveEvent.leaderboard.Count(e => e.score > 2), liveEvent.playerRank);
 
         Scene<GameController>();
-        Scene<DialogManager>();
+        Dialogs();
         Later(liveEvent.config.duration + 60);
         LiveEventRewardTier tier = liveEvent.GetCurrentRewardTier();
         double gold = InventoryManager.instance.InventoryOfItem("gold");
@@ -133,10 +112,10 @@ public class SocialTests
         var go = new GameObject("LiveEventDialog");
         go.SetActive(false);
         go.AddComponent<CanvasGroup>();
-        Set(go.AddComponent<GenericDialog>(), "dialog", go);
+        Wire(go.AddComponent<GenericDialog>(), "dialog", go);
         LiveEventDialog dialog = go.AddComponent<LiveEventDialog>();
-        Set(dialog, "liveEvent", liveEvent);
-        Set(dialog, "collectButton", new GameObject().AddComponent<Button>());
+        Wire(dialog, "liveEvent", liveEvent);
+        Wire(dialog, "collectButton", new GameObject().AddComponent<Button>());
         dialog.CollectButtonClicked();
         TestGame.Frames(10);
 
@@ -252,8 +231,8 @@ public class SocialTests
         Assert.InRange(OpponentManager.instance.RewardForKnockout(null), 2 * reward - 1, 2 * reward);
 
         Scene<GameController>();
-        DialogManager dialogs = Scene<DialogManager>();
-        Set(dialogs.genericDialog, "dialog", dialogs.genericDialog.gameObject.AddComponent<CanvasGroup>().gameObject);
+        DialogManager dialogs = Dialogs();
+        Wire(dialogs.genericDialog, "dialog", dialogs.genericDialog.gameObject.AddComponent<CanvasGroup>().gameObject);
         new GameObject("NotificationPromptDialog").AddComponent<NotificationPromptDialog>().YesPressed();
         Assert.True(NotificationManager.instance.NotificationsEnabled());
         DateTime now = BackendManager.instance.GetTime();
@@ -274,9 +253,9 @@ public class SocialTests
     {
         TestGame.Boot();
         Scene<GameController>();
-        Scene<DialogManager>();
+        Dialogs();
         IntermittentAdDialog dialog = Scene<IntermittentAdDialog>(true);
-        Set(dialog, "_canvasGroup", dialog.gameObject.AddComponent<CanvasGroup>());
+        Wire(dialog, "_canvasGroup", dialog.gameObject.AddComponent<CanvasGroup>());
         dialog.GetComponentInChildren<Spine.Unity.SkeletonGraphic>().skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
         var reward = new IntermittentAdReward(true, new Boost(5, "gold", 0) { Identifier = "briefcase_gold_ad" }, 1);
         dialog.Setup(reward);
@@ -285,7 +264,7 @@ public class SocialTests
         double gold = InventoryManager.instance.InventoryOfItem("gold");
 
         List<string> analytics = Analytics();
-        Set(dialog.GetComponentInChildren<RequestAdViewButton>(), "source", "Drone");
+        Wire(dialog.GetComponentInChildren<RequestAdViewButton>(), "source", "Drone");
         dialog.GetComponentInChildren<RequestAdViewButton>().RequestAd();
         TestGame.Seconds(1);
         dialog.OnClick();
@@ -369,16 +348,11 @@ public class SocialTests
     }
 
     // The main scene's dialog manager, its shared window and the game controller's dialogs.
-    static DialogManager Dialogs()
+    static DialogManager MainScene()
     {
         DailyRewardManager.instance.AcceptDailyReward();
         Scene<GameController>();
-        DialogManager dialogs = Scene<DialogManager>();
-        GenericDialog window = Scene<GenericDialog>(true);
-        window.gameObject.SetActive(false);
-        window.GetComponentInChildren<Localize>(true).transform.parent.gameObject.AddComponent<CanvasGroup>();
-        Set(dialogs, "_emptyGenericDialog", window);
-        return dialogs;
+        return Dialogs();
     }
 
     [Fact]
@@ -390,7 +364,7 @@ public class SocialTests
         stages.Clear();
         stages.AddRange(new[] { 1, 2 });
         WinStages(1);
-        DialogManager dialogs = Dialogs();
+        DialogManager dialogs = MainScene();
         RatingsPromptManager ratings = Scene<RatingsPromptManager>();
         var go = new GameObject("RatingsPrompt");
         go.SetActive(false);
@@ -398,15 +372,15 @@ public class SocialTests
         RatingsPrompt prompt = go.AddComponent<RatingsPrompt>();
         foreach (string field in new[] { "_noButtonText", "_yesButtonText" })
         {
-            Set(prompt, field, Label(new GameObject(field).AddComponent<Text>()).GetComponent<Localize>());
+            Wire(prompt, field, Child<Text>(null, field).GetComponent<Localize>());
         }
         foreach (string field in new[] { "_areYouEnjoying", "_reviewGame", "_leaveFeedback" })
         {
             var state = new GameObject(field);
             state.transform.SetParent(go.transform);
-            Set(prompt, field, new RatingsPrompt.DialogState { gameObject = state, noButtonTerm = "No", yesButtonTerm = "Yes" });
+            Wire(prompt, field, new RatingsPrompt.DialogState { gameObject = state, noButtonTerm = "No", yesButtonTerm = "Yes" });
         }
-        ((AsyncDialog)typeof(RatingsPromptManager).GetField("_ratingsDialog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ratings)).SetInstance(go);
+        Field<AsyncDialog>(ratings, "_ratingsDialog").SetInstance(go);
         TestGame.Frames(1);
 
         ratings.OnOpponentKnockedOut(OpponentManager.instance.CurrentOpponent, 0);

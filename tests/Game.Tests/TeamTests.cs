@@ -1,42 +1,15 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 public class TeamTests
 {
-    // Sets a field a scene would wire (private serialized fields included).
-    static T Wire<T>(T target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return target;
-            }
-        }
-        throw new ArgumentException(field);
-    }
-
-    static GameObject Node(string name, GameObject parent = null, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.SetActive(active);
-        go.AddComponent<RectTransform>();
-        if (parent != null)
-        {
-            go.transform.SetParent(parent.transform, false);
-        }
-        return go;
-    }
-
     // A card (the detail dialog's) with its level button; the HUD's copy adds only effects.
     static AlliedCombatantLevelButton LevelButton(IAlliedCombatant combatant)
     {
@@ -80,14 +53,11 @@ public class TeamTests
         scrollRect.viewport = Node("Viewport", scroll).GetComponent<RectTransform>();
         GameObject section = Node("Owned", scrollRect.viewport.gameObject);
         scrollRect.content = section.GetComponent<RectTransform>();
-        GameObject header = Node("Header", section);
-        header.AddComponent<Text>();
-        header.AddComponent<I2.Loc.Localize>();
-        header.AddComponent<I2.Loc.LocalizationParamsManager>();
+        Text header = Child<Text>(section, "Header");
         GameObject bonus = Node("StarBonus", section);
         Node("Info", bonus).AddComponent<Button>();
         Node("Text", bonus).AddComponent<UnityEngine.UI.Extensions.TextWithIcons>().gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-        Wire(Wire(section.AddComponent<CardCollectionSection>(), "headerText", header.GetComponent<Text>()), "starBonusTextContainer", bonus);
+        Wire(Wire(section.AddComponent<CardCollectionSection>(), "headerText", header), "starBonusTextContainer", bonus);
         GameObject prefab = Node("TeammatePanelPrefab", null, false);
         prefab.AddComponent<TeammatePanel>();
         Node("Glow", prefab).AddComponent<Image>();
@@ -135,11 +105,6 @@ public class TeamTests
         return cell;
     }
 
-    static double Coins
-    {
-        get { return InventoryManager.instance.CurrentCoins(); }
-    }
-
     static void Press(AlliedCombatantLevelButton button, double seconds = 0)
     {
         button.OnPointerDown(new PointerEventData(EventSystem.current));
@@ -158,7 +123,7 @@ public class TeamTests
         power.gameObject.AddComponent<PlayerPowerLabel>();
         power.gameObject.SetActive(true);
         InventoryManager.instance.ChangeCoins(1000);
-        double coins = Coins;
+        double coins = Coins();
 
         TestGame.Frames(1);
         Press(button);
@@ -166,7 +131,7 @@ public class TeamTests
         // Level 2 of player_stats' defaults; below the first threshold every multiplier is 1.
         double grade = Math.Pow(1 + config.PlayerGradeMultiplier * player.Grade, 2 / config.PlayerGradeDivider);
         Assert.Equal(2, player.Level);
-        Assert.Equal(Math.Ceiling(config.PlayerLevelCostBase), coins - Coins);
+        Assert.Equal(Math.Ceiling(config.PlayerLevelCostBase), coins - Coins());
         Assert.Equal(config.PlayerDamageBase * config.PlayerDamageExp * grade, player.Damage(false, false), 9);
         Assert.Equal(config.PlayerHealthBase * config.PlayerHealthExp * grade, player.TotalHealth(false, false), 6);
         Assert.Equal(IdleEngine.Helpers.StringFormatter.FormatValueString(player.CalculatePower()), power.text);
@@ -174,11 +139,11 @@ public class TeamTests
         // A teammate's card levels it at its own sheet's price.
         Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
         double cost = enzo.LevelUpgradeCost(), damage = enzo.Damage(false, false);
-        coins = Coins;
+        coins = Coins();
         Press(LevelButton(enzo));
         Assert.Equal(2, enzo.Level);
         Assert.Equal(Math.Ceiling(50 * 1.075), cost);
-        Assert.Equal(cost, coins - Coins);
+        Assert.Equal(cost, coins - Coins());
         Assert.True(enzo.Damage(false, false) > damage * 1.05);
         Assert.Empty(TestGame.Exceptions);
     }
@@ -193,14 +158,14 @@ public class TeamTests
 
         Press(button, 1);
         Assert.Equal(1, player.Level);
-        Assert.Equal(player.LevelUpgradeCost() - 1, Coins);
+        Assert.Equal(player.LevelUpgradeCost() - 1, Coins());
 
         // The debug cell's level button greys out, and a tap on it does nothing.
         Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
         TeammateCell cell = Cell(enzo);
         Click(cell.levelButton);
         Assert.Equal(1, enzo.Level);
-        Assert.Equal(player.LevelUpgradeCost() - 1, Coins);
+        Assert.Equal(player.LevelUpgradeCost() - 1, Coins());
     }
 
     [Fact]
@@ -227,7 +192,7 @@ public class TeamTests
 
         Press(button, 3);
         Assert.Equal(10, player.Level);
-        Assert.Equal(0, Coins);
+        Assert.Equal(0, Coins());
         Assert.False(skill.Owned);
         Assert.False(newSkill.enabled);
         InventoryManager.instance.ChangeCoins(skill.Cost);
@@ -240,7 +205,7 @@ public class TeamTests
         Assert.True(skill.Owned);
         TestGame.Frames(1);
         Assert.False(newSkill.enabled);
-        Assert.Equal(0, Coins);
+        Assert.Equal(0, Coins());
         Assert.Same(skill, player.MostRecentPassiveSkill());
         Assert.Equal(boost + 0.5, BoostManager.instance.GetConstantValue("player_damage"), 9);
         Assert.Equal(player.Damage(false, false) * (1 + boost + 0.5 + BoostManager.instance.GetConstantValue("global_damage")), player.Damage(), 9);
@@ -275,13 +240,13 @@ public class TeamTests
         {
             levels += 50 * Math.Pow(1.075, level - 1);
         }
-        double coins = Coins;
+        double coins = Coins();
         Click(hire);
 
         Assert.Same(enzo, CombatManager.instance.GetTeammate(1));
         Assert.Same(enzo, slot.teammate);
         Assert.Equal(CombatManager.instance.MinLevelForSlot(1), enzo.Level);
-        Assert.Equal(Math.Ceiling(levels) + 250, coins - Coins);
+        Assert.Equal(Math.Ceiling(levels) + 250, coins - Coins());
         Assert.True(enzo.MostRecentPassiveSkill().Owned);
         Assert.NotNull(BoostManager.instance.GetRunningBoost("passive_skill", "enzo_amore-1", "teammate_damage"));
         Assert.False(hire.gameObject.activeSelf);

@@ -79,13 +79,7 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class DontHaveAChance : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class DontHaveAChance : TalkStep { }
 
     public class TripleHAttacks : GuideStep
     {
@@ -114,13 +108,7 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class CenaAddresses : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class CenaAddresses : TalkStep { }
 
     public class CenaAttacks : GuideStep
     {
@@ -154,13 +142,7 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class CenaAdvice : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class CenaAdvice : TalkStep { }
 
     public class Stage1 : GuideStep
     {
@@ -171,23 +153,34 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class TapToBeat : GuideStep
+    // Waits for a number of knockouts, with the tap hint up if asked.
+    public abstract class KnockoutsStep : GuideStep
     {
-        bool _knockedOut;
+        readonly int _count;
+        readonly bool _hint;
+        int _knockouts;
+
+        protected KnockoutsStep(int count, bool hint)
+        {
+            _count = count;
+            _hint = hint;
+        }
 
         void OnKnockout(Opponent opponent, double reward)
         {
-            _knockedOut = true;
+            _knockouts++;
         }
 
         public override IEnumerator Run()
         {
-            _knockedOut = false;
+            _knockouts = 0;
             OpponentManager.instance.OnOpponentKnockedOut += OnKnockout;
-            yield return TapHint(() => _knockedOut);
+            yield return _hint ? TapHint(() => _knockouts >= _count) : Until(() => _knockouts >= _count);
             OpponentManager.instance.OnOpponentKnockedOut -= OnKnockout;
         }
     }
+
+    public class TapToBeat : KnockoutsStep { public TapToBeat() : base(1, true) { } }
 
     // Waits until the player can pay for a level, explains it, then waits for the level.
     public class LevelPlayer : GuideStep
@@ -205,23 +198,7 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class WaitSomeStages : GuideStep
-    {
-        int _knockouts;
-
-        void OnKnockout(Opponent opponent, double reward)
-        {
-            _knockouts++;
-        }
-
-        public override IEnumerator Run()
-        {
-            _knockouts = 0;
-            OpponentManager.instance.OnOpponentKnockedOut += OnKnockout;
-            yield return Until(() => _knockouts >= Intro.MatchesToWait);
-            OpponentManager.instance.OnOpponentKnockedOut -= OnKnockout;
-        }
-    }
+    public class WaitSomeStages : KnockoutsStep { public WaitSomeStages() : base(Intro.MatchesToWait, false) { } }
 
     // The free pack is rigged to hold the teammate AutoHire hires.
     public class FreePack : GuideStep
@@ -252,39 +229,11 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class ExplainTeammate : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class ExplainTeammate : TalkStep { }
 
-    public class KeepTapping : GuideStep
-    {
-        int _knockouts;
+    public class KeepTapping : KnockoutsStep { public KeepTapping() : base(Intro.KnockoutsBeforeMainEvent, true) { } }
 
-        void OnKnockout(Opponent opponent, double reward)
-        {
-            _knockouts++;
-        }
-
-        public override IEnumerator Run()
-        {
-            _knockouts = 0;
-            OpponentManager.instance.OnOpponentKnockedOut += OnKnockout;
-            yield return TapHint(() => _knockouts >= Intro.KnockoutsBeforeMainEvent);
-            OpponentManager.instance.OnOpponentKnockedOut -= OnKnockout;
-        }
-    }
-
-    public class YoureReady : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class YoureReady : TalkStep { }
 
     // The stage's boss comes out early for the tutorial.
     public class MainEvent : GuideStep
@@ -352,13 +301,7 @@ namespace GuideSteps.Tutorial
         }
     }
 
-    public class ExplainIdle : GuideStep
-    {
-        public override IEnumerator Run()
-        {
-            yield return Say();
-        }
-    }
+    public class ExplainIdle : TalkStep { }
 
     // Asks for notification permission unless it is already given.
     public class PromptNotifs : GuideStep

@@ -44,15 +44,9 @@ namespace IdleEngine.Models
         public abstract double KnockoutCooldown();
         public abstract double HealPercentage();
 
-        protected abstract double BaseDamage();
-        protected abstract double BaseHealth();
-        protected abstract double BaseCritChance();
-        protected abstract double BaseCritDamage();
-        protected abstract double BaseCooldown();
-        protected abstract double BaseSpecialDamage();
-        protected abstract double BaseSpecialStrength();
-        protected abstract double BaseSpecialDuration();
-        protected abstract double BaseSpecialCooldown();
+        // A stat before boosts, by its boost name: "damage", "health", "crit_chance", "crit_damage",
+        // "cooldown", "special_damage", "special_strength", "special_duration" or "special_cooldown".
+        protected abstract double BaseStat(string stat);
 
         public virtual void SetLevel(int level)
         {
@@ -96,11 +90,12 @@ namespace IdleEngine.Models
         #region Stats
 
         /// <summary>
-        /// Grade raises growth per level: (1 + multiplier * grade) ^ (level / divider).
+        /// Grows per level from base (base * exp ^ (level - 1) * the level's threshold), and grade
+        /// raises the growth: * (1 + multiplier * grade) ^ (level / divider).
         /// </summary>
-        protected static double GradeFactor(double grade, int level, double multiplier, double divider)
+        protected double Grown(double baseValue, double exp, double threshold, double gradeMultiplier, double gradeDivider)
         {
-            return Math.Pow(1 + multiplier * grade, Math.Max(0, level) / divider);
+            return baseValue * Math.Pow(exp, Level - 1) * threshold * Math.Pow(1 + gradeMultiplier * Grade, Math.Max(0, Level) / gradeDivider);
         }
 
         protected double Boosted(double value, string stat, bool applyBoosts, bool applyFinite)
@@ -112,50 +107,55 @@ namespace IdleEngine.Models
             return value * (1 + Singleton<BoostManager>.instance.GetConstantValue(BoostPrefix + stat, 0, CombatantTypeId, Identifier, applyFinite));
         }
 
+        private double Stat(string stat, bool applyBoosts, bool applyFinite)
+        {
+            return Boosted(BaseStat(stat), stat, applyBoosts, applyFinite);
+        }
+
         public double Damage(bool applyBoosts = true, bool applyFinite = true)
         {
             double global = applyBoosts ? Singleton<BoostManager>.instance.GetConstantValue(GlobalDamageConstant, 0, CombatantTypeId, Identifier, applyFinite) : 0;
-            return Boosted(BaseDamage(), "damage", applyBoosts, applyFinite) + BaseDamage() * global;
+            return Stat("damage", applyBoosts, applyFinite) + BaseStat("damage") * global;
         }
 
         public double TotalHealth(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseHealth(), "health", applyBoosts, applyFinite);
+            return Stat("health", applyBoosts, applyFinite);
         }
 
         public double CritChance(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Math.Min(1, Boosted(BaseCritChance(), "crit_chance", applyBoosts, applyFinite));
+            return Math.Min(1, Stat("crit_chance", applyBoosts, applyFinite));
         }
 
         public double CritDamage(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseCritDamage(), "crit_damage", applyBoosts, applyFinite);
+            return Stat("crit_damage", applyBoosts, applyFinite);
         }
 
         public double Cooldown(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseCooldown(), "cooldown", applyBoosts, applyFinite);
+            return Stat("cooldown", applyBoosts, applyFinite);
         }
 
         public double SpecialDamageModifier(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseSpecialDamage(), "special_damage", applyBoosts, applyFinite);
+            return Stat("special_damage", applyBoosts, applyFinite);
         }
 
         public double SpecialStrength(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseSpecialStrength(), "special_strength", applyBoosts, applyFinite);
+            return Stat("special_strength", applyBoosts, applyFinite);
         }
 
         public double SpecialDuration(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseSpecialDuration(), "special_duration", applyBoosts, applyFinite);
+            return Stat("special_duration", applyBoosts, applyFinite);
         }
 
         public double SpecialCooldown(bool applyBoosts = true, bool applyFinite = true)
         {
-            return Boosted(BaseSpecialCooldown(), "special_cooldown", applyBoosts, applyFinite);
+            return Stat("special_cooldown", applyBoosts, applyFinite);
         }
 
         /// <summary>

@@ -94,59 +94,29 @@ namespace IdleEngine.Models
             return Config.PlayerHealPercentage;
         }
 
-        private double GradeFactor()
+        protected override double BaseStat(string stat)
         {
-            return GradeFactor(Grade, Level, Config.PlayerGradeMultiplier, Config.PlayerGradeDivider);
-        }
-
-        protected override double BaseDamage()
-        {
-            return Config.PlayerDamageBase * Math.Pow(Config.PlayerDamageExp, Level - 1) * Config.CurrentPlayerDamageThreshold(Level).Value * GradeFactor();
-        }
-
-        protected override double BaseHealth()
-        {
-            return Config.PlayerHealthBase * Math.Pow(Config.PlayerHealthExp, Level - 1) * Config.CurrentPlayerHealthThreshold(Level).Value * GradeFactor();
-        }
-
-        protected override double BaseCritChance()
-        {
-            return Config.PlayerCritChance;
-        }
-
-        protected override double BaseCritDamage()
-        {
-            return Config.PlayerCritDamage;
-        }
-
-        // The player attacks on taps; this is the tap interval DPS estimates assume.
-        protected override double BaseCooldown()
-        {
-            return Config.PlayerExpectedAttackCooldown;
-        }
-
-        protected override double BaseSpecialDamage()
-        {
-            var type = GetCombatantType();
-            return type != null ? type.SpecialDamage : 1;
-        }
-
-        protected override double BaseSpecialStrength()
-        {
-            var type = GetCombatantType();
-            return type != null ? type.SpecialStrength : 0;
-        }
-
-        protected override double BaseSpecialDuration()
-        {
-            var type = GetCombatantType();
-            return type != null ? type.SpecialDuration : 0;
-        }
-
-        protected override double BaseSpecialCooldown()
-        {
-            var type = GetCombatantType();
-            return type != null ? type.SpecialCooldown : 0;
+            switch (stat)
+            {
+                case "damage":
+                    return Grown(Config.PlayerDamageBase, Config.PlayerDamageExp, Config.CurrentPlayerDamageThreshold(Level).Value, Config.PlayerGradeMultiplier, Config.PlayerGradeDivider);
+                case "health":
+                    return Grown(Config.PlayerHealthBase, Config.PlayerHealthExp, Config.CurrentPlayerHealthThreshold(Level).Value, Config.PlayerGradeMultiplier, Config.PlayerGradeDivider);
+                case "crit_chance": return Config.PlayerCritChance;
+                case "crit_damage": return Config.PlayerCritDamage;
+                // The player attacks on taps; this is the tap interval DPS estimates assume.
+                case "cooldown": return Config.PlayerExpectedAttackCooldown;
+            }
+            // The signature move comes from the combatant type.
+            CombatantType type = GetCombatantType();
+            switch (stat)
+            {
+                case "special_damage": return type != null ? type.SpecialDamage : 1;
+                case "special_strength": return type != null ? type.SpecialStrength : 0;
+                case "special_duration": return type != null ? type.SpecialDuration : 0;
+                case "special_cooldown": return type != null ? type.SpecialCooldown : 0;
+                default: throw new ArgumentException("Unknown stat " + stat);
+            }
         }
     }
 }

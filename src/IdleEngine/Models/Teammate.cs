@@ -222,54 +222,23 @@ namespace IdleEngine.Models
             return Config.TeammateHealPercentage;
         }
 
-        private double GradeFactor()
+        protected override double BaseStat(string stat)
         {
-            return GradeFactor(Grade, Level, Config.TeammateGradeMultiplier, Config.TeammateGradeDivider);
-        }
-
-        protected override double BaseDamage()
-        {
-            return damageBase * Math.Pow(damageExp, Level - 1) * Config.CurrentDamageThreshold(Level).Value * GradeFactor();
-        }
-
-        protected override double BaseHealth()
-        {
-            return healthBase * Math.Pow(healthExp, Level - 1) * Config.CurrentHealthThreshold(Level).Value * GradeFactor();
-        }
-
-        protected override double BaseCritChance()
-        {
-            return critChance;
-        }
-
-        protected override double BaseCritDamage()
-        {
-            return critDamage;
-        }
-
-        protected override double BaseCooldown()
-        {
-            return cooldown;
-        }
-
-        protected override double BaseSpecialDamage()
-        {
-            return specialDamage;
-        }
-
-        protected override double BaseSpecialStrength()
-        {
-            return specialStrength;
-        }
-
-        protected override double BaseSpecialDuration()
-        {
-            return specialDuration;
-        }
-
-        protected override double BaseSpecialCooldown()
-        {
-            return specialCooldown;
+            switch (stat)
+            {
+                case "damage":
+                    return Grown(damageBase, damageExp, Config.CurrentDamageThreshold(Level).Value, Config.TeammateGradeMultiplier, Config.TeammateGradeDivider);
+                case "health":
+                    return Grown(healthBase, healthExp, Config.CurrentHealthThreshold(Level).Value, Config.TeammateGradeMultiplier, Config.TeammateGradeDivider);
+                case "crit_chance": return critChance;
+                case "crit_damage": return critDamage;
+                case "cooldown": return cooldown;
+                case "special_damage": return specialDamage;
+                case "special_strength": return specialStrength;
+                case "special_duration": return specialDuration;
+                case "special_cooldown": return specialCooldown;
+                default: throw new ArgumentException("Unknown stat " + stat);
+            }
         }
 
         #endregion

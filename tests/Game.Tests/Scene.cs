@@ -1,0 +1,217 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using I2.Loc;
+using IdleEngine.Modules;
+using UnityEngine;
+using UnityEngine.UI;
+
+// What a scene would hold for a test (scenes are not written): blank objects wired into the game's
+// screens, and the moves a test makes on the game around them.
+static class Scene
+{
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static FieldInfo FieldOf(object target, string field)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, Fields);
+            if (f != null)
+            {
+                return f;
+            }
+        }
+        throw new ArgumentException(field);
+    }
+
+    // Sets a field a scene would wire (private serialized fields included).
+    public static T Wire<T>(T target, string field, object value)
+    {
+        FieldOf(target, field).SetValue(target, value);
+        return target;
+    }
+
+    public static T Field<T>(object target, string field)
+    {
+        return (T)FieldOf(target, field).GetValue(target);
+    }
+
+    public static GameObject Node(string name, GameObject parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent.transform, false);
+        }
+        return go;
+    }
+
+    // A blank child holding T; a label also gets its localize parts.
+    public static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        return (T)Child(parent, name, typeof(T));
+    }
+
+    public static Component Child(GameObject parent, string name, Type type)
+    {
+        GameObject go = Node(name, parent);
+        if (typeof(Text).IsAssignableFrom(type))
+        {
+            go.AddComponent<Localize>();
+            go.AddComponent<LocalizationParamsManager>();
+        }
+        return go.AddComponent(type);
+    }
+
+    public static GameObject Holder(string name, GameObject parent, params Type[] parts)
+    {
+        GameObject go = Node(name, parent);
+        foreach (Type part in parts)
+        {
+            go.AddComponent(part);
+        }
+        return go;
+    }
+
+    // Fills the scene-wired fields (public or [SerializeField], a component or object, still empty)
+    // with blank children, and theirs in turn down to depth.
+    public static T Fill<T>(T c, int depth = 1, params string[] skip) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
+            {
+                Type ft = f.FieldType;
+                bool wired = f.IsPublic || f.IsDefined(typeof(SerializeField));
+                if (!wired || (f.GetValue(c) is UnityEngine.Object o && o != null) || ft.IsAbstract || skip.Contains(f.Name))
+                {
+                    continue;
+                }
+                if (ft == typeof(GameObject))
+                {
+                    f.SetValue(c, Node(f.Name, c.gameObject));
+                }
+                else if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    Component child = Child(c.gameObject, f.Name, ft);
+                    if (depth > 0)
+                    {
+                        Fill(child, depth - 1);
+                    }
+                    f.SetValue(c, child);
+                }
+            }
+        }
+        return c;
+    }
+
+    // T on a new object under parent, left inactive for the caller to wire: its unset engine fields
+    // (public or serialized objects, components and sprites) filled with blank ones.
+    public static T Blank<T>(Transform parent = null, string name = null) where T : Component
+    {
+        GameObject go = Node(name ?? typeof(T).Name, parent?.gameObject, false);
+        return FillEngine(go.GetComponent<T>() ?? go.AddComponent<T>());
+    }
+
+    public static T FillEngine<T>(T c) where T : Component
+    {
+        for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
+            {
+                Type ft = f.FieldType;
+                string space = ft.Namespace ?? "";
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as UnityEngine.Object != null || ft.IsAbstract
+                    || !(space.StartsWith("UnityEngine") || space == "I2.Loc"))
+                {
+                    continue;
+                }
+                if (ft == typeof(Sprite) || ft == typeof(Sprite[]))
+                {
+                    Sprite sprite = Resources.Load<Sprite>(f.Name);
+                    f.SetValue(c, ft.IsArray ? new[] { sprite } : (object)sprite);
+                }
+                else if (ft == typeof(GameObject))
+                {
+                    f.SetValue(c, Child<Text>(c.gameObject, f.Name).gameObject);
+                }
+                else if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    f.SetValue(c, Child(c.gameObject, f.Name, ft == typeof(Localize) ? typeof(Text) : ft).gameObject.GetComponent(ft));
+                }
+            }
+        }
+        return c;
+    }
+
+    static int _assets;
+
+    // A prefab as the scene's assets hold it: a blank asset object (a new one for each world).
+    public static GameObject Asset(string name)
+    {
+        return (GameObject)Resources.Load("Prefabs/Tests/" + name + ++_assets);
+    }
+
+    // A dialog as a scene holds it (hidden until shown): T on a generic dialog, T's fields filled.
+    public static T Dialog<T>(GameObject root = null, params string[] skip) where T : Component
+    {
+        root = root ?? Node(typeof(T).Name, null, false);
+        Wire(root.AddComponent<GenericDialog>(), "dialog", Holder("Dialog", root, typeof(CanvasGroup)));
+        return Fill(root.GetComponent<T>() ?? root.AddComponent<T>(), 1, skip);
+    }
+
+    // The main scene's dialog manager, its generic dialog hidden.
+    public static DialogManager Dialogs()
+    {
+        GameObject go = Node("DialogManager", null, false);
+        DialogManager dialogs = Fill(go.AddComponent<DialogManager>());
+        Field<GameObject>(dialogs.genericDialog, "dialog").AddComponent<CanvasGroup>();
+        dialogs.genericDialog.gameObject.SetActive(false);
+        go.SetActive(true);
+        return dialogs;
+    }
+
+    // The main scene's game controller (inactive): its canvases, and its dialogs blank and hidden.
+    public static GameController Controller()
+    {
+        GameController game = Node("GameController", null, false).AddComponent<GameController>();
+        foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
+        {
+            f.SetValue(game, Fill((Component)Node(f.Name, null, false).AddComponent(f.FieldType), 0));
+        }
+        game.rootCanvas = Node("RootCanvas").AddComponent<Canvas>();
+        game.hudCanvas = Node("HUDCanvas").AddComponent<Canvas>();
+        game.dialogCanvas = Node("DialogCanvas").AddComponent<Canvas>();
+        game.iconLayerCanvas = Node("IconLayer").transform;
+        game.screenBlocker = Node("ScreenBlocker").AddComponent<SpriteRenderer>();
+        return game;
+    }
+
+    // Boots and lets the loading routine run on a few frames past the save's load.
+    public static void Boot(string folder = null)
+    {
+        TestGame.Boot(folder);
+        TestGame.Frames(10);
+    }
+
+    public static void TapUntil(Func<bool> done, double maxSeconds = 60)
+    {
+        TestGame.RunUntil(() =>
+        {
+            Program.Tap();
+            return done();
+        }, maxSeconds);
+    }
+
+    // Sets the server's clock, as the server tells it to the game.
+    public static void Clock(DateTime time)
+    {
+        BackendManager.instance.SetServerTime(time.ToString("O"));
+    }
+
+    public static double Coins() => InventoryManager.instance.InventoryOfItem("coin");
+
+    public static double Gold() => InventoryManager.instance.InventoryOfItem("gold");
+}
