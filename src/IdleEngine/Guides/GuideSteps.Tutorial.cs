@@ -56,7 +56,8 @@ namespace GuideSteps.Tutorial
     {
         public override IEnumerator Run()
         {
-            OpponentManager.instance.ChallengeBoss();
+            // The opener can't be beaten: the boss has the tutorial HP boost until it leaves.
+            OpponentManager.instance.ChallengeBoss(ConfigManager.instance.OpponentTutorialHPBoost);
             yield return Say();
         }
     }

@@ -191,7 +191,10 @@ namespace IdleEngine.Modules
             OpponentVictory();
         }
 
-        public void ChallengeBoss()
+        /// <summary>
+        /// Brings on the stage's boss; the tutorial's opener passes the tutorial HP boost.
+        /// </summary>
+        public void ChallengeBoss(double healthBoost = 1)
         {
             if (CurrentOpponent != null && CurrentOpponent.IsBoss)
             {
@@ -199,7 +202,7 @@ namespace IdleEngine.Modules
             }
             bossFailed = false;
             Match = MatchesPerStage;
-            SetOpponent(CreateBoss(), true);
+            SetOpponent(CreateBoss(healthBoost), true);
         }
 
         /// <summary>
@@ -291,11 +294,11 @@ namespace IdleEngine.Modules
             return opponent;
         }
 
-        private Opponent CreateBoss()
+        private Opponent CreateBoss(double healthBoost = 1)
         {
             var config = Singleton<ConfigManager>.instance;
             Opponent boss = PickBoss(Stage);
-            double health = JobberHealth(Stage) * BossMod(config.OpponentBossHPMods, Stage);
+            double health = JobberHealth(Stage) * BossMod(config.OpponentBossHPMods, Stage) * healthBoost;
             double damage = Scaled(config.OpponentBaseDamage, config.OpponentDamageCoeff1, config.OpponentDamageCoeff2, Stage) * BossMod(config.OpponentBossDamageMods, Stage);
             boss.Setup(health, damage, config.OpponentCooldown * BossMod(config.OpponentBossCooldownMods, Stage));
             return boss;
