@@ -17,7 +17,9 @@ public class GuideTests
         TestGame.Boot();
         OpenMainScene();
         Reach(GuideManager.instance, "TapToAttack");
-        Assert.True(OpponentManager.instance.CurrentOpponent.IsBoss);
+        Opponent opener = OpponentManager.instance.CurrentOpponent;
+        Assert.True(opener.IsBoss);
+        Assert.True(opener.TotalHealth > ConfigManager.instance.OpponentTutorialHPBoost * PlayerManager.instance.Player.Damage());
         TestGame.Seconds(3);
         Assert.Equal("TapToAttack", StepName(GuideManager.instance));
         for (int i = 0; i < 5; i++)
