@@ -56,8 +56,7 @@ public class ChooseTypeDialog : MonoBehaviour
 	private void ReInit()
 	{
 		// initialize the dialog to show the currently selected CombatentType for the player
-		currentIndex = this.combatantTypes.IndexOf(PlayerManager.instance.Player.CombatantTypeId);
-		TypeButtonPressed(currentIndex);
+		TypeButtonPressed(this.combatantTypes.IndexOf(PlayerManager.instance.Player.CombatantTypeId));
 	}
 	
 	private void TypeButtonPressed(int idx)

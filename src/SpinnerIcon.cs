@@ -137,8 +137,7 @@ public class SpinnerIcon : MonoBehaviour
 			}
 			yield return new WaitForSeconds(5.0f);
 		}
-		// isSpinning is never cleared here, so after a stop the icon counts as spinning and
-		// SetSpinning will not restart it.
+		isSpinning = false;
 		spinningRoutine = null;
 	}
 	

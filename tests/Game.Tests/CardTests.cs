@@ -21,52 +21,7 @@ public class CardTests
         game.gameObject.SetActive(true);
         game.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
 
-        CardManager cards = CardManager.instance;
-        TeammatePanel wrestler = Fill(Asset("TeammatePanel").AddComponent<TeammatePanel>());
-        GameObject art = Holder("Art", wrestler.gameObject, typeof(AlliedCombatantImage));
-        Fill(art.GetComponent<AlliedCombatantImage>());
-        Holder("Background", art, typeof(AlliedCombatantBackground));
-        Wire(cards, "wrestlerPanelPrefab", wrestler);
-        foreach (var (field, type) in new[] { ("softCurrencyPrefab", typeof(SoftCurrencyPanel)), ("hardCurrencyPrefab", typeof(HardCurrencyPanel)),
-            ("perkPointPrefab", typeof(PerkPointPanel)), ("otherCurrencyPrefab", typeof(CurrencyPanel)), ("attirePanelPrefab", typeof(AttirePanel)) })
-        {
-            GameObject prefab = Asset(type.Name);
-            prefab.AddComponent<Image>();
-            Wire(cards, field, Fill((Component)prefab.AddComponent(type)));
-        }
-
-        GameObject root = Node("RevealCardDialog", null, false);
-        RevealCardDialog reveal = root.AddComponent<RevealCardDialog>();
-        Wire(reveal, "skipButton", Child<Button>(Node("SkipHolder", root), "Skip"));
-        Wire(reveal, "adForCardButton", Holder("AdButton", root, typeof(RequestAdViewButton)).GetComponent<Button>());
-        GameObject summary = Holder("Summary", root, typeof(CanvasGroup));
-        Holder("Scroll", summary, typeof(ScrollRect)).GetComponent<ScrollRect>().content = (RectTransform)Node("Content", summary).transform;
-        Wire(reveal, "summaryArea", summary.transform);
-        GameObject gained = Node("Gained", root);
-        Holder("Shard", gained, typeof(Image));
-        Wire(reveal, "gainedFragmentsContainer", gained.transform);
-        foreach (string label in new[] { "newCardText", "upgradeAvailableText", "challengerDefeatedLabel" })
-        {
-            Wire(reveal, label, Holder(label, root, typeof(Text), typeof(EpicElement)).GetComponent<Text>());
-        }
-        GameObject flash = Asset("RevealFlash");
-        flash.AddComponent<CanvasGroup>();
-        Wire(reveal, "revealCardFlashPrefab", flash);
-        Wire(reveal, "cardBackPrefab", Fill(Asset("CardBack").AddComponent<CardBack>()));
-        Dialog<RevealCardDialog>(root);
-        GameObject info = Holder("Info", root, typeof(CardInfoPanel));
-        Fill(info.GetComponent<CardInfoPanel>());
-        Child<Text>(info, "Name").gameObject.AddComponent<CardName>();
-        Child<Text>(info, "Subtitle").gameObject.AddComponent<CardSubtitle>();
-        Holder("Stars", info, typeof(StarContainer));
-        Fill(Holder("PackName", root, typeof(CardPackNameContainer)).GetComponent<CardPackNameContainer>());
-        Fill(Holder("Cash", root, typeof(CashContainer)).GetComponent<CashContainer>());
-        foreach (Type counter in new[] { typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
-        {
-            GameObject container = Holder(counter.Name, root, typeof(CurrencyContainer));
-            Fill(container.GetComponent<CurrencyContainer>());
-            Holder("Text", container, typeof(Text), counter);
-        }
+        RevealCardDialog reveal = Reveal();
         game.revealCardDialog = reveal;
         TestGame.Frames(1);
         return reveal;
@@ -82,17 +37,6 @@ public class CardTests
         Fill(button);
         button.SetPack(InventoryManager.instance.packages[package]);
         return button;
-    }
-
-    // Taps the reveal (its screen-wide button) until it has shown every card and closed.
-    static void TapThrough(RevealCardDialog reveal)
-    {
-        for (int i = 0; i < 100 && reveal.gameObject.activeSelf; i++)
-        {
-            reveal.ScreenTapped();
-            TestGame.Seconds(0.5);
-        }
-        Assert.False(reveal.gameObject.activeSelf);
     }
 
     static RevealCardDialog BootToMainScene(string folder = null)

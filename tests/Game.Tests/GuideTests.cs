@@ -259,6 +259,173 @@ public class GuideTests
         Assert.Empty(TestGame.Exceptions);
     }
 
+    [Fact]
+    public void HireGuideStartsAtItsSlotsStageAndEachStepWaitsForTheHire()
+    {
+        TestGame.Boot();
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
+        OpenMainScene();
+        RevealCardDialog reveal = GameController.instance.revealCardDialog = Reveal();
+        TestGame.Frames(3);
+        GuideManager.instance.AttemptOtherGuides();
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        GoToStage(ConfigManager.instance.GetMinStageForSlot(1));
+        GuideManager.instance.AttemptOtherGuides();
+        Assert.Equal("HireGuide", GuideManager.instance.ActiveGuide);
+        Reach(HireGuide.instance, "TapFreePack");
+        TestGame.Seconds(1);
+        Assert.Equal("TapFreePack", StepName(HireGuide.instance));
+        InventoryManager.instance.ChangeInventory("item-free_pack", 1);
+        Node("FreeCards", null, false).AddComponent<FreeCardsTimer>().OpenFreePackClicked();
+        TestGame.Frames(3);
+        Assert.Equal("OpenFreePack", StepName(HireGuide.instance));
+        TapThrough(reveal);
+        Reach(HireGuide.instance, "TapSlot");
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Teammates);
+        TestGame.Frames(3);
+        Assert.Equal("TapTeammate", StepName(HireGuide.instance));
+        GameController.instance.superstarDetailDialog.LoadAndShow();
+        TestGame.Frames(3);
+        Assert.Equal("TapHire", StepName(HireGuide.instance));
+        TestGame.Seconds(1);
+        Assert.Equal("TapHire", StepName(HireGuide.instance));
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("big_cass"), 1);
+        TestGame.Frames(3);
+        Assert.True(HireGuide.instance.HasGuideFinished());
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void HireGuidesTakeTurnsAndOneLeftHalfWayOrNoLongerNeededIsFinishedAtOnce()
+    {
+        PastTheTutorial();
+        GoToStage(ConfigManager.instance.GetMinStageForSlot(3));
+        GuideManager.instance.AttemptOtherGuides();
+        Assert.Equal("HireGuide", GuideManager.instance.ActiveGuide);
+        Assert.False(HireAgainGuide.instance.CanGuideStart());
+        HireGuide.instance.GuideFinish();
+        Assert.Null(GuideManager.instance.ActiveGuide);
+
+        // Left on its third step: bayley is hired into slot 2 and the guide is done.
+        PlayerPrefs.SetInt("HireAgainGuideStep", 2);
+        HireAgainGuide.instance.LoadCurrentStep();
+        GuideManager.instance.AttemptOtherGuides();
+        Assert.True(HireAgainGuide.instance.HasGuideFinished());
+        Assert.Equal("bayley", CombatManager.instance.GetTeammate(2).Identifier);
+        Assert.Equal("HireFinalGuide", GuideManager.instance.ActiveGuide);
+        HireFinalGuide.instance.Reset();
+        GuideManager.instance.ActiveGuide = null;
+
+        // Every slot up to the third filled already: the last hire guide is not needed.
+        foreach (var (who, slot) in new[] { ("big_cass", 1), ("kofi_kingston", 3) })
+        {
+            Teammate teammate = TeammateManager.instance.TeammateForIdentifier(who);
+            teammate.Unlock(1);
+            CombatManager.instance.HireTeammate(teammate, slot, true);
+        }
+        Assert.False(HireFinalGuide.instance.CanGuideStart());
+        Assert.True(HireFinalGuide.instance.HasGuideFinished());
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
+    public void BossKnockoutsPastTheirStagesStartTheObjectivesThenThePerkGuide()
+    {
+        PastTheHireGuides();
+        ConfigManager config = ConfigManager.instance;
+        BeatBossAt(config.ObjectivesTutorialStage - 2);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        BeatBossAt(config.ObjectivesTutorialStage - 1);
+        Assert.Equal("ObjectivesGuide", GuideManager.instance.ActiveGuide);
+        Reach(ObjectivesGuide.instance, null);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+
+        // Not while a tab is open; then through its steps as the player collects and spends.
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Teammates);
+        BeatBossAt(config.PerkTutorialStage - 1);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Teammates);
+        TestGame.Seconds(0.5);
+        BeatBossAt(config.PerkTutorialStage - 1);
+        Assert.Equal("PerkGuide", GuideManager.instance.ActiveGuide);
+        Reach(PerkGuide.instance, "CollectPerkPoints");
+        Assert.True(PerkManager.instance.GetCachedPerkPoints() > 0);
+        FreePerkPointsWidget widget = Blank<FreePerkPointsWidget>();
+        widget.gameObject.SetActive(true);
+        widget.CollectButtonClicked();
+        Reach(PerkGuide.instance, "SelectTeammate");
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Teammates);
+        TestGame.Frames(3);
+        GameController.instance.superstarDetailDialog.LoadAndShow();
+        TestGame.Frames(3);
+        Assert.Equal("UpgradePerk", StepName(PerkGuide.instance));
+        PerkManager.instance.LevelUpPerk(PerkManager.instance.PerkForIdentifier("player_power"));
+        Reach(PerkGuide.instance, null);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    // A player past the opening tutorial, with a teammate, in the main scene.
+    static void PastTheTutorial()
+    {
+        TestGame.Boot();
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
+        DailyRewardManager.instance.AcceptDailyReward();
+        AchievementManager.instance.SetRecord("times_prompted_for_ratings", ConfigManager.instance.RatingsPromptStages.Count);
+        OpenMainScene();
+        GameController.instance.revealCardDialog = Reveal();
+        TestGame.Frames(3);
+    }
+
+    [Fact]
+    public void PrestigeGuideStartsAtItsStageAndThePostPrestigeGuideOnlyAfterTheFirstPrestige()
+    {
+        PastTheHireGuides();
+        GameController.instance.prestigeDialog = new AsyncDialog();
+        Wire(GameController.instance.prestigeDialog, "_resourcePath", "Prefabs/Dialogs/Prestige");
+        // Below its stage it waits for the tabs to close; at its stage it starts whatever is open.
+        GoToStage(ConfigManager.instance.PrestigeTutorialStage - 1);
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Teammates);
+        TestGame.Seconds(0.5);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+        Assert.False(PostPrestigeGuide.instance.CanGuideStart());
+        GoToStage(ConfigManager.instance.PrestigeTutorialStage);
+        GuideManager.instance.AttemptOtherGuides();
+        Assert.Equal("PrestigeGuide", GuideManager.instance.ActiveGuide);
+        Reach(PrestigeGuide.instance, "PrestigeNow");
+        TestGame.Seconds(1);
+        Assert.Equal("PrestigeNow", StepName(PrestigeGuide.instance));
+        GameController.instance.prestigeDialog.LoadAndShow();
+        Reach(PrestigeGuide.instance, null);
+        Assert.Null(GuideManager.instance.ActiveGuide);
+
+        AchievementManager.instance.SetRecord("num_prestiges", 1);
+        Assert.True(PostPrestigeGuide.instance.CanGuideStart());
+        AchievementManager.instance.SetRecord("num_prestiges", 2);
+        Assert.False(PostPrestigeGuide.instance.CanGuideStart());
+        Assert.True(PostPrestigeGuide.instance.HasGuideFinished());
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    static void PastTheHireGuides()
+    {
+        PastTheTutorial();
+        HireGuide.instance.GuideFinish();
+        HireAgainGuide.instance.GuideFinish();
+        HireFinalGuide.instance.GuideFinish();
+        PassiveSkillsGuide.instance.GuideFinish();
+    }
+
+    // A save's stage, as the ladder loads it.
+    static void BeatBossAt(int stage)
+    {
+        GoToStage(stage);
+        OpponentManager.instance.ChallengeBoss();
+        OpponentManager.instance.OpponentKnockedOut();
+        TestGame.Frames(2);
+    }
+
     // What the main scenes hold for these jobs: the controller with its canvases and dialogs, the
     // dialog manager, the bottom menu, the big text and the guides' prefabs.
     static void OpenMainScene()

@@ -236,6 +236,57 @@ public class PerkTests
         NoExceptions();
     }
 
+    [Fact]
+    public void UpgradingACardInItsDetailDialogPlaysTheEpicTextAndStarsThenClearsThem()
+    {
+        TestGame.Boot();
+        GameObject root = Node("PrestigeCardDetail", null, false);
+        PrestigeCardDetailDialog detail = root.AddComponent<PrestigeCardDetailDialog>();
+        GameObject card = Node("Card", root);
+        PerkPanel panel = card.AddComponent<PerkPanel>();
+        Fill(Node("Fragments", card).AddComponent<PerkFragments>());
+        Fill(Holder("Stars", card, typeof(RectTransform)).AddComponent<PerkGradeStars>());
+        Button button = Holder("Upgrade", card, typeof(Button)).GetComponent<Button>();
+        PerkUpgradeButton upgrade = button.gameObject.AddComponent<PerkUpgradeButton>();
+        EpicElement epic = Holder("Epic", root, typeof(Text), typeof(CanvasGroup)).AddComponent<EpicElement>();
+        epic.gameObject.SetActive(false);
+        Wire(detail, "_perkPanels", new[] { panel });
+        Perk perk = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
+        detail.ShowPerk(perk);
+        root.SetActive(true);
+        TestGame.Frames(2);
+
+        PerkManager.instance.AddFragmentsToPerk(perk, perk.FragmentsForNextGrade());
+        upgrade.OnClick();
+        TestGame.RunUntil(() => epic.gameObject.activeSelf, 5);
+        TestGame.Seconds(0.5);
+        Assert.Equal(2, root.GetComponentsInChildren<PerkGradeStars>(true).Length);
+        TestGame.Seconds(5);
+        Assert.False(epic.gameObject.activeSelf);
+        Assert.Single(root.GetComponentsInChildren<PerkGradeStars>(true));
+        Assert.Equal(2, perk.Grade);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void StarBonusInfoOpensItsPopupAndDropsTheHireChoice()
+    {
+        TestGame.Boot();
+        GameController game = MainScene();
+        game.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
+        TeammatesTab tab = TeamTests.Tab(1, out _, out CardCollectionContainer cards);
+        Button hire = Field<Button>(tab, "hireButton");
+        hire.gameObject.SetActive(true);
+        GameObject bonus = Field<GameObject>(cards.GetComponentInParent<CardCollectionSection>(), "starBonusTextContainer");
+        Assert.True(bonus.activeSelf);
+        bonus.GetComponentInChildren<Button>().onClick.Invoke();
+        TestGame.Seconds(0.5);
+        GenericPopup popup = game.dialogCanvas.GetComponentInChildren<GenericPopup>();
+        Assert.Equal("STAR BONUS", popup.headerLabel.text);
+        Assert.False(hire.gameObject.activeSelf);
+        NoExceptions();
+    }
+
     // A player with a teammate in the main scene, the opening popups done.
     static GameController Playing()
     {

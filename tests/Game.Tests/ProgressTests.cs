@@ -332,13 +332,6 @@ public class ProgressTests
     }
 
     // A save's stage, as the ladder loads it.
-    static void GoToStage(int stage)
-    {
-        ISaveState state = SaveManager.instance.SaveState;
-        state.SetValue("opponents.stage", stage, "general");
-        OpponentManager.instance.LoadFromSaveState(state);
-    }
-
     static DailyRewardDialog DailyDialog()
     {
         DailyRewardDialog dialog = GameController.instance.dailyRewardDialog;

@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using System.Reflection;
 using I2.Loc;
+using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 // What a scene would hold for a test (scenes are not written): blank objects wired into the game's
 // screens, and the moves a test makes on the game around them.
@@ -189,6 +191,70 @@ static class Scene
         return game;
     }
 
+    // The reveal dialog as the main scene holds it, built out, and the card prefabs the card
+    // manager builds its cards from.
+    public static RevealCardDialog Reveal()
+    {
+        CardManager cards = CardManager.instance;
+        TeammatePanel wrestler = Fill(Asset("TeammatePanel").AddComponent<TeammatePanel>());
+        GameObject art = Holder("Art", wrestler.gameObject, typeof(AlliedCombatantImage));
+        Fill(art.GetComponent<AlliedCombatantImage>());
+        Holder("Background", art, typeof(AlliedCombatantBackground));
+        Wire(cards, "wrestlerPanelPrefab", wrestler);
+        foreach (var (field, type) in new[] { ("softCurrencyPrefab", typeof(SoftCurrencyPanel)), ("hardCurrencyPrefab", typeof(HardCurrencyPanel)),
+            ("perkPointPrefab", typeof(PerkPointPanel)), ("otherCurrencyPrefab", typeof(CurrencyPanel)), ("attirePanelPrefab", typeof(AttirePanel)) })
+        {
+            GameObject prefab = Asset(type.Name);
+            prefab.AddComponent<Image>();
+            Wire(cards, field, Fill((Component)prefab.AddComponent(type)));
+        }
+
+        GameObject root = Node("RevealCardDialog", null, false);
+        RevealCardDialog reveal = root.AddComponent<RevealCardDialog>();
+        Wire(reveal, "skipButton", Child<Button>(Node("SkipHolder", root), "Skip"));
+        Wire(reveal, "adForCardButton", Holder("AdButton", root, typeof(RequestAdViewButton)).GetComponent<Button>());
+        GameObject summary = Holder("Summary", root, typeof(CanvasGroup));
+        Holder("Scroll", summary, typeof(ScrollRect)).GetComponent<ScrollRect>().content = (RectTransform)Node("Content", summary).transform;
+        Wire(reveal, "summaryArea", summary.transform);
+        GameObject gained = Node("Gained", root);
+        Holder("Shard", gained, typeof(Image));
+        Wire(reveal, "gainedFragmentsContainer", gained.transform);
+        foreach (string label in new[] { "newCardText", "upgradeAvailableText", "challengerDefeatedLabel" })
+        {
+            Wire(reveal, label, Holder(label, root, typeof(Text), typeof(EpicElement)).GetComponent<Text>());
+        }
+        GameObject flash = Asset("RevealFlash");
+        flash.AddComponent<CanvasGroup>();
+        Wire(reveal, "revealCardFlashPrefab", flash);
+        Wire(reveal, "cardBackPrefab", Fill(Asset("CardBack").AddComponent<CardBack>()));
+        Dialog<RevealCardDialog>(root);
+        GameObject info = Holder("Info", root, typeof(CardInfoPanel));
+        Fill(info.GetComponent<CardInfoPanel>());
+        Child<Text>(info, "Name").gameObject.AddComponent<CardName>();
+        Child<Text>(info, "Subtitle").gameObject.AddComponent<CardSubtitle>();
+        Holder("Stars", info, typeof(StarContainer));
+        Fill(Holder("PackName", root, typeof(CardPackNameContainer)).GetComponent<CardPackNameContainer>());
+        Fill(Holder("Cash", root, typeof(CashContainer)).GetComponent<CashContainer>());
+        foreach (Type counter in new[] { typeof(HardCurrencyText), typeof(EventTokenText), typeof(PerkPointText) })
+        {
+            GameObject container = Holder(counter.Name, root, typeof(CurrencyContainer));
+            Fill(container.GetComponent<CurrencyContainer>());
+            Holder("Text", container, typeof(Text), counter);
+        }
+        return reveal;
+    }
+
+    // Taps the reveal (its screen-wide button) until it has shown every card and closed.
+    public static void TapThrough(RevealCardDialog reveal)
+    {
+        for (int i = 0; i < 100 && reveal.gameObject.activeSelf; i++)
+        {
+            reveal.ScreenTapped();
+            TestGame.Seconds(0.5);
+        }
+        Assert.False(reveal.gameObject.activeSelf);
+    }
+
     // Boots and lets the loading routine run on a few frames past the save's load.
     public static void Boot(string folder = null)
     {
@@ -214,4 +280,12 @@ static class Scene
     public static double Coins() => InventoryManager.instance.InventoryOfItem("coin");
 
     public static double Gold() => InventoryManager.instance.InventoryOfItem("gold");
+
+    // Puts the run at a stage through the save state, as a returning player's save would.
+    public static void GoToStage(int stage)
+    {
+        ISaveState state = SaveManager.instance.SaveState;
+        state.SetValue("opponents.stage", stage, "general");
+        OpponentManager.instance.LoadFromSaveState(state);
+    }
 }

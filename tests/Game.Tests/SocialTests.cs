@@ -400,4 +400,204 @@ public class SocialTests
         Assert.Equal(1, AchievementManager.instance.GetRecord("squelch_ratings_prompt"));
         Assert.True(!Exceptions().Any(), string.Join("\n", Exceptions()));
     }
+
+    // The main scene's HUD: the controller (its dialogs blank) with a working popup, guides done.
+    static GameController Hud()
+    {
+        DailyRewardManager.instance.AcceptDailyReward();
+        GuideManager.instance.GuideFinish();
+        Dialogs();
+        GameController game = Controller();
+        game.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
+        game.gameObject.SetActive(true);
+        return game;
+    }
+
+    static string Popup() => GameController.instance.dialogCanvas.GetComponentsInChildren<GenericPopup>().Last().label.text;
+
+    [Fact]
+    public void TheEventCardOpensItsEventOnlyOncePrestigeIsOpenAndItHasStarted()
+    {
+        TestGame.Boot();
+        GameController game = Hud();
+        GameObject menu = Node("BottomMenu", null, false);
+        foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
+        {
+            Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
+        }
+        menu.AddComponent<BottomMenu>();
+        menu.SetActive(true);
+        GameObject tabs = Node("Tabs");
+        LiveEventDialog eventDialog = Node("LiveEventDialog", null, false).AddComponent<LiveEventDialog>();
+        foreach (var (tab, field) in new[] { ("prizeButton", "prizeScroll"), ("leaderboardButton", "leaderScroll") })
+        {
+            ScrollRect list = Holder(field, eventDialog.gameObject, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            list.content = (RectTransform)Node("Content", list.gameObject).transform;
+            GameObject button = Holder(tab, tabs, typeof(Button), typeof(Image));
+            Child<Text>(button, "Label").gameObject.AddComponent<Shadow>();
+            Wire(Wire(eventDialog, field, list), tab, Wire(button.AddComponent<WrestlerTabButton>(), "_panel", list.gameObject));
+        }
+        tabs.transform.SetParent(eventDialog.transform);
+        GameObject join = Holder("Join", eventDialog.gameObject, typeof(Button));
+        Child<Text>(join, "Label");
+        Wire(eventDialog, "joinButton", join.GetComponent<Button>());
+        game.liveEventsDialog = Dialog<LiveEventDialog>(eventDialog.gameObject);
+        FillEngine(eventDialog.GetComponent<GenericDialog>());
+        game.launchCarouselDialog = Dialog<LaunchCarousel>();
+
+        GameObject root = Node("EventsPanel", null, false);
+        EventsPanel panel = root.AddComponent<EventsPanel>();
+        ScrollRect scroll = Holder("Scroll", root, typeof(ScrollRect)).GetComponent<ScrollRect>();
+        scroll.content = (RectTransform)Node("Content", scroll.gameObject).transform;
+        Wire(panel, "scrollRect", scroll);
+        Wire(Holder("Close", root, typeof(Button), typeof(CloseTabButton)).GetComponent<CloseTabButton>(), "tab", BottomMenu.Tab.Events);
+        Wire(panel, "eventPanelPrefab", FillEngine(Asset("EventPanel").AddComponent<EventPanel>()));
+        Wire(panel, "eventPackagePrefab", Fill(Asset("PromoPackagePanel").AddComponent<PromoPackagePanel>()));
+        BottomMenu.instance.ActivateTab(BottomMenu.Tab.Events);
+        root.SetActive(true);
+        TestGame.Frames(5);
+        EventPanel card = scroll.content.GetComponentInChildren<EventPanel>();
+        Assert.Equal(new[] { null, "event_pack_1" }, scroll.content.GetComponentsInChildren<MonoBehaviour>()
+            .Select(c => c is PromoPackagePanel p ? p.pack.Identifier : c is EventPanel ? (string)null : "-").Where(n => n != "-"));
+        Assert.Equal("summer_slam-2020", card.liveEvent.eventIdentifier);
+        Assert.Equal("Ends in", Field<Text>(card, "timeDescLabel").text);
+
+        card.ActionButtonPressed();
+        Assert.Equal("Prestige once to take part in events.", Popup());
+        InventoryManager.instance.ChangeInventory("fake_stages", ConfigManager.instance.PrestigeUnlockStage);
+        card.ActionButtonPressed();
+        Assert.Same(card.liveEvent, Field<LiveEvent>(eventDialog, "liveEvent"));
+        Assert.True(eventDialog.gameObject.activeInHierarchy);
+        Assert.Equal(BottomMenu.Tab.None, BottomMenu.instance.ActiveTab());
+
+        card.SetLiveEvent(LiveEventsManager.instance.GetSortedEvents().Single(e => e.eventIdentifier == "winter_war-2099"));
+        Assert.Equal("Starts in", Field<Text>(card, "timeDescLabel").text);
+        card.ActionButtonPressed();
+        Assert.Matches(@"^This event starts in \d+d \d+h\.$", Popup());
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void TheSpinnerIconRestsWhileAWonBoostRunsAndAnOldSpinnerBoostBecomesAJeritronBoost()
+    {
+        TestGame.Boot();
+        Hud();
+        SpinnerIcon spinner = Blank<SpinnerIcon>();
+        Wire(spinner, "statusSprites", new List<Sprite> { Resources.Load<Sprite>("x2"), Resources.Load<Sprite>("x3") });
+        Wire(spinner, "statusColors", new List<Color> { Color.white, Color.red });
+        spinner.gameObject.SetActive(true);
+        TestGame.Frames(3);
+        Assert.True(spinner.IsSpinning());
+        SpinnerManager.instance.CreateWinningBoost(3, 0);
+        TestGame.Seconds(10);
+        Assert.False(spinner.IsSpinning());
+        Assert.Equal("x3", Field<Image>(spinner, "statusImage").sprite.name);
+        Assert.Equal(Color.red, Field<Text>(spinner, "bonusText").color);
+        BoostManager.instance.UpdateFiniteBoosts(7300);
+        TestGame.Seconds(2);
+        Assert.True(spinner.IsSpinning());
+        Assert.Equal("noneSprite", Field<Image>(spinner, "statusImage").sprite.name);
+
+        GameObject icon = Node("JeritronIcon", null, false);
+        icon.AddComponent<RectTransform>();
+        JeritronIcon tv = FillEngine(icon.AddComponent<JeritronIcon>());
+        Wire(tv, "staticSprites", new List<Sprite> { Resources.Load<Sprite>("static") });
+        BoostManager.instance.RunBoost(new Boost(4, "bonus_knockout_cash", 600) { Identifier = "spinner-boost-<1>-old" });
+        icon.SetActive(true);
+        TestGame.Seconds(2);
+        Assert.Equal("9:58", Field<Text>(tv, "timerText").text);
+        Assert.Equal(GameController.instance.jeritronDialog.GetCurrentBonus(), BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void TheDroneShrinksWhenTappedAndLeavesOnceItsTimeIsUp()
+    {
+        TestGame.Boot();
+        GameObject go = Node("Drone", null, false);
+        go.AddComponent<Spine.Unity.SkeletonAnimation>();
+        Drone drone = go.AddComponent<Drone>();
+        Wire(drone, "_acceleration", new Vector2(2, 2));
+        Wire(drone, "_spawnPosition", new Vector2(5, 1));
+        Wire(drone, "_horizontalStage", new Drone.AnimationStageData { bounds = new Rect(-4, -1, 8, 2), maxVelocity = new Vector2(3, 1), duration = 2 });
+        Wire(drone, "_verticalStage", new Drone.AnimationStageData { bounds = new Rect(-4, -1, 2, 2), maxVelocity = new Vector2(1, 2), duration = 2 });
+        go.SetActive(true);
+        float start = Time.time;
+        drone.OnClick();
+        TestGame.Seconds(1);
+        Assert.True(go.transform.localScale.x < 0.4f);
+        Assert.InRange(go.transform.position.x, -4.5f, 4.5f);
+        TestGame.Seconds(ConfigManager.instance.IntermittentAdDuration - 2);
+        Assert.True(go.activeSelf);
+        TestGame.Seconds(10);
+        Assert.False(go.activeSelf);
+        Assert.True(Mathf.Abs(go.transform.position.x) > 5);
+        Assert.True(Field<float>(IntermittentAdManager.instance, "_lastAdDeactivateTime") > start + ConfigManager.instance.IntermittentAdDuration);
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void APickedTypeIsKeptOnlyOnPlayAndTheWardrobeReportsItsAttireOnClose()
+    {
+        TestGame.Boot();
+        GameController game = Hud();
+        List<string> analytics = Analytics();
+        ChooseTypeDialog choose = Dialog<ChooseTypeDialog>();
+        var types = new List<string> { "brawler", "high_flyer" };
+        var buttons = types.Select(t => Holder(t, choose.gameObject, typeof(Button), typeof(PulsatingObject)).GetComponent<Button>()).ToList();
+        buttons.ForEach(b => Holder("Lit", b.gameObject, typeof(Image)).GetComponent<Image>().enabled = false);
+        Wire(Wire(choose, "typeButtons", buttons), "combatantTypes", types);
+        Assert.Equal("brawler", PlayerManager.instance.Player.CombatantTypeId);
+        choose.gameObject.SetActive(true);
+        TestGame.Frames(2);
+        buttons[1].onClick.Invoke();
+        Assert.Equal(new[] { false, true }, buttons.Select(b => b.GetComponent<PulsatingObject>().Pulsing));
+        choose.gameObject.SetActive(false);
+        choose.gameObject.SetActive(true);
+        Assert.Equal(new[] { true, false }, buttons.Select(b => b.transform.GetChild(0).GetComponent<Image>().enabled));
+        buttons[1].onClick.Invoke();
+        choose.PlayButtonClicked();
+        Assert.Equal("high_flyer", PlayerManager.instance.Player.CombatantTypeId);
+
+        EditSuperstarDialog edit = Node("EditSuperstarDialog", null, false).AddComponent<EditSuperstarDialog>();
+        edit.preview = Node("Preview", edit.gameObject).AddComponent<PreviewAnimation>();
+        Text tokens = Child<Text>(edit.gameObject, "Tokens");
+        EventTokenLabel label = tokens.gameObject.AddComponent<EventTokenLabel>();
+        edit.gameObject.SetActive(true);
+        InventoryManager.instance.ChangeInventory("event_point", 1500);
+        Assert.Equal("1.50K", tokens.text);
+        label.EventTokenPressed();
+        Assert.False(edit.preview.gameObject.activeSelf);
+        game.dialogCanvas.GetComponentInChildren<GenericPopup>().OkButtonClicked();
+        Assert.True(edit.preview.gameObject.activeSelf);
+        AttireManager.instance.SetAttire(AttireManager.instance.GetAttireByIdentifier("head_bandana"));
+        edit.gameObject.SetActive(false);
+        Assert.Contains(analytics, a => a.StartsWith("Superstar Attire Changed {Skin=None, Head=head_bandana, Body=None, FX=None,"));
+        Assert.Empty(Exceptions());
+    }
+
+    [Fact]
+    public void AFriendRowSendsAGiftOnlyToAFriendAndItsRemoveButtonDropsTheRequest()
+    {
+        string folder = TestGame.NewFolder();
+        File.WriteAllText(Path.Combine(folder, "playfab-friends.json"),
+            "[{\"id\":\"RIVAL1\",\"status\":\"f\",\"tags\":{\"stage\":\"7\"}},{\"id\":\"ASKER\",\"status\":\"t\",\"tags\":{\"stage\":\"3\"}}]");
+        TestGame.Boot(folder);
+        var cells = FriendManager.instance.allFriends.Values.ToDictionary(f => f.friendId, f =>
+        {
+            FriendCell cell = Fill(Node("FriendCell").AddComponent<FriendCell>());
+            cell.Setup(f);
+            return cell;
+        });
+        cells["ASKER"].OnSendGift();
+        cells["RIVAL1"].OnSendGift();
+        Assert.Equal("t", FriendManager.instance.allFriends["ASKER"].status);
+        Assert.Equal("a", FriendManager.instance.allFriends["RIVAL1"].status);
+
+        cells["ASKER"].OnRemoveButtonClicked();
+        FriendManager.instance.Refresh();
+        Assert.Equal(new[] { "RIVAL1" }, FriendManager.instance.allFriends.Keys);
+        Assert.Equal("a", FriendManager.instance.allFriends["RIVAL1"].status);
+        Assert.Empty(TestGame.Exceptions);
+    }
 }

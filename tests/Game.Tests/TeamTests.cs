@@ -37,7 +37,7 @@ public class TeamTests
 
     // The teammates tab as the scene holds it: the hire button, the hired row's slot card and the
     // owned cards' section.
-    static TeammatesTab Tab(int slot, out TeammatePanel slotCard, out CardCollectionContainer cards)
+    internal static TeammatesTab Tab(int slot, out TeammatePanel slotCard, out CardCollectionContainer cards)
     {
         ReusablePrefabContainer.ClearStatic(); // as ClearScene does for each new scene
         GameObject tabObject = Node("TeammatesTab", null, false);
