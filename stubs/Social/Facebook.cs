@@ -32,8 +32,6 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        public static AccessToken CurrentAccessToken => null;
-
         public string TokenString { get; }
     }
 

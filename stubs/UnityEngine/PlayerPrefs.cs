@@ -52,7 +52,6 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => Prefs.Int.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs.Float.TryGetValue(key, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs.String.TryGetValue(key, out string v) ? v : defaultValue;
 
         public static bool HasKey(string key)
@@ -65,12 +64,6 @@ namespace UnityEngine
             Prefs.Int.Remove(key);
             Prefs.Float.Remove(key);
             Prefs.String.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            _ = Prefs;
-            _store = new Store();
         }
 
         public static void Save()

@@ -186,41 +186,6 @@ public class CardTests
     }
 
     [Fact]
-    public void ACardsGradeGoesUpWhenItsShardsSuffice()
-    {
-        BootToMainScene();
-        UpgradeCardDialog dialog = Dialog<UpgradeCardDialog>();
-        dialog.gameObject.SetActive(true);
-        Button upgrade = dialog.GetComponentInChildren<Button>();
-        Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
-        Assert.Equal(1, enzo.Grade);
-
-        // config: grade 2 costs 20 shards; a duplicate card is worth half its first grade's 10.
-        InventoryManager.instance.ChangeInventory("teammate_shard-enzo_amore", 14);
-        LootTableManager.instance.GrantLoot(new Loot(LootType.Teammate, "enzo_amore", 1, 0));
-        dialog.SetTeammate(enzo);
-        Assert.Equal(19, enzo.Fragments);
-        Assert.False(upgrade.interactable);
-        dialog.UpgradeButtonClicked();
-        Assert.Equal(1, enzo.Grade);
-
-        LootTableManager.instance.GrantLoot(new Loot(LootType.Shard, "enzo_amore", 3, 0));
-        dialog.SetTeammate(enzo);
-        Assert.True(upgrade.interactable);
-        dialog.UpgradeButtonClicked();
-        Assert.Equal(2, enzo.Grade);
-        Assert.Equal(2, enzo.Fragments);
-        Assert.False(upgrade.interactable);
-
-        // Shards of a locked card unlock it and climb as far as they reach: 10 + 20 of 35.
-        Teammate cass = TeammateManager.instance.TeammateForIdentifier("big_cass");
-        LootTableManager.instance.GrantLoot(new Loot(LootType.Shard, "big_cass", 35, 0));
-        Assert.Equal(2, cass.Grade);
-        Assert.Equal(5, cass.Fragments);
-        Assert.Empty(TestGame.Exceptions);
-    }
-
-    [Fact]
     public void ATimedBoostRaisesItsConstantUntilItsDurationEnds()
     {
         TestGame.Boot();

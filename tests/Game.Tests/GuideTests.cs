@@ -426,24 +426,10 @@ public class GuideTests
         TestGame.Frames(2);
     }
 
-    // What the main scenes hold for these jobs: the controller with its canvases and dialogs, the
-    // dialog manager, the bottom menu, the big text and the guides' prefabs.
+    // What the main scenes hold for these jobs: the controller with its canvases, dialogs and the
+    // guides' prefabs, the dialog manager and the bottom menu.
     static void OpenMainScene()
     {
-        GivePrefab<TapBlocker>("Prefabs/FTUE/TapBlocker");
-        GivePrefab<TapFinger>("Prefabs/FTUE/TapFinger");
-        GivePrefab<TapArrow>("Prefabs/FTUE/TapArrow");
-        GivePrefab<OverlayWithCutout>("Prefabs/FTUE/SpotlightOverlay");
-        foreach (string side in new[] { "Left", "Right" })
-        {
-            CharacterDialog dialog = Fill(GivePrefab<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog"));
-            dialog.gameObject.AddComponent<CanvasGroup>();
-            dialog.possibleSprites = new[] { Resources.Load<Sprite>("Sprites/Characters/cena") };
-        }
-        EpicElement bigText = GivePrefab<EpicElement>("Prefabs/BigText");
-        bigText.gameObject.AddComponent<Text>();
-        Wire(BigTextManager.instance, "_epicElementPrefab", bigText);
-
         Dialogs();
 
         GameObject menu = Node("BottomMenu", null, false);
@@ -503,11 +489,5 @@ public class GuideTests
     {
         var steps = Field<List<GuideStep>>(guide, "_steps");
         return StepIndex(guide) < steps.Count ? steps[StepIndex(guide)].GetType().Name : null;
-    }
-
-    static T GivePrefab<T>(string path) where T : Component
-    {
-        GameObject prefab = (GameObject)Resources.Load(path);
-        return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
     }
 }

@@ -49,8 +49,7 @@ public class PerkTests
         game.idleCurrencyDialog = idle;
         game.dailyRewardDialog = Blank<DailyRewardDialog>();
         game.postPrestigeDialog = Blank<PostPrestigeDialog>();
-        game.revealCardDialog = Blank<RevealCardDialog>();
-        Window(game.revealCardDialog.gameObject);
+        game.revealCardDialog = Reveal();
         game.iconLayerCanvas = game.transform;
         Blank<CashContainer>(game.hudCanvas.transform).gameObject.SetActive(true);
         game.perkPointDisplay = Blank<CurrencyToast>(game.hudCanvas.transform);
@@ -64,7 +63,7 @@ public class PerkTests
 
     static void NoExceptions()
     {
-        Assert.True(TestGame.Exceptions.Count == 0, string.Join("\n", TestGame.Exceptions));
+        Assert.Empty(TestGame.Exceptions);
     }
 
     static double Points()
@@ -96,50 +95,10 @@ public class PerkTests
     }
 
     [Fact]
-    public void UpgradeButtonSpendsFragmentsOnTheCardsNextGradeOnlyWhenUnlocked()
-    {
-        TestGame.Boot();
-        var card = new GameObject("Card");
-        card.SetActive(false);
-        PerkPanel panel = card.AddComponent<PerkPanel>();
-        var holder = new GameObject("Upgrade");
-        holder.transform.SetParent(card.transform, false);
-        Button button = holder.AddComponent<Button>();
-        PerkUpgradeButton upgrade = holder.AddComponent<PerkUpgradeButton>();
-        Perk perk = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
-        panel.SetPerk(perk, PerkPanel.PerkState.Normal, null, null);
-        card.SetActive(true);
-        TestGame.Frames(1);
-
-        int cost = perk.FragmentsForNextGrade();
-        PerkManager.instance.AddFragmentsToPerk(perk, cost - 1);
-        upgrade.OnClick();
-        Assert.Equal(1, perk.Grade);
-        Assert.False(button.interactable);
-
-        PerkManager.instance.AddFragmentsToPerk(perk, 6);
-        upgrade.OnClick();
-        Assert.Equal(2, perk.Grade);
-        Assert.Equal(5, perk.Fragments);
-
-        // A perk still locked behind its prestige threshold keeps its fragments.
-        Perk locked = PerkManager.instance.PerkForIdentifier("player_precision");
-        panel.SetPerk(locked, PerkPanel.PerkState.Normal, null, null);
-        PerkManager.instance.AddFragmentsToPerk(locked, 100);
-        upgrade.OnClick();
-        Assert.Equal(1, locked.Grade);
-        Assert.Equal(100, locked.Fragments);
-        NoExceptions();
-    }
-
-    [Fact]
-    public void PerkLevelsAndGradesSurviveARestart()
+    public void PerkLevelsSurviveARestart()
     {
         string folder = TestGame.NewFolder();
         TestGame.Boot(folder);
-        Perk card = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
-        PerkManager.instance.AddFragmentsToPerk(card, card.FragmentsForNextGrade() + 7);
-        PerkManager.instance.UpgradePerk(card);
         Perk perk = PerkManager.instance.PerkForIdentifier("player_power");
         InventoryManager.instance.ChangeInventory(PerkManager.PerkPointCurrency, perk.LevelUpgradeCost());
         PerkManager.instance.LevelUpPerk(perk);
@@ -147,9 +106,6 @@ public class PerkTests
         EngineLoop.Quit();
 
         TestGame.Boot(folder);
-        card = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
-        Assert.Equal(2, card.Grade);
-        Assert.Equal(7, card.Fragments);
         Assert.Equal(2, PerkManager.instance.PerkForIdentifier("player_power").Level);
         Assert.Equal(damage, BoostManager.instance.GetConstantValue("player_damage"), 9);
     }
@@ -233,38 +189,6 @@ public class PerkTests
         Assert.True(button.interactable);
         Assert.Equal("Panels/Wrestler/Tabs/Prestige/Button", label.Term);
         Assert.False(progress.gameObject.activeSelf);
-        NoExceptions();
-    }
-
-    [Fact]
-    public void UpgradingACardInItsDetailDialogPlaysTheEpicTextAndStarsThenClearsThem()
-    {
-        TestGame.Boot();
-        GameObject root = Node("PrestigeCardDetail", null, false);
-        PrestigeCardDetailDialog detail = root.AddComponent<PrestigeCardDetailDialog>();
-        GameObject card = Node("Card", root);
-        PerkPanel panel = card.AddComponent<PerkPanel>();
-        Fill(Node("Fragments", card).AddComponent<PerkFragments>());
-        Fill(Holder("Stars", card, typeof(RectTransform)).AddComponent<PerkGradeStars>());
-        Button button = Holder("Upgrade", card, typeof(Button)).GetComponent<Button>();
-        PerkUpgradeButton upgrade = button.gameObject.AddComponent<PerkUpgradeButton>();
-        EpicElement epic = Holder("Epic", root, typeof(Text), typeof(CanvasGroup)).AddComponent<EpicElement>();
-        epic.gameObject.SetActive(false);
-        Wire(detail, "_perkPanels", new[] { panel });
-        Perk perk = PerkManager.instance.PerkForIdentifier("enzo_amore-1");
-        detail.ShowPerk(perk);
-        root.SetActive(true);
-        TestGame.Frames(2);
-
-        PerkManager.instance.AddFragmentsToPerk(perk, perk.FragmentsForNextGrade());
-        upgrade.OnClick();
-        TestGame.RunUntil(() => epic.gameObject.activeSelf, 5);
-        TestGame.Seconds(0.5);
-        Assert.Equal(2, root.GetComponentsInChildren<PerkGradeStars>(true).Length);
-        TestGame.Seconds(5);
-        Assert.False(epic.gameObject.activeSelf);
-        Assert.Single(root.GetComponentsInChildren<PerkGradeStars>(true));
-        Assert.Equal(2, perk.Grade);
         NoExceptions();
     }
 
@@ -402,7 +326,7 @@ public class PerkTests
         Assert.Single(rolls);
         Assert.Equal((int)(gain / c.PrestigePackCost), rolls[0].Length);
         Assert.Equal(points.ToString(), Param(Field<Text>(summary, "perkPointLabel"), "AMOUNT"));
-        Assert.True(TestGame.Exceptions.TrueForAll(e => e.Contains("RevealCardDialog")), string.Join("\n", TestGame.Exceptions));
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using I2.Loc;
+using IdleEngine.Guides;
 using IdleEngine.Models;
 using IdleEngine.Modules;
 using UnityEngine;
@@ -175,9 +176,36 @@ static class Scene
         return dialogs;
     }
 
-    // The main scene's game controller (inactive): its canvases, and its dialogs blank and hidden.
+    public static T GivePrefab<T>(string path) where T : Component
+    {
+        GameObject prefab = (GameObject)Resources.Load(path);
+        return prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+    }
+
+    // The prefabs the guides put over the main scene: blocker, finger, arrow, spotlight, the
+    // character dialogs and the big text.
+    public static void GuidePrefabs()
+    {
+        GivePrefab<TapBlocker>("Prefabs/FTUE/TapBlocker");
+        GivePrefab<TapFinger>("Prefabs/FTUE/TapFinger");
+        GivePrefab<TapArrow>("Prefabs/FTUE/TapArrow");
+        GivePrefab<OverlayWithCutout>("Prefabs/FTUE/SpotlightOverlay");
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            CharacterDialog dialog = Fill(GivePrefab<CharacterDialog>("Prefabs/FTUE/" + side + "CharacterDialog"));
+            dialog.gameObject.AddComponent<CanvasGroup>();
+            dialog.possibleSprites = new[] { Resources.Load<Sprite>("Sprites/Characters/cena") };
+        }
+        EpicElement bigText = GivePrefab<EpicElement>("Prefabs/BigText");
+        bigText.gameObject.AddComponent<Text>();
+        Wire(BigTextManager.instance, "_epicElementPrefab", bigText);
+    }
+
+    // The main scene's game controller (inactive): its canvases, its dialogs blank and hidden, and
+    // the guides' prefabs.
     public static GameController Controller()
     {
+        GuidePrefabs();
         GameController game = Node("GameController", null, false).AddComponent<GameController>();
         foreach (FieldInfo f in typeof(GameController).GetFields().Where(f => typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)))
         {

@@ -52,12 +52,6 @@ public class SocialTests
         return c;
     }
 
-    // Exceptions the engine logged, but for the guides' (their scene parts are not written).
-    static IEnumerable<string> Exceptions()
-    {
-        return TestGame.Exceptions.Where(e => !e.Contains("at GuideManager.AddBlocker"));
-    }
-
     // The clock moved on, as the server's time would tell the game.
     static void Later(double seconds) => Clock(BackendManager.instance.GetTime().AddSeconds(seconds));
 
@@ -104,6 +98,7 @@ public class SocialTests
         Assert.Equal(1 + liveEvent.leaderboard.Count(e => e.score > 2), liveEvent.playerRank);
 
         Scene<GameController>();
+        GuidePrefabs();
         Dialogs();
         Later(liveEvent.config.duration + 60);
         LiveEventRewardTier tier = liveEvent.GetCurrentRewardTier();
@@ -123,7 +118,7 @@ public class SocialTests
         Assert.Equal(tokens + tier.rewards["event_point"], InventoryManager.instance.InventoryOfItem("event_point"));
         Assert.DoesNotContain(liveEvent, events.GetSortedEvents());
         Assert.False(events.InLiveEvent());
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
 
         EngineLoop.Quit();
         TestGame.Boot(folder);
@@ -231,6 +226,7 @@ public class SocialTests
         Assert.InRange(OpponentManager.instance.RewardForKnockout(null), 2 * reward - 1, 2 * reward);
 
         Scene<GameController>();
+        GuidePrefabs();
         DialogManager dialogs = Dialogs();
         Wire(dialogs.genericDialog, "dialog", dialogs.genericDialog.gameObject.AddComponent<CanvasGroup>().gameObject);
         new GameObject("NotificationPromptDialog").AddComponent<NotificationPromptDialog>().YesPressed();
@@ -245,7 +241,7 @@ public class SocialTests
         BoostManager.instance.UpdateFiniteBoosts(120);
         Assert.Equal(0, BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
         Assert.Equal(reward, OpponentManager.instance.RewardForKnockout(null));
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
@@ -253,6 +249,7 @@ public class SocialTests
     {
         TestGame.Boot();
         Scene<GameController>();
+        GuidePrefabs();
         Dialogs();
         IntermittentAdDialog dialog = Scene<IntermittentAdDialog>(true);
         Wire(dialog, "_canvasGroup", dialog.gameObject.AddComponent<CanvasGroup>());
@@ -273,7 +270,7 @@ public class SocialTests
         Assert.False(watch.interactable);
         Assert.Contains(analytics, a => a.StartsWith("Video Ad Completed {Source=Drone, Completed=False"));
         Assert.Equal(1, Time.timeScale);
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
@@ -352,6 +349,7 @@ public class SocialTests
     {
         DailyRewardManager.instance.AcceptDailyReward();
         Scene<GameController>();
+        GuidePrefabs();
         return Dialogs();
     }
 
@@ -398,7 +396,7 @@ public class SocialTests
         TestGame.Frames(10);
         Assert.Contains(analytics, a => a.StartsWith("Ratings Prompt Dismissed {Result=Took Action, Enjoying Game=False"));
         Assert.Equal(1, AchievementManager.instance.GetRecord("squelch_ratings_prompt"));
-        Assert.True(!Exceptions().Any(), string.Join("\n", Exceptions()));
+        Assert.Empty(TestGame.Exceptions);
     }
 
     // The main scene's HUD: the controller (its dialogs blank) with a working popup, guides done.
@@ -474,7 +472,7 @@ public class SocialTests
         Assert.Equal("Starts in", Field<Text>(card, "timeDescLabel").text);
         card.ActionButtonPressed();
         Assert.Matches(@"^This event starts in \d+d \d+h\.$", Popup());
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
@@ -507,7 +505,7 @@ public class SocialTests
         TestGame.Seconds(2);
         Assert.Equal("9:58", Field<Text>(tv, "timerText").text);
         Assert.Equal(GameController.instance.jeritronDialog.GetCurrentBonus(), BoostManager.instance.GetConstantValue("bonus_knockout_cash"));
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
@@ -533,7 +531,7 @@ public class SocialTests
         Assert.False(go.activeSelf);
         Assert.True(Mathf.Abs(go.transform.position.x) > 5);
         Assert.True(Field<float>(IntermittentAdManager.instance, "_lastAdDeactivateTime") > start + ConfigManager.instance.IntermittentAdDuration);
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
@@ -573,7 +571,7 @@ public class SocialTests
         AttireManager.instance.SetAttire(AttireManager.instance.GetAttireByIdentifier("head_bandana"));
         edit.gameObject.SetActive(false);
         Assert.Contains(analytics, a => a.StartsWith("Superstar Attire Changed {Skin=None, Head=head_bandana, Body=None, FX=None,"));
-        Assert.Empty(Exceptions());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]

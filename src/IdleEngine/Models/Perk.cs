@@ -73,11 +73,6 @@ namespace IdleEngine.Models
 			return Grade < 1 ? 0 : (int)ConfigManager.instance.GetFragmentCostForGrade(Grade);
 		}
 
-		public void AddFragments(int amount)
-		{
-			Fragments += amount;
-		}
-
 		// Spends the next grade's fragments and raises the grade, up to the top grade.
 		public void Upgrade()
 		{

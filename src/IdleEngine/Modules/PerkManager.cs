@@ -19,10 +19,6 @@ namespace IdleEngine.Modules
 
 		private const string PerksSaveKey = "perks";
 		private const string PerksSaveKeyV2 = "perksV2";
-		// Grade and fragments of each perk card, with the teammates' one-letter keys.
-		private const string PerkGradesSaveKey = "perk_grades";
-		private const string PerkGradeSaveKey = "g";
-		private const string PerkFragmentsSaveKey = "f";
 
 		public const string PerkPointCurrency = "perk_point";
 
@@ -111,28 +107,6 @@ namespace IdleEngine.Modules
 					// Perks missing from the save keep the level they were created with;
 					// SaveToSaveState only writes levels above 1.
 					perk.Level = loadedPerks[identifier];
-				}
-			}
-
-			var loadedGrades = saveState.ValueOrDefault<Dictionary<string, Dictionary<string, int>>>(PerkGradesSaveKey, null, "teammate_data");
-			if (loadedGrades != null)
-			{
-				foreach (var entry in loadedGrades)
-				{
-					var perk = PerkForIdentifier(entry.Key);
-					if (perk == null)
-					{
-						continue;
-					}
-					int grade, fragments;
-					if (entry.Value.TryGetValue(PerkGradeSaveKey, out grade))
-					{
-						perk.Grade = grade;
-					}
-					if (entry.Value.TryGetValue(PerkFragmentsSaveKey, out fragments))
-					{
-						perk.Fragments = fragments;
-					}
 				}
 			}
 
@@ -227,21 +201,6 @@ namespace IdleEngine.Modules
 			{
 				saveState.SetValue(PerksSaveKeyV2, perksToSave, "teammate_data");
 			}
-
-			// Only cards moved past their starting grade or holding fragments are written.
-			var gradesToSave = new Dictionary<string, object>();
-			foreach (var perk in perks.Values)
-			{
-				if (perk.Grade > 1 || perk.Fragments > 0)
-				{
-					gradesToSave[perk.Identifier] = new Dictionary<string, object>
-					{
-						{ PerkGradeSaveKey, perk.Grade },
-						{ PerkFragmentsSaveKey, perk.Fragments }
-					};
-				}
-			}
-			saveState.SetValue(PerkGradesSaveKey, gradesToSave.Count > 0 ? gradesToSave : null, "teammate_data");
 
 			// Perk Nub
 			if (nextSpawn.HasValue)
@@ -359,15 +318,6 @@ namespace IdleEngine.Modules
 			if (OnPerkUpgraded != null)
 			{
 				OnPerkUpgraded(perk);
-			}
-		}
-
-		public void AddFragmentsToPerk(Perk perk, int amount)
-		{
-			perk.AddFragments(amount);
-			if (OnPerkAddedFragments != null)
-			{
-				OnPerkAddedFragments(perk, amount);
 			}
 		}
 

@@ -89,11 +89,6 @@ namespace UnityEngine
         {
             _alpha = alpha;
         }
-
-        public float GetAlpha()
-        {
-            return _alpha;
-        }
     }
 
     public class Camera : Behaviour

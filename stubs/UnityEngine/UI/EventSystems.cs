@@ -53,7 +53,6 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public int pointerId;
         public Vector2 position;
         public Vector2 pressPosition;
 

@@ -14,8 +14,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get; set; } = Color.white;
 
-        public virtual bool raycastTarget { get; set; } = true;
-
         public static Material defaultGraphicMaterial
         {
             get { return _defaultGraphicMaterial ?? (_defaultGraphicMaterial = new Material(Shader.Find("UI/Default"))); }

@@ -63,16 +63,11 @@ namespace UnityEngine.UI
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
         private string _text = string.Empty;
 
         public int characterLimit { get; set; }
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         // As in the engine: cut to the character limit, and a change is reported to onValueChanged.
         public string text
