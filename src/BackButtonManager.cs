@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// The device back button: open screens push their close action, and back runs the newest one
@@ -32,9 +33,15 @@ public class BackButtonManager : Singleton<BackButtonManager>
         }
     }
 
-    /// <summary>
-    /// The device back key (Escape); the host delivers it here.
-    /// </summary>
+    // The device back key (Escape), read each frame.
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            BackButtonPressed();
+        }
+    }
+
     public void BackButtonPressed()
     {
         if (!backButtonEnabled)

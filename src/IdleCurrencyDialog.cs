@@ -221,7 +221,7 @@ public class IdleCurrencyDialog : MonoBehaviour
   public void CollectClicked()
   {
     // Grant the currency
-    InventoryManager.instance.ChangeCoins(amount);
+    InventoryManager.instance.ChangeCoins(amount, true);
     AudioManager.instance.PlaySound(AudioManager.instance.idleCashCollect);
 
     // Hide the dialog

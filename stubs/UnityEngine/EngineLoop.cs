@@ -9,10 +9,11 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        // One frame: advance Time; held scene loads; pending Starts; Update; coroutines; LateUpdate; end-of-frame coroutines; pending destroys.
+        // One frame: advance Time; the keys pressed since the last frame; held scene loads; pending Starts; Update; coroutines; LateUpdate; end-of-frame coroutines; pending destroys.
         public static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Input.NextFrame();
             SceneManagement.SceneManager.ActivatePending();
             Engine.RunStarts();
             Engine.CallAll("Update");

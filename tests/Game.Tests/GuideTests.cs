@@ -100,21 +100,21 @@ public class GuideTests
         popup.ShowDialog("Sure?", true);
         TestGame.Seconds(0.5);
 
-        BackButtonManager.instance.BackButtonPressed();
+        Back();
         TestGame.Seconds(0.5);
         Assert.True(popup == null);
         Assert.True(GameController.instance.superstarDetailDialog.isShowing);
-        BackButtonManager.instance.BackButtonPressed();
+        Back();
         TestGame.Seconds(0.5);
         Assert.False(GameController.instance.superstarDetailDialog.isShowing);
         Assert.Equal(BottomMenu.Tab.Teammates, menu.ActiveTab());
-        BackButtonManager.instance.BackButtonPressed();
+        Back();
         TestGame.Seconds(0.5);
         Assert.Equal(BottomMenu.Tab.None, menu.ActiveTab());
         Assert.Equal(new[] { BottomMenu.Tab.Teammates, BottomMenu.Tab.None }, tabs);
 
         // With nothing open, back asks whether to leave the game.
-        BackButtonManager.instance.BackButtonPressed();
+        Back();
         GenericPopup exit = GameController.instance.dialogCanvas.GetComponentInChildren<GenericPopup>();
         Assert.Equal("Exit the game?", exit.label.text);
         Assert.Empty(TestGame.Exceptions);
@@ -481,6 +481,13 @@ public class GuideTests
         {
             PlayerManager.instance.Player.LevelUp();
         }
+    }
+
+    // The device's back key, pressed as the engine reads it.
+    static void Back()
+    {
+        Input.PressKey(KeyCode.Escape);
+        TestGame.Frames(1);
     }
 
     static int StepIndex(object guide) => Field<int>(guide, "_currentStepIndex");

@@ -251,10 +251,15 @@ public class PerkTests
         Assert.InRange(amount, low, high);
         Assert.Equal("+ " + InventoryManager.instance.FormatValueString(amount), Field<Text>(idle, "amountText").text);
 
+        Text cash = Child<Text>(GameController.instance.hudCanvas.GetComponentInChildren<CashContainer>().gameObject, "Cash");
+        cash.gameObject.AddComponent<Cash>();
         idle.CollectClicked();
         TestGame.Seconds(0.25);
         Assert.Equal(coins + amount, Coins());
         Assert.False(idle.gameObject.activeSelf);
+        // The floating cash lands and the label counts up to the coins held.
+        TestGame.Seconds(2);
+        Assert.Equal(InventoryManager.instance.FormatValueString(Coins()), cash.text);
         NoExceptions();
     }
 
