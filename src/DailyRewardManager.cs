@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using IdleEngine.Models;
@@ -122,8 +123,8 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
     }
 
     /// <summary>
-    /// Checks in for today and hands each of the day's reward boosts to OnAcceptBoost; the
-    /// listener runs them. A second check-in the same day grants nothing.
+    /// Checks in for today and hands each of the day's reward boosts to OnAcceptBoost on the next
+    /// frame; the listener runs them. A second check-in the same day grants nothing.
     /// </summary>
     public void AcceptDailyReward()
     {
@@ -144,7 +145,15 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
             serverCheckinCurrency -= Singleton<ConfigManager>.instance.DailyCheckinCurrencyRequired;
         }
         Singleton<SaveManager>.instance.Save(true);
+        StartCoroutine(HandOutRewards(todays));
+    }
 
+    // The day's rewards go to OnAcceptBoost from the next frame on, as a server's answer to a
+    // check-in comes after the call: the caller has opened its dialog by then, and stays
+    // subscribed for every reward of the day.
+    private IEnumerator HandOutRewards(List<DailyReward> todays)
+    {
+        yield return null;
         for (int i = 0; i < todays.Count; i++)
         {
             if (OnAcceptBoost != null)

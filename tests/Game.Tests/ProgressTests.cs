@@ -46,6 +46,34 @@ public class ProgressTests
     }
 
     [Fact]
+    public void TheGamesLaunchPopupsGrantEachRewardOfATwoRewardDayOnceTheDialogCloses()
+    {
+        Boot();
+        CombatManager.instance.HireTeammate(TeammateManager.instance.TeammateForIdentifier("enzo_amore"), 0, true);
+        MainScreen();
+        Clock(Day1);
+        CheckIn();
+        Clock(Day1.AddDays(1));
+        CheckIn();
+        Clock(Day1.AddDays(2));
+        SaveManager.instance.Save(true);
+        DailyRewardDialog dialog = DailyDialog();
+        GameController.instance.revealCardDialog = Reveal();
+
+        // The controller's start opens the launch popups (no idle income: the save is just made).
+        GameController.instance.enabled = true;
+        TestGame.RunUntil(() => dialog.gameObject.activeSelf, 5);
+        TestGame.Seconds(1);
+        double coins = Coins();
+        double gold = Gold();
+        Field<Button>(dialog.GetComponentInChildren<CollectDailyRewardCell>(), "collectRewardButton").onClick.Invoke();
+        TestGame.Seconds(1);
+        Assert.Equal(coins + 10 * OpponentManager.instance.RewardForKnockout(null), Coins());
+        Assert.Equal(gold + 5, Gold());
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
     public void CheckInsRunOnOverMissedDaysUntilTheMaximumAndSurviveARestart()
     {
         string folder = TestGame.NewFolder();
@@ -237,6 +265,28 @@ public class ProgressTests
     }
 
     [Fact]
+    public void BeatingAChallengerPaysItsShardsThroughTheRevealOnceItsWinLineIsTapped()
+    {
+        Boot();
+        MainScreen();
+        RevealCardDialog reveal = GameController.instance.revealCardDialog = Reveal();
+        Teammate challenger = TeammateManager.instance.TeammateForIdentifier("triple_h");
+        int fragments = challenger.Fragments;
+        GoToStage(5);
+        OpponentManager.instance.ChallengeBoss();
+        TapThrough();
+        BoostManager.instance.RunBoost(new Boost(10000, AlliedCombatant.GlobalDamageConstant, 600));
+        TapUntil(() => GuideManager.instance.GetActiveCharacterDialog() != null);
+
+        int shards = OpponentManager.instance.ShardsForKnockout(null, false);
+        Assert.Equal("Not bad kid. Not bad at all.", TapThrough());
+        Assert.True(reveal.gameObject.activeSelf);
+        global::Scene.TapThrough(reveal);
+        Assert.Equal(fragments + shards, challenger.Fragments);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
     public void ObjectivesKeepTheirProgressOverARestartAndCountOn()
     {
         string folder = TestGame.NewFolder();
@@ -327,6 +377,7 @@ public class ProgressTests
         };
         DailyRewardManager.instance.OnAcceptBoost += grant;
         DailyRewardManager.instance.AcceptDailyReward();
+        TestGame.Frames(1);
         DailyRewardManager.instance.OnAcceptBoost -= grant;
         return granted;
     }
