@@ -9,8 +9,9 @@ using UnityEngine.Events;
 namespace UnityEngine
 {
     // Copies what the engine would serialize: public or [SerializeField] fields (every field of a stand-in
-    // component); references into the copied hierarchy point at the copies; lists, arrays and [Serializable]
-    // classes are copied; UnityEvents come back without runtime listeners; other fields keep their initial values.
+    // component); references into the copied hierarchy point at the copies; lists, arrays, a stand-in's
+    // dictionaries and [Serializable] classes are copied; UnityEvents come back without runtime listeners;
+    // other fields keep their initial values.
     internal static class Cloner
     {
         private static readonly object Skip = new object();
@@ -150,6 +151,15 @@ namespace UnityEngine
                     list.Add(Element(item, map, stub, depth));
                 }
                 return list;
+            }
+            if (stub && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry entry in (IDictionary)value)
+                {
+                    dictionary.Add(entry.Key, Element(entry.Value, map, stub, depth));
+                }
+                return dictionary;
             }
             if (type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && depth < 10
                 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null)

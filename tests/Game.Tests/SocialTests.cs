@@ -189,28 +189,56 @@ public class SocialTests
     }
 
     [Fact]
-    public void ASpinnerUpgradeChargesItsGemCostAndAlsoRaisesTheTvBonus()
+    public void TheSpinnerUpgradeShowsItsStorePriceFailsUnpaidAndOncePaidAddsOneToEverySlice()
     {
         TestGame.Boot();
-        SpinnerManager spinner = SpinnerManager.instance;
-        TestGame.Frames(1);
-        Package upgrade = spinner.spinnerIAPs[0];
-        double cost = spinner.GemCostOfSpinnerUpgrade();
-        Assert.Equal((GameManager.PREMIUM_CURRENCY_ID, cost), (upgrade.CostCurrency, upgrade.CostAmount));
-        var go = new GameObject("JeritronDialog");
-        go.SetActive(false);
-        JeritronDialog tv = go.AddComponent<JeritronDialog>();
-        int bonus = tv.GetCurrentBonus();
+        GameController game = Hud();
+        SpinnerManager.instance.CreateWinningBoost(3, 0);
+        GameObject root = Node("SpinnerDialog", null, false);
+        SpinnerDialog spinner = root.AddComponent<SpinnerDialog>();
+        spinner.actionButton = Holder("ActionButton", root, typeof(Button), typeof(RequestAdViewButton)).GetComponent<Button>();
+        Child<Text>(spinner.actionButton.gameObject, "Label");
+        spinner.slotSlice = Asset("SlotSlice");
+        spinner.slotSlice.AddComponent<Image>();
+        Child<Text>(spinner.slotSlice, "Amount");
+        spinner.slotImages = new List<Sprite> { Resources.Load<Sprite>("x2"), Resources.Load<Sprite>("x3"), Resources.Load<Sprite>("x4") };
+        GameObject upgradeDialog = Node("UpgradeDialog", root, false);
+        Wire(upgradeDialog.AddComponent<GenericDialog>(), "dialog", Holder("Dialog", upgradeDialog, typeof(CanvasGroup)));
+        spinner.upgradeDialog = (RectTransform)upgradeDialog.transform;
+        FillEngine(spinner);
+        root.SetActive(true);
+        TestGame.Frames(2);
+        Func<int[]> slices = () => spinner.sliceContainer.GetComponentsInChildren<LocalizationParamsManager>()
+            .Select(p => int.Parse(Field<Dictionary<string, string>>(p, "_params")["AMOUNT"])).ToArray();
+        Assert.Equal(new[] { 3, 2, 3, 2, 4, 2, 3, 2 }, slices());
+        int tvBonus = game.jeritronDialog.GetCurrentBonus();
 
-        InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, cost - 1);
-        InventoryManager.instance.PurchasePackage(upgrade);
+        spinner.UpgradePressed();
+        Package upgrade = SpinnerManager.instance.spinnerIAPs.Single();
+        Assert.True(upgradeDialog.activeSelf);
+        Assert.Equal(IAPManager.instance.PriceForPackage(upgrade), spinner.upgradeCashLabel.text);
+        spinner.UpgradePurchasePressed();
+        TestGame.Frames(10);
+        Assert.Equal(LocalizationManager.GetTermTranslation("General/PurchaseError"), Popup());
         Assert.Equal(0, SpinnerManager.instance.OwnedSpinnerUpgrades());
-        InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, 1);
-        InventoryManager.instance.PurchasePackage(upgrade);
+        Assert.Equal(new[] { 3, 2, 3, 2, 4, 2, 3, 2 }, slices());
+        Assert.True(spinner.purchaseUpgradeButton.interactable && spinner.upgradeButton.interactable);
+
+        AppStore.StoreService.TestPurchaseHook = product => product == upgrade.gpIAPIdentifier;
+        try
+        {
+            spinner.UpgradePurchasePressed();
+        }
+        finally
+        {
+            AppStore.StoreService.TestPurchaseHook = null;
+        }
+        TestGame.Seconds(2);
         Assert.Equal(1, SpinnerManager.instance.OwnedSpinnerUpgrades());
-        Assert.Equal(0, InventoryManager.instance.InventoryOfItem(GameManager.PREMIUM_CURRENCY_ID));
-        Assert.Equal(bonus + 1, tv.GetCurrentBonus());
-        Assert.Equal(1e7, SpinnerManager.instance.GemCostOfSpinnerUpgrade());
+        Assert.Equal(3, SpinnerManager.instance.GetRunningBoost().Amount);
+        Assert.Equal(new[] { 4, 3, 4, 3, 5, 3, 4, 3 }, slices());
+        Assert.Equal(tvBonus + 1, game.jeritronDialog.GetCurrentBonus());
+        Assert.Empty(TestGame.Exceptions);
     }
 
     [Fact]
