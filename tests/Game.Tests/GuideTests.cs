@@ -40,6 +40,52 @@ public class GuideTests
     }
 
     [Fact]
+    public void TutorialSignatureMoveShowsItsNameAndTheTutorialRunsToItsEnd()
+    {
+        TestGame.Boot();
+        OpenMainScene();
+        // The scene's signature-move banner, notification prompt and signature move button.
+        GameController game = GameController.instance;
+        RevealCardDialog reveal = game.revealCardDialog = Reveal();
+        SigMoveEpicElement banner = GivePrefab<SigMoveEpicElement>("Prefabs/SigMoveText");
+        banner.gameObject.AddComponent<Text>();
+        Wire(BigTextManager.instance, "_sigMoveElementPrefab", banner);
+        Resources.Load<GameObject>("Prefabs/Dialogs/NotifPrompt").AddComponent<NotificationPromptDialog>();
+        game.notifPromptDialog = new AsyncDialog();
+        Wire(game.notifPromptDialog, "_resourcePath", "Prefabs/Dialogs/NotifPrompt");
+        GameObject button = Node("SignatureMoveButton", null, false);
+        button.AddComponent<Button>();
+        Child<Text>(button, "Label");
+        SignatureMoveButton signature = button.AddComponent<SignatureMoveButton>();
+        button.SetActive(true);
+
+        Reach(GuideManager.instance, "OpenFreePack");
+        InventoryManager.instance.ChangeInventory("item-free_pack", 1);
+        Node("FreeCards", null, false).AddComponent<FreeCardsTimer>().OpenFreePackClicked();
+        TapThrough(reveal);
+        Reach(GuideManager.instance, "DoSignature");
+        signature.OnClick();
+        string move = PlayerManager.instance.Player.SignatureMoveName.ToUpper() + "!";
+        Assert.Contains(move, BigTextManager.instance.GetComponentsInChildren<SigMoveEpicElement>(true).Select(e => e.BigText().text));
+
+        Reach(GuideManager.instance, "LevelTeammates");
+        Teammate enzo = TeammateManager.instance.TeammateForIdentifier("enzo_amore");
+        enzo.LevelUp();
+        Reach(GuideManager.instance, "PromptNotifs");
+        TestGame.RunUntil(() => game.notifPromptDialog.isLoaded && !game.notifPromptDialog.isLoading);
+        game.notifPromptDialog.gameObject.GetComponent<NotificationPromptDialog>().NoPressed();
+        Reach(GuideManager.instance, null);
+        Assert.True(GuideManager.instance.HasGuideFinished());
+
+        // The hired teammate's move, with its ticker line now that the tutorial is over.
+        Assert.True(CombatManager.instance.UseTeammateSpecial(enzo) > 0);
+        var shown = BigTextManager.instance.GetComponentsInChildren<SigMoveEpicElement>(true).Select(e => e.BigText().text).ToList();
+        Assert.Contains("EAT THE TURNBUCKLE!", shown);
+        Assert.Contains("ENZO AMORE: EAT THE TURNBUCKLE!", shown);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
     public void FinishedGuideStaysFinishedAfterSaveAndLoad()
     {
         string folder = TestGame.NewFolder();
