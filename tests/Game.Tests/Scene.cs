@@ -176,6 +176,7 @@ static class Scene
         return dialogs;
     }
 
+    // The prefab at path, as the game loads it, holding T (added once).
     public static T GivePrefab<T>(string path) where T : Component
     {
         GameObject prefab = (GameObject)Resources.Load(path);
