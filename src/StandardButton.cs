@@ -19,14 +19,10 @@ public class StandardButton : MonoBehaviour, IPointerDownHandler, IPointerUpHand
     [SerializeField]
     private ButtonStyle buttonStyle;
 
-    private Button button;
+    // Read each time: a style can be set while the button is still inactive, before Awake.
+    private Button button => GetComponent<Button>();
     private bool pressed;
     private ButtonState appliedState;
-
-    private void Awake()
-    {
-        button = GetComponent<Button>();
-    }
 
     private void Start()
     {

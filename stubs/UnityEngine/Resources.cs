@@ -22,19 +22,22 @@ namespace UnityEngine
         }
 
         // An untyped load of a path without a file is taken as a prefab.
+        // A prefab is one object at its path, whether it is asked for as an object, a game object
+        // or one of its components.
         public static Object Load(string path, Type systemTypeInstance)
         {
-            var key = (path, systemTypeInstance);
-            if (_loaded.TryGetValue(key, out Object found) && Object.IsAlive(found))
+            bool component = typeof(Component).IsAssignableFrom(systemTypeInstance);
+            bool prefab = (component || systemTypeInstance.IsAssignableFrom(typeof(GameObject))) && FindFile(path) == null;
+            var key = (path, prefab ? typeof(GameObject) : systemTypeInstance);
+            if (!_loaded.TryGetValue(key, out Object found) || !Object.IsAlive(found))
             {
-                return found;
+                found = Create(path, prefab ? typeof(GameObject) : systemTypeInstance);
+                if (found != null)
+                {
+                    _loaded[key] = found;
+                }
             }
-            Object asset = Create(path, systemTypeInstance);
-            if (asset != null)
-            {
-                _loaded[key] = asset;
-            }
-            return asset;
+            return component && found is GameObject go ? go.GetComponent(systemTypeInstance) ?? go.AddComponent(systemTypeInstance) : found;
         }
 
         private static Object Create(string path, Type type)

@@ -478,13 +478,7 @@ public class GuideTests
     {
         Dialogs();
 
-        GameObject menu = Node("BottomMenu", null, false);
-        foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
-        {
-            Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
-        }
-        menu.AddComponent<BottomMenu>();
-        menu.SetActive(true);
+        Menu();
 
         GameController game = Controller();
         Node("Cash", game.hudCanvas.gameObject).AddComponent<CashContainer>();

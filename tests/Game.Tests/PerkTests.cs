@@ -193,6 +193,48 @@ public class PerkTests
     }
 
     [Fact]
+    public void ThePrestigeTabsButtonOpensTheNumberedPrestigeDialogAndItsButtonPrestiges()
+    {
+        TestGame.Boot();
+        GameController game = MainScene();
+        Menu();
+        game.prestigeDialog = Wire(new AsyncDialog(), "_resourcePath", "Prefabs/Dialogs/Prestige");
+        game.chooseTypeDialog = Wire(new AsyncDialog(), "_resourcePath", "Prefabs/Dialogs/ChooseType");
+        PrestigeDialog prefab = Fill(GivePrefab<PrestigeDialog>("Prefabs/Dialogs/Prestige"));
+        GameObject prestigeButton = Field<StandardButton>(prefab, "prestigeButton").gameObject;
+        prestigeButton.AddComponent<Button>();
+        prestigeButton.AddComponent<Localize>();
+        prestigeButton.AddComponent<Text>();
+        var holder = new GameObject("PrestigeButton");
+        holder.SetActive(false);
+        holder.transform.SetParent(new GameObject("PrestigePanel").transform, false);
+        Child<Text>(holder, "Label");
+        holder.AddComponent<Button>();
+        holder.AddComponent<PrestigeButton>();
+        int stages = 120;
+        InventoryManager.instance.ChangeInventory("fake_stages", stages);
+        holder.SetActive(true);
+        TestGame.Frames(1);
+
+        holder.GetComponent<Button>().onClick.Invoke();
+        TestGame.Frames(2);
+        GenericDialog window = DialogManager.instance.genericDialog;
+        Assert.Equal("PRESTIGE #1", Field<Localize>(window, "title").GetComponent<Text>().text);
+        PrestigeDialog dialog = window.content.GetComponent<PrestigeDialog>();
+        Assert.StartsWith("Prestige to start over from stage 1.", Field<Text>(dialog, "descriptionText").text);
+        double bonus = PlayerManager.instance.PrestigeCurrencyForStages(stages);
+        Assert.Equal(bonus.ToString("P0", InventoryManager.instance.GetCultureInfo(false)), Field<Text>(dialog, "newBonusText").text);
+        Assert.Equal("Prestige", Field<StandardButton>(dialog, "prestigeButton").GetComponent<Text>().text);
+
+        Field<StandardButton>(dialog, "prestigeButton").GetComponent<Button>().onClick.Invoke();
+        TestGame.RunUntil(() => game.chooseTypeDialog.isShowing);
+        Assert.Equal(1, PlayerManager.instance.NumPrestiges());
+        Assert.Equal(0, PlayerManager.instance.GetStagesCompleted());
+        Assert.Equal(1, OpponentManager.instance.Stage);
+        NoExceptions();
+    }
+
+    [Fact]
     public void StarBonusInfoOpensItsPopupAndDropsTheHireChoice()
     {
         TestGame.Boot();

@@ -192,6 +192,23 @@ public class ProgressTests
     }
 
     [Fact]
+    public void WithNobodySignedInTheAchievementsPlatformButtonShowsTheLockedPopupNamingThePlatform()
+    {
+        Boot();
+        MainScreen();
+        GameController.instance.genericPopupPrefab = Dialog<GenericPopup>(Asset("GenericPopup"));
+        AchievementDialog dialog = Scene<AchievementDialog>(null, d => Wire(d, "_achievementPanelPrefab", Prefab<AchievementPanel>().gameObject));
+        TestGame.Frames(1);
+        Assert.False(Social.localUser.authenticated);
+
+        dialog.AchievementButtonClicked();
+        TestGame.Frames(1);
+        GenericPopup popup = GameController.instance.dialogCanvas.GetComponentsInChildren<GenericPopup>().Single();
+        Assert.Equal("Sign in to Google Play to see your achievements.", popup.label.text);
+        Assert.Empty(TestGame.Exceptions);
+    }
+
+    [Fact]
     public void AnUnlockedAttireAppliesItsBoostAndALockedOneCannotBeWorn()
     {
         string folder = TestGame.NewFolder();

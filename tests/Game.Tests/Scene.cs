@@ -165,12 +165,13 @@ static class Scene
         return Fill(root.GetComponent<T>() ?? root.AddComponent<T>(), 1, skip);
     }
 
-    // The main scene's dialog manager, its generic dialog hidden.
+    // The main scene's dialog manager, its generic dialog (with its title label) hidden.
     public static DialogManager Dialogs()
     {
         GameObject go = Node("DialogManager", null, false);
         DialogManager dialogs = Fill(go.AddComponent<DialogManager>());
         Field<GameObject>(dialogs.genericDialog, "dialog").AddComponent<CanvasGroup>();
+        Field<Localize>(dialogs.genericDialog, "title").gameObject.AddComponent<Text>();
         dialogs.genericDialog.gameObject.SetActive(false);
         go.SetActive(true);
         return dialogs;
@@ -200,6 +201,19 @@ static class Scene
         EpicElement bigText = GivePrefab<EpicElement>("Prefabs/BigText");
         bigText.gameObject.AddComponent<Text>();
         Wire(BigTextManager.instance, "_epicElementPrefab", bigText);
+    }
+
+    // The main scene's bottom menu with its tab buttons.
+    public static BottomMenu Menu()
+    {
+        GameObject menu = Node("BottomMenu", null, false);
+        foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
+        {
+            Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
+        }
+        BottomMenu bottom = menu.AddComponent<BottomMenu>();
+        menu.SetActive(true);
+        return bottom;
     }
 
     // The main scene's game controller (inactive): its canvases, its dialogs blank and hidden, and

@@ -446,13 +446,7 @@ public class SocialTests
     {
         TestGame.Boot();
         GameController game = Hud();
-        GameObject menu = Node("BottomMenu", null, false);
-        foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
-        {
-            Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
-        }
-        menu.AddComponent<BottomMenu>();
-        menu.SetActive(true);
+        Menu();
         GameObject tabs = Node("Tabs");
         LiveEventDialog eventDialog = Node("LiveEventDialog", null, false).AddComponent<LiveEventDialog>();
         foreach (var (tab, field) in new[] { ("prizeButton", "prizeScroll"), ("leaderboardButton", "leaderScroll") })
