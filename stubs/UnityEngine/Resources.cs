@@ -21,9 +21,8 @@ namespace UnityEngine
             return (T)Load(path, typeof(T));
         }
 
-        // An untyped load of a path without a file is taken as a prefab.
-        // A prefab is one object at its path, whether it is asked for as an object, a game object
-        // or one of its components.
+        // An untyped load of a path without a file is taken as a prefab. A prefab is one object at
+        // its path, whether it is asked for as an object, a game object or one of its components.
         public static Object Load(string path, Type systemTypeInstance)
         {
             bool component = typeof(Component).IsAssignableFrom(systemTypeInstance);

@@ -159,17 +159,25 @@ public class PerkTests
         Assert.Equal(new[] { perks[1] }, unlocked);
     }
 
+    // The prestige tab's button with its label, in its panel, left inactive.
+    static GameObject PrestigeTabButton()
+    {
+        var holder = new GameObject("PrestigeButton");
+        holder.SetActive(false);
+        holder.transform.SetParent(new GameObject("PrestigePanel").transform, false);
+        holder.AddComponent<Button>();
+        Child<Text>(holder, "Label");
+        holder.AddComponent<PrestigeButton>();
+        return holder;
+    }
+
     [Fact]
     public void PrestigeStaysLockedBelowItsUnlockStage()
     {
         TestGame.Boot();
-        var panel = new GameObject("PrestigePanel");
-        var holder = new GameObject("PrestigeButton");
-        holder.SetActive(false);
-        holder.transform.SetParent(panel.transform, false);
-        Button button = holder.AddComponent<Button>();
-        Localize label = Child<Text>(holder, "Label").GetComponent<Localize>();
-        holder.AddComponent<PrestigeButton>();
+        GameObject holder = PrestigeTabButton();
+        Button button = holder.GetComponent<Button>();
+        Localize label = holder.GetComponentInChildren<Localize>(true);
         PrestigeProgressPanel progress = Blank<PrestigeProgressPanel>();
         int unlock = (int)ConfigManager.instance.PrestigeUnlockStage;
 
@@ -205,12 +213,7 @@ public class PerkTests
         prestigeButton.AddComponent<Button>();
         prestigeButton.AddComponent<Localize>();
         prestigeButton.AddComponent<Text>();
-        var holder = new GameObject("PrestigeButton");
-        holder.SetActive(false);
-        holder.transform.SetParent(new GameObject("PrestigePanel").transform, false);
-        Child<Text>(holder, "Label");
-        holder.AddComponent<Button>();
-        holder.AddComponent<PrestigeButton>();
+        GameObject holder = PrestigeTabButton();
         int stages = 120;
         InventoryManager.instance.ChangeInventory("fake_stages", stages);
         holder.SetActive(true);

@@ -204,16 +204,15 @@ static class Scene
     }
 
     // The main scene's bottom menu with its tab buttons.
-    public static BottomMenu Menu()
+    public static void Menu()
     {
         GameObject menu = Node("BottomMenu", null, false);
         foreach (BottomMenu.Tab tab in new[] { BottomMenu.Tab.Player, BottomMenu.Tab.Teammates, BottomMenu.Tab.Events, BottomMenu.Tab.Shop })
         {
             Fill(Node(tab + "Button", menu).AddComponent<BottomMenuButton>());
         }
-        BottomMenu bottom = menu.AddComponent<BottomMenu>();
+        menu.AddComponent<BottomMenu>();
         menu.SetActive(true);
-        return bottom;
     }
 
     // The main scene's game controller (inactive): its canvases, its dialogs blank and hidden, and
