@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using System.Text;
+using System.Globalization;
 using IdleEngine;
 using IdleEngine.Models;
 using IdleEngine.Modules;
@@ -261,6 +262,7 @@ public class AudioManager : Singleton<AudioManager>
                 // takes a slot. PlaySound also skips the source already held as
                 // userBackgroundSource.
                 userBackgroundSource = PlaySound(userBackgroundClip, 0, userBackgroundLoop);
+                userBackgroundSource.volume = backgroundVolume;
                 while (userBackgroundSource.isPlaying && (userBackgroundClip != null && userBackgroundClip == userBackgroundSource.clip) && !muted)                
                     yield return null;
 
@@ -336,7 +338,7 @@ public class AudioManager : Singleton<AudioManager>
             result.priority = priority;
             result.loop = loop;
             result.pitch = pitch;
-            result.volume = effectVolume;
+            result.volume = muted ? 0f : effectVolume;
             result.Play();
         } 
         return result;
@@ -386,12 +388,20 @@ public class AudioManager : Singleton<AudioManager>
                 {
                     audioPool[i].volume = effectVolume;
                 }
+                for (int i = 0; i < voSources.Count; ++i)
+                {
+                    voSources[i].volume = effectVolume > 0 ? 1f : 0;
+                }
             }
             else
             {
                 for (int i = 0; i < audioPool.Count; ++i)
                 {
                     audioPool[i].volume = 0f;
+                }
+                for (int i = 0; i < voSources.Count; ++i)
+                {
+                    voSources[i].volume = 0f;
                 }
             }
             muted = mute;
@@ -702,8 +712,8 @@ public class AudioManager : Singleton<AudioManager>
                 lineDict["situation_identifier"],
                 scopes,
                 lineDict["priority"],
-                double.Parse(lineDict["chance_to_trigger"]),
-                double.Parse(lineDict["rate_limit"]),
+                double.Parse(lineDict["chance_to_trigger"], CultureInfo.InvariantCulture),
+                double.Parse(lineDict["rate_limit"], CultureInfo.InvariantCulture),
                 bool.Parse(lineDict["only_on_main_canvas"]));
             List<VoiceOverClip> clips;
             if (!voiceOverClips.TryGetValue(vo.eventId, out clips))
