@@ -144,7 +144,7 @@ public class BottomMenuButton : TabButton
 		// over each other.
 		if ( IsOtherPanelActive () )
 		{
-			_panel.SetActive ( false );
+			ClosePanelImmediately ();
 			yield break;
 		}
 		
