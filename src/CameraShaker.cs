@@ -140,7 +140,7 @@ public class CameraShaker : SceneSingleton<CameraShaker>
             // x for a side to side motion.
             _shakeEndPos = new Vector2( Random.Range( 0, _currentShakePreset.maxDisplacement.x * t ) + _startPos.x, Random.Range( 0, _currentShakePreset.maxDisplacement.y * t ) + _startPos.y );
             if(_lastShakePositiveX)
-                _shakeEndPos.x *= -1;
+                _shakeEndPos.x = 2 * _startPos.x - _shakeEndPos.x;
             _lastShakePositiveX = !_lastShakePositiveX;
         }
     }
