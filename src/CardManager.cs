@@ -192,10 +192,12 @@ public class CardManager : Singleton<CardManager>
                 TeammatePanel tmp = GameObject.Instantiate<TeammatePanel>(this.wrestlerPanelPrefab);
                 string teammateId = loot.name;
                 Teammate teammate = TeammateManager.instance.TeammateForIdentifier(teammateId);
-                // Only logs; the null teammate is still dereferenced just below for MinimumGrade.
+                // A missing teammate is logged and yields no card.
                 if (teammate == null)
                 {
                     Debug.Log("COULDNT FIND TEAMMATE");
+                    GameObject.Destroy(tmp.gameObject);
+                    break;
                 }
                 tmp.SetTeammate(
                     teammate,

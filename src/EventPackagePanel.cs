@@ -142,7 +142,10 @@ public class EventPackagePanel : MonoBehaviour
 			for ( int i = 0; i < Math.Min ( 3, popularLoot.Count ); i++ )
 			{
 				CardPanel card = Singleton<CardManager>.instance.CardForLoot ( popularLoot[ i ] );
-				card.transform.SetParent( packContentsContainer.transform, false );
+				if ( card != null )
+				{
+					card.transform.SetParent( packContentsContainer.transform, false );
+				}
 			}
 		}
 		else

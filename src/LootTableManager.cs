@@ -212,7 +212,9 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 		} else if(loot.type == LootType.Teammate) {
             Teammate teammate = Singleton<TeammateManager>.instance.TeammateForIdentifier(loot.name);
 			// A teammate already owned becomes fragments instead of a second unlock.
-			if(teammate.IsUnlocked()) {
+			if(teammate == null) {
+                TLDebug.LogFormat("Teammate {0} not found, granting nothing", loot.name);
+			} else if(teammate.IsUnlocked()) {
                 int fragments = FragmentsForDuplicate(teammate);
 				Singleton<TeammateManager>.instance.AddFragmentsToTeammate(teammate, fragments);
                 TLDebug.LogFormat("Teammate {0} already unlocked, granting {1} fragments", teammate.Name, fragments);
