@@ -217,7 +217,7 @@ public class CharacterAnimationDataManager : Singleton<CharacterAnimationDataMan
             deletedPoolNames.AddRange(deletedData.attackEffects.Values.Distinct());
         }
         if (deletedData.holdEffects != null) {
-            deletedPoolNames.AddRange(deletedData.holdEffects.Values.Distinct());
+            deletedPoolNames.AddRange(deletedData.holdEffects.Values.Distinct().Except(deletedPoolNames).ToList());
         }
 
         for (int a = 0; a < _animationData.Length; a++) {
