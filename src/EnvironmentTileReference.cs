@@ -88,7 +88,10 @@ public class EnvironmentTileReference : MonoBehaviour
     {
         // Cloning copies this component too, so it is removed from each clone to stop clones
         // tiling again.
+        bool wasTilingOnAwake = tileOnAwake;
+        tileOnAwake = false;
         GameObject cloneObject = GameObject.Instantiate(gameObject);
+        tileOnAwake = wasTilingOnAwake;
         // False keeps local values, so the local position set below is relative to the same
         // parent.
         cloneObject.transform.SetParent(transform.parent, false);
