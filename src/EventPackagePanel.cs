@@ -89,6 +89,7 @@ public class EventPackagePanel : MonoBehaviour
 	{
 		this.pack = pack;
 		UpdatePack();
+		UpdatePackPricing();
 	}
 
 	private void UpdatePackPricing()
