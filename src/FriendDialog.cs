@@ -26,7 +26,7 @@ public class FriendDialog : MonoBehaviour {
 			if (lpm != null) {
 				// The code is wrapped in a colour tag and passed as the CODE parameter of the
 				// localized text.
-				string coloredCode = string.Format("<color={0}>{1}</color>", "#fffffff", FriendManager.instance.friendCode);
+				string coloredCode = string.Format("<color={0}>{1}</color>", "#ffffff", FriendManager.instance.friendCode);
 				lpm.SetParameterValue("CODE", coloredCode, true);
 			} else {
 				_friendCodeText.text = FriendManager.instance.friendCode;
