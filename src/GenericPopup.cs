@@ -28,6 +28,8 @@ public class GenericPopup : MonoBehaviour {
 	private void OnDisable() {
 		if (destroyOnClose) {
 			Destroy(gameObject);
+		} else {
+			Singleton<BackButtonManager>.instance.PopAction(BackButtonPressed);
 		}
 	}
 
@@ -104,8 +106,8 @@ public class GenericPopup : MonoBehaviour {
 			backButtonMeansAccept = false;
 		}
 
-	Singleton<BackButtonManager>.instance.PushAction(BackButtonPressed);
 		gameObject.GetComponent<GenericDialog>().SetDialogVisible(true);
+	Singleton<BackButtonManager>.instance.PushAction(BackButtonPressed);
 
 	}
 }
