@@ -199,6 +199,10 @@ public class IdleCurrencyDialog : MonoBehaviour
     // sprites are recycled by hand below.
     StopAllCoroutines();
     _maxRoutine = null;
+    if(_cashFallSound != null) {
+      _cashFallSound.Stop();
+      _cashFallSound = null;
+    }
     for(int i = cashFallContainer.childCount - 1; i >= 0; --i) {
       ObjectPool.instance.Recycle(cashFallContainer.GetChild(i).gameObject);
     }
