@@ -27,9 +27,11 @@ namespace IdleEngine.Models
 			{
 				// Pick a new teammate
 				var teammates = TeammateManager.instance.GetAllTeammates();
-				// Only unlocked teammates can be picked; if none are unlocked, the index below
-				// falls outside the empty list.
+				// Only unlocked teammates can be picked; if none are unlocked, any teammate
+				// may be picked instead.
 				teammates.RemoveAll((Teammate t) => { return !t.IsUnlocked(); } );
+				if (teammates.Count == 0)
+					teammates = TeammateManager.instance.GetAllTeammates();
 				// Integer Random.Range excludes the max, so the index is always in 0..Count-1.
 				_teammate = teammates[UnityEngine.Random.Range(0, teammates.Count)];
 				_startLevel = _teammate.Level;
