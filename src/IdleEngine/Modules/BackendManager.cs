@@ -338,10 +338,12 @@ namespace IdleEngine.Modules {
 			backendDelegate.AskForGamePlatformLogin(delegate(bool nagResult) {
 				if(!nagResult)
 				{
+					holdTimeOut = false;
 					if(callback != null)
 					{
 						callback(false);
 					}
+					return;
 				}
 					
 				TLDebug.Log("AUTH: Naggin user to log into native platform to link");
@@ -894,7 +896,7 @@ namespace IdleEngine.Modules {
 
 				//Look up the group in our Prefs
 				string group = PlayerPrefs.GetString("experiment-"+exp+"-group", null);
-				if(group == null || group.Length == 0){
+				if(group == null || group.Length == 0 || !csvAndGroupToLinkMap.ContainsKey(csv+"_"+group)){
 					//We aren't currently part of the experiment, roll the dice
 					List<string> groupBag = expToGroupBagMap[exp];
 					groupBag.Shuffle();
@@ -1075,7 +1077,7 @@ namespace IdleEngine.Modules {
 
 			//If no previousVersionsToDelete flag, then just exit out here
 			if(deletePreviousVersions && existingFiles.Length > 1){
-				string[] allFiles = Directory.GetFiles(Application.persistentDataPath+Path.DirectorySeparatorChar, filename+"*");
+				string[] allFiles = existingFiles;
 
 				for(int i=0; i<existingFiles.Length; i++){
 					if(allFiles[i] != lastFile && Path.GetExtension(allFiles[i]) == Path.GetExtension(lastFile)){
@@ -1104,10 +1106,10 @@ namespace IdleEngine.Modules {
 
 			//If no previousVersionsToDelete flag, then just exit out here
 			if(deletePreviousVersions && existingFiles.Length > 0){
-				string[] allFiles = Directory.GetFiles(Application.persistentDataPath+Path.DirectorySeparatorChar, bundle+"*");
+				string[] allFiles = existingFiles;
 
 				for(int i=0; i<existingFiles.Length; i++){
-					if(allFiles[i] != lastFile){
+					if(allFiles[i] != lastFile && Path.GetExtension(allFiles[i]) == Path.GetExtension(lastFile)){
 						TLDebug.Log("Deleting old version: "+allFiles[i]);
 						File.Delete(allFiles[i]);
 					}
@@ -1131,6 +1133,9 @@ namespace IdleEngine.Modules {
 					if(bundleFile != null){
 						if(!asyncLoadBundle){
 							ab = AssetBundle.LoadFromFile(bundleFile);
+							if(ab != null){
+								loadedBundles[bundle] = ab;
+							}
 						}else{
 							StartCoroutine(LoadAssetBundleAsync(bundle, bundleFile));
 							loadedBundles[bundle] = null;
@@ -1177,6 +1182,9 @@ namespace IdleEngine.Modules {
 					if(bundleFile != null){
 						if(!asyncLoadBundle){
 							ab = AssetBundle.LoadFromFile(bundleFile);
+							if(ab != null){
+								loadedBundles[bundle] = ab;
+							}
 						}else{
 							StartCoroutine(LoadAssetBundleAsync(bundle, bundleFile));
 							loadedBundles[bundle] = null;
@@ -1466,6 +1474,10 @@ namespace IdleEngine.Modules {
 		}
 
 		private double GetDeviceUptime(){
+			if(Application.platform == RuntimePlatform.IPhonePlayer){
+				return deviceUptime();
+			}
+
 			if(androidClass == null){
 				AndroidJNI.AttachCurrentThread();
 				androidClass = new AndroidJavaClass("android.os.SystemClock");
