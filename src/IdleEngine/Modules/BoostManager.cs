@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using I2.Loc;
 using System.Text;
+using System.Globalization;
 using IdleEngine.Helpers;
 using IdleEngine.Models;
 using Constant = IdleEngine.Models.Constant;
@@ -40,19 +41,19 @@ namespace IdleEngine.Modules
         {
             CSVLoader.ReadCSVFromFile("constants", lineDict =>
             {
-            // Parsing depends on the current culture, and default_value must be present. An empty
+            // Parsing uses the invariant culture, and default_value must be present. An empty
             // min, max, sprite or sub-sprite column leaves the Constant's own default for that
             // field.
-            Constant c = new Constant( lineDict[ "identifier" ], lineDict[ "description" ], double.Parse( lineDict[ "default_value" ] ), lineDict["display_description"]);
+            Constant c = new Constant( lineDict[ "identifier" ], lineDict[ "description" ], double.Parse( lineDict[ "default_value" ], CultureInfo.InvariantCulture ), lineDict["display_description"]);
 
                 if ( !string.IsNullOrEmpty( lineDict[ "min_value" ] ) )
                 {
-                    c.MinValue = double.Parse( lineDict[ "min_value" ] );
+                    c.MinValue = double.Parse( lineDict[ "min_value" ], CultureInfo.InvariantCulture );
                 }
 
                 if ( !string.IsNullOrEmpty( lineDict[ "max_value" ] ) )
                 {
-                    c.MaxValue = double.Parse( lineDict[ "max_value" ] );
+                    c.MaxValue = double.Parse( lineDict[ "max_value" ], CultureInfo.InvariantCulture );
                 }
 
                 if ( !string.IsNullOrEmpty( lineDict[ "sprite" ] ) )
@@ -263,7 +264,7 @@ namespace IdleEngine.Modules
 
             // The percent format multiplies by 100 and drops decimals, and positive values get a
             // plus sign. For example, 0.25 becomes "+25%" and -0.1 becomes "-10%".
-            trans = trans.Replace( "{[AMOUNT]}", boost.Amount.ToString( "+#%;#%", StringFormatter.GetCultureInfo(false ) ) );
+            trans = trans.Replace( "{[AMOUNT]}", boost.Amount.ToString( "+#%;-#%", StringFormatter.GetCultureInfo(false ) ) );
             trans = trans.Replace( "{[CONSTANT]}", LocalizationManager.GetTermTranslation(  "Config/Constants/Name/" + boost.Constant ) );
             
             // The scope identifier takes precedence over the scope category, and with neither set
