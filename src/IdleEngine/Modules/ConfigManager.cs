@@ -593,6 +593,8 @@ namespace IdleEngine.Modules
             BadWordRegex = new Regex(EntryOrDefault(config, BadWordRegexId, "(hitler|nigger|nigga|faggot|fag|fuck|bitch|cunt|cock|pussy|nazi|shit)"),
                 RegexOptions.IgnoreCase);
             BadWordReplacement = EntryOrDefault(config, BadWordReplacementId, "MEOW");
+            IllegalCharacterRegex = new Regex(EntryOrDefault(config, IllegalCharacterRegexId, "(?!)"));
+            IllegalCharacterReplacement = EntryOrDefault(config, IllegalCharacterReplacementId, "");
             MaxPlayerNameLength = EntryOrDefault(config, MaxPlayerNameLengthId, 20);
             MaxPlayerSigMoveNameLength = EntryOrDefault(config, MaxPlayerSigMoveLengthId, 20);
             FacebookShareUrl = EntryOrDefault(config, FacebookShareUrlId, "http://www.share-game.example");
