@@ -47,9 +47,9 @@ namespace IdleEngine.Modules
 
         private int GetNextWordBoundary(string s, int start)
         {
-            // Searching from start+1 skips a space sitting at start; -1 when no space remains ends
+            // Searching from start also steps past a space sitting at start; -1 when no space remains ends
             // the outer loop.
-            int boundary = s.IndexOf(' ', start+1);
+            int boundary = s.IndexOf(' ', start);
             if (boundary == -1)
             {
                 return -1;
