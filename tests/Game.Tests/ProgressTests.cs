@@ -57,6 +57,7 @@ public class ProgressTests
         CheckIn();
         Clock(Day1.AddDays(2));
         SaveManager.instance.Save(true);
+        TestGame.Seconds(1);
         DailyRewardDialog dialog = DailyDialog();
         GameController.instance.revealCardDialog = Reveal();
 

@@ -420,6 +420,7 @@ namespace IdleEngine.Modules
 
                     // IsSaving is cleared only when the backend calls back, which blocks
                     // overlapping uploads.
+                    lastSaveTime = Time.time;
                     IsSaving = false;
                 });
                 yield break;
@@ -491,7 +492,7 @@ namespace IdleEngine.Modules
             int top    = (checkOlderSchemas ? 1: bottom); 
             for (int schema = bottom; schema>=top; schema--)
             {
-                string fileName = "SaveGame_V" + schema + ".data";
+                string fileName = "SaveGame_V" + schema + ".data" + extension;
                 string path = Application.persistentDataPath + "/" + fileName;
                 
                 // If we are checking for old schemas, check each possible file.
@@ -502,7 +503,7 @@ namespace IdleEngine.Modules
                 }
             }
             // If no file exists, falls back to the current-schema path.
-            return LocalSaveFileLocation();
+            return LocalSaveFileLocation(false, extension);
         }
 
         /// <summary>
