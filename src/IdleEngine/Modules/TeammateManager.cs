@@ -62,13 +62,19 @@ namespace IdleEngine.Modules
             // fragments or unlocks. The fractional part of delta is truncated by the int cast.
             if (currency.StartsWith(TEAMMATE_SHARD_ITEM_PREFIX) && delta > 0) {
                 string identifier = currency.Substring(TEAMMATE_SHARD_ITEM_PREFIX.Length);
-                AddFragmentsToTeammate(TeammateForIdentifier(identifier), (int)delta);
+                var shardTeammate = TeammateForIdentifier(identifier);
+                if (shardTeammate != null) {
+                    AddFragmentsToTeammate(shardTeammate, (int)delta);
+                }
 
             } else if (currency.StartsWith(TEAMMATE_ITEM_PREFIX) && delta > 0) {
                 string identifier = currency.Substring(TEAMMATE_ITEM_PREFIX.Length);
-                // UnlockTeammate throws if the hero is already unlocked, so granting a duplicate
-                // hero item raises an exception.
-                UnlockTeammate(TeammateForIdentifier(identifier));
+                // UnlockTeammate throws if the hero is already unlocked, so a duplicate hero item
+                // or an unknown identifier is skipped here.
+                var itemTeammate = TeammateForIdentifier(identifier);
+                if (itemTeammate != null && !itemTeammate.IsUnlocked()) {
+                    UnlockTeammate(itemTeammate);
+                }
 
             }
         }
