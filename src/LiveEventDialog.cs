@@ -260,6 +260,10 @@ public class LiveEventDialog : MonoBehaviour
     public void OnAssetBundleDownloaded(string bundle)
     {
         // Downloaded bundles may contain the event's sprites, so the static UI is rebuilt as well.
+        if (liveEvent == null)
+        {
+            return;
+        }
         SetupUI();
         RefreshLiveEvent();
     }
