@@ -85,9 +85,9 @@ public class LootTableManager : Singleton<LootTableManager>, ICSVLoadingManager 
 			foreach (KeyValuePair<string, int> pair in savedIndices) {
 				LootTableList tableList;
 				if(_lootTableLists.TryGetValue(pair.Key, out tableList)) {
-					// Indices for lists no longer in the data are ignored. A saved index is not
-					// checked against Count, so a shorter list can leave it out of range.
-					tableList.index = pair.Value;
+					// Indices for lists no longer in the data are ignored. A saved index past the
+					// end of a shorter list starts again at 0.
+					tableList.index = pair.Value < tableList.Count ? pair.Value : 0;
 				}
 			}
 		}
