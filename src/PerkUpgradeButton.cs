@@ -28,8 +28,8 @@ public class PerkUpgradeButton : MonoBehaviour {
 
     public void Refresh(Perk perk) {
         // Enabled only for an unlocked perk holding at least the fragments the next grade needs;
-        // perk must not be null.
-        _button.interactable = perk.IsUnlocked() && perk.Fragments >= perk.FragmentsForNextGrade();
+        // disabled when no perk is assigned.
+        _button.interactable = perk != null && perk.IsUnlocked() && perk.Fragments >= perk.FragmentsForNextGrade();
     }
 	
 	public void OnClick() {
