@@ -107,7 +107,10 @@ public class PostPrestigeDialog : MonoBehaviour
         {
 			// Every element is reset before any animates, so a repeat showing starts from a clean
 			// state.
-			epicElements[i].ResetStatus();
+			if(epicElements[i] != null)
+			{
+				epicElements[i].ResetStatus();
+			}
 		}
 
 		for(int i = 0; i < epicElements.Count; i++)
