@@ -83,6 +83,7 @@ public class ReusablePrefabContainer : MonoBehaviour
 			{
 				// Takes from the end of the list so removal does not shift the other entries.
 				prefabInstance = pool.Pop(pool.Count-1);
+				prefabInstance.SetActive(true);
 			}
 			else
 			{
