@@ -48,6 +48,8 @@ public class SaveStateAsyncSerializer : Singleton<SaveStateAsyncSerializer>
 
 	private object _lock = new object();
 
+	private volatile bool _stopRequested;
+
 	// Use this for initialization
 	void Start () 
 	{
@@ -59,7 +61,8 @@ public class SaveStateAsyncSerializer : Singleton<SaveStateAsyncSerializer>
 	{
 		if(_workerThread != null)
 		{
-			_workerThread.Abort();
+			_stopRequested = true;
+			_workerThread.Join();
 		}
 	}
 
@@ -126,6 +129,11 @@ public class SaveStateAsyncSerializer : Singleton<SaveStateAsyncSerializer>
                 {
                     _formatter.Serialize(stream, strToSerialize);
 				}
+			}
+
+			if(_stopRequested)
+			{
+				break;
 			}
 
 			// Polling with a 1 ms sleep keeps the loop from spinning a core at full speed.
