@@ -469,6 +469,13 @@ public class SpinnerDialog : MonoBehaviour
 
     public void CloseButtonClicked()
     {
+        // The close button is off while the wheel spins, so only the back button gets here then;
+        // it has already taken this action off its stack, so it is put back for after the spin.
+        if (state == State.Transitioning)
+        {
+            BackButtonManager.instance.PushAction(CloseButtonClicked);
+            return;
+        }
         BackButtonManager.instance.PopAction(CloseButtonClicked);
         double outcome = 0;
         Boost winningBoost = SpinnerManager.instance.GetRunningBoost();
