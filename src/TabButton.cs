@@ -78,7 +78,8 @@ public abstract class TabButton : MonoBehaviour
         }
 
         // A click on an open tab closes it only when the subclass allows it; otherwise an open
-        // panel keeps its state and only the siblings are animated out.
+        // panel that was still moving is animated in again, and a settled one keeps its state
+        // while only the siblings are animated out.
         if (_panel.activeSelf && _clickClosesTab)
         {
             // Animate the panel out, closing it
@@ -87,7 +88,8 @@ public abstract class TabButton : MonoBehaviour
             // Animate the button out, shifting in towards center
             _buttonAnimationCoroutine = StartCoroutine(BeginAnimatingButtonOut());
         }
-        else if (!_panel.activeSelf)
+        else if (!_panel.activeSelf || _panelAnimationState != AnimationState.NotAnimating
+            || _buttonAnimationState != AnimationState.NotAnimating)
         {
             // Activate the panel
             _panelAnimationCoroutine = StartCoroutine(BeginAnimatingPanelIn());
