@@ -33,7 +33,7 @@ public class TeammateCell : MonoBehaviour
 	
 	/// <summary>
 	/// Reworked every frame because coins and cooldowns change with no event. The fragment label
-	/// set here replaces the one from UpdateFragmentUI.
+	/// shows Revive while knocked out and otherwise comes from UpdateFragmentUI.
 	/// </summary>
 	void Update() {
 		if(wrestler != null)
@@ -53,7 +53,7 @@ public class TeammateCell : MonoBehaviour
 			}
 			else
 			{
-				fragmentButton.GetComponentInChildren<Text>().text = "Buy Fragment";
+				UpdateFragmentUI();
 			}
 		}
 	}
@@ -173,6 +173,7 @@ public class TeammateCell : MonoBehaviour
 				StopCoroutine(knockoutCo);
 				knockoutCo = null;
 			}
+			UpdateStatsUI();
 		}
 		else
 		{
