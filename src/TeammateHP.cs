@@ -23,6 +23,7 @@ public class TeammateHP : MonoBehaviour {
 	TeammateAnimation ownerTmt;
 	PlayerCharacterAnimation ownerPlayer;
 	bool isAnimating = false;
+	Coroutine fillRoutine;
 
 	CanvasGroup canvasGroup;
 
@@ -111,7 +112,9 @@ public class TeammateHP : MonoBehaviour {
 
 	public void OnTeammateDamaged(IAlliedCombatant teammate, double damage) {
 		if (teammate == GetCombatant()) {
-			StartCoroutine(AnimateFill());
+			if (fillRoutine != null)
+				StopCoroutine(fillRoutine);
+			fillRoutine = StartCoroutine(AnimateFill());
 		}
 	}
 
@@ -126,7 +129,9 @@ public class TeammateHP : MonoBehaviour {
 
 	public void OnTeammateKnockedOut(IAlliedCombatant teammate) {
 		if (teammate == GetCombatant()) {
-			StartCoroutine(AnimateFill());
+			if (fillRoutine != null)
+				StopCoroutine(fillRoutine);
+			fillRoutine = StartCoroutine(AnimateFill());
 		}
 	}
 
@@ -144,7 +149,7 @@ public class TeammateHP : MonoBehaviour {
 		var maxHealth = GetCombatant().TotalHealth(true, true);
 		// The old fill is captured before the snap so the trailing bar lerps from the previous
 		// health down to the new one: hold 0.5 s, then slide 0.5 s.
-		var startingFill = snapToCurrentImage.fillAmount;
+		var startingFill = animateDownImage.fillAmount;
 		snapToCurrentImage.fillAmount = (float)((maxHealth - GetCombatant().SustainedDamage) / maxHealth);
 
 		yield return new WaitForSeconds(FILL_CHANGE_HOLD_TIME);
