@@ -5,6 +5,7 @@ using System.Linq;
 
 using IdleEngine.Models;
 using IdleEngine.Modules;
+using System.Globalization;
 
 /// <summary>
 /// Spawns one timed reward offer during normal battles, picked by weighted chance from the CSV
@@ -33,7 +34,7 @@ public class IntermittentAdManager : SceneSingleton<IntermittentAdManager>
 		CSVLoader.ReadCSVFromFile("intermittent_ads", lineDict => {
 			if(bool.Parse(lineDict["enabled"]))
 			{
-				float weight = float.Parse(lineDict["weight"]);
+				float weight = float.Parse(lineDict["weight"], CultureInfo.InvariantCulture);
 
 				if(_rewards.Count != 0)
 				{

@@ -243,13 +243,13 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		{
 			value3 = string.Empty;
 		}
-		Package package = new Package(lineDict["category"], lineDict["subcategory"], lineDict["identifier"], lineDict["display_name"], lineDict["details"], lineDict["icon_name"], lineDict["cost_currency"], double.Parse(lineDict["cost_amount"]), long.Parse(lineDict["revenue"]), lineDict["ios_iap_identifier"], lineDict["ios_tracking_identifier"], lineDict["gp_iap_identifier"], lineDict["gp_tracking_identifier"], int.Parse(lineDict["sort"]), lineDict["sash_text"], lineDict["special_type"], value3, !string.IsNullOrEmpty(value), !string.IsNullOrEmpty(value2), Convert.ToInt32(lineDict["buy_limit"]), Convert.ToInt32(lineDict["global_limit"]));
+		Package package = new Package(lineDict["category"], lineDict["subcategory"], lineDict["identifier"], lineDict["display_name"], lineDict["details"], lineDict["icon_name"], lineDict["cost_currency"], double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture), long.Parse(lineDict["revenue"]), lineDict["ios_iap_identifier"], lineDict["ios_tracking_identifier"], lineDict["gp_iap_identifier"], lineDict["gp_tracking_identifier"], int.Parse(lineDict["sort"]), lineDict["sash_text"], lineDict["special_type"], value3, !string.IsNullOrEmpty(value), !string.IsNullOrEmpty(value2), Convert.ToInt32(lineDict["buy_limit"]), Convert.ToInt32(lineDict["global_limit"]));
 		int num = 0;
 		// Yield columns are read as yield0, yield1 and so on, stopping at the first missing or
 		// empty currency.
 		while (lineDict.ContainsKey("yield" + num + ".currency") && lineDict["yield" + num + ".currency"].Length > 0)
 		{
-			package.Yield[lineDict["yield" + num + ".currency"]] = double.Parse(lineDict["yield" + num + ".amount"]);
+			package.Yield[lineDict["yield" + num + ".currency"]] = double.Parse(lineDict["yield" + num + ".amount"], CultureInfo.InvariantCulture);
 			if (lineDict.TryGetValue("yield" + num + ".image", out var value4) && !string.IsNullOrEmpty(value4))
 			{
 				package.YieldImages[lineDict["yield" + num + ".currency"]] = value4;
@@ -266,7 +266,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 			// parsed as a date and ignored if unreadable.
 			if (value5.StartsWith("~"))
 			{
-				package.SetExpiration(Convert.ToDouble(value5.Replace("~", string.Empty)));
+				package.SetExpiration(Convert.ToDouble(value5.Replace("~", string.Empty), CultureInfo.InvariantCulture));
 			}
 			else
 			{

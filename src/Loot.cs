@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PlayFab.Json;
+using System.Globalization;
 
 /// <summary>
 /// accumulatedWeight is the running total of weights up to and including this entry, not the
@@ -60,7 +61,7 @@ public class LootTable
 			throw new ArgumentException("loot.csv does not have header " + _weightHeader);
 
 		// Zero-weight rows are skipped so they can never be rolled.
-		float weight = float.Parse(weights[_weightHeader]);
+		float weight = float.Parse(weights[_weightHeader], CultureInfo.InvariantCulture);
 		if (weight == 0)
 			return;
 

@@ -63,8 +63,8 @@ namespace IdleEngine.Modules
                 if (!enabled) return;
 
                 string type = lineDict["type"];
-                double min = double.Parse(lineDict["min"]);
-                double max = double.Parse(lineDict["max"]);
+                double min = double.Parse(lineDict["min"], CultureInfo.InvariantCulture);
+                double max = double.Parse(lineDict["max"], CultureInfo.InvariantCulture);
                 string identifier = lineDict["identifier"];
                 string rewardKind = lineDict["reward_kind"];
                 string rewardIdentifier = lineDict["reward_identifier"];

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using IdleEngine.Models;
 using System;
 using System.Text;
+using System.Globalization;
 
 namespace IdleEngine.Modules
 {
@@ -170,7 +171,7 @@ namespace IdleEngine.Modules
 													  lineDict["localization_id"],
 													  int.Parse(lineDict["grade_required"]),
 													  int.Parse(lineDict["level_required"]),
-													  double.Parse(lineDict["cost"]),
+													  double.Parse(lineDict["cost"], CultureInfo.InvariantCulture),
 													  boosts);
 
 				// Rows are appended in file order, and the save, load and lookup code treats that

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using IdleEngine.Models;
 using PlayFab.Json;
 using UnityEngine;
+using System.Globalization;
 
 namespace IdleEngine.Modules
 {
@@ -69,8 +70,8 @@ namespace IdleEngine.Modules
 				    /* UnlockThreshold */ string.IsNullOrEmpty(lineDict["unlock_threshold"]) ? 0 : Convert.ToInt32(lineDict["unlock_threshold"]),
 				    /* Slot */ Convert.ToInt32(lineDict["slot"]),
 				    /* MaxLevel */ string.IsNullOrEmpty(lineDict["max_level"]) ? 0 : Convert.ToInt32(lineDict["max_level"]),
-				    /* CostBase */ Convert.ToDouble(lineDict["cost_base"]),
-				    /* CostExp */ Convert.ToDouble(lineDict["cost_exp"]),
+				    /* CostBase */ Convert.ToDouble(lineDict["cost_base"], CultureInfo.InvariantCulture),
+				    /* CostExp */ Convert.ToDouble(lineDict["cost_exp"], CultureInfo.InvariantCulture),
 				    /* Sprite */ lineDict["sprite"],
                     /* Boost */ Boost.FromCSVDict(lineDict, "boost."));
 

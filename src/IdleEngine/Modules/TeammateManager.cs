@@ -10,6 +10,7 @@ using PlayFab.Json;
 
 using IdleEngine.Models;
 using IdleEngine.Helpers;
+using System.Globalization;
 
 namespace IdleEngine.Modules
 {
@@ -166,23 +167,23 @@ namespace IdleEngine.Modules
                         lineDict["signature_move"],
                         lineDict["skeleton_name"],
                         lineDict["skeleton_skin"],
-                        new Vector3(float.Parse(lineDict["x_scale"]), float.Parse(lineDict["y_scale"]), 1f),
+                        new Vector3(float.Parse(lineDict["x_scale"], CultureInfo.InvariantCulture), float.Parse(lineDict["y_scale"], CultureInfo.InvariantCulture), 1f),
                         lineDict["signature_move_animation"],
                         lineDict["combatant_type"],
                         int.Parse(lineDict["minimum_grade"]),
-                        double.Parse(lineDict["level_cost_base"]),
-                        double.Parse(lineDict["level_cost_exp"]),
-                        double.Parse(lineDict["damage_base"]),
-                        double.Parse(lineDict["damage_exp"]),
-                        double.Parse(lineDict["health_base"]),
-                        double.Parse(lineDict["health_exp"]),
-                        double.Parse(lineDict["cooldown"]),
-                        double.Parse(lineDict["crit_chance"]),
-                        double.Parse(lineDict["crit_damage"]),
-                        double.Parse(lineDict["special_damage"]),
-                        double.Parse(lineDict["special_strength"]),
-                        double.Parse(lineDict["special_duration"]),
-                        double.Parse(lineDict["special_cooldown"]),
+                        double.Parse(lineDict["level_cost_base"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["level_cost_exp"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["damage_base"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["damage_exp"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["health_base"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["health_exp"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["crit_chance"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["crit_damage"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["special_damage"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["special_strength"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["special_duration"], CultureInfo.InvariantCulture),
+                        double.Parse(lineDict["special_cooldown"], CultureInfo.InvariantCulture),
                         bool.Parse(lineDict["flippable"])
                     );
                     // A repeated identifier overwrites the earlier row; the last one wins.
