@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using IdleEngine.Modules;
 using UnityEngine;
 using Xunit;
@@ -44,5 +46,34 @@ public class ConfigTests
         Assert.Equal(6, config.MaxGrade());
         Assert.Equal(400, config.GetFragmentCostForGrade(9));
         Assert.Equal(10, config.GetMinLevelForSlot(1));
+    }
+
+    [Fact]
+    public void UnderACommaDecimalLocaleTheDataFilesReadAsElsewhere()
+    {
+        Func<double[]> read = () =>
+        {
+            TestGame.Boot();
+            return new[]
+            {
+                // teammates.csv: level_cost_exp 1.075; constants.csv: min_value -0.9
+                TeammateManager.instance.TeammateForIdentifier("enzo_amore").LevelUpgradeCost(10),
+                BoostManager.instance.GetConstant("lower_briefcase_time").MinValue,
+            };
+        };
+        double[] expected = read();
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Assert.Equal(expected, read());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
     }
 }

@@ -143,12 +143,14 @@ public class GuideTests
         TestGame.Seconds(0.5);
         Assert.True(GameController.instance.superstarDetailDialog.isShowing);
         GenericPopup popup = GameController.instance.GetGenericPopup();
-        popup.ShowDialog("Sure?", true);
+        bool? answer = null;
+        popup.ShowDialog("Sure?", true, ok => answer = ok);
         TestGame.Seconds(0.5);
 
         Back();
         TestGame.Seconds(0.5);
         Assert.True(popup == null);
+        Assert.False(answer);
         Assert.True(GameController.instance.superstarDetailDialog.isShowing);
         Back();
         TestGame.Seconds(0.5);

@@ -238,6 +238,19 @@ public class SocialTests
         Assert.Equal(3, SpinnerManager.instance.GetRunningBoost().Amount);
         Assert.Equal(new[] { 4, 3, 4, 3, 5, 3, 4, 3 }, slices());
         Assert.Equal(tvBonus + 1, game.jeritronDialog.GetCurrentBonus());
+
+        // Back leaves the dialog open while the wheel spins, and closes it once a slice is won.
+        game.dialogCanvas.GetComponentInChildren<GenericPopup>().OkButtonClicked();
+        TestGame.Frames(1);
+        spinner.wheel.AddComponent<CanvasGroup>();
+        spinner.SpinTheWheel();
+        Input.PressKey(KeyCode.Escape);
+        TestGame.Frames(1);
+        Assert.True(root.activeSelf);
+        TestGame.RunUntil(() => SpinnerManager.instance.BoostRunning(), 20);
+        Input.PressKey(KeyCode.Escape);
+        TestGame.Frames(1);
+        Assert.False(root.activeSelf);
         Assert.Empty(TestGame.Exceptions);
     }
 
