@@ -87,29 +87,29 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 	public void LoadFromSaveState(ISaveState saveState)
 	{
 		// A save without inventory starts from a copy of the configured initial inventory.
-		Dictionary<string, double> dictionary = saveState.ValueOrDefault("inv", (Dictionary<string, double>)null);
-		if (dictionary == null)
+		Dictionary<string, double> savedInventory = saveState.ValueOrDefault("inv", (Dictionary<string, double>)null);
+		if (savedInventory == null)
 		{
-			dictionary = new Dictionary<string, double>(Singleton<ConfigManager>.instance.InitialInventory);
+			savedInventory = new Dictionary<string, double>(Singleton<ConfigManager>.instance.InitialInventory);
 		}
-		LoadInventory(dictionary);
+		LoadInventory(savedInventory);
 		ItemUseLogs = new Dictionary<string, List<ItemUseLog>>();
-		List<object> list = saveState.ValueOrDefault("item_logs", new List<object>(), "item_log");
-		for (int i = 0; i < list.Count; i++)
+		List<object> savedItemLogs = saveState.ValueOrDefault("item_logs", new List<object>(), "item_log");
+		for (int i = 0; i < savedItemLogs.Count; i++)
 		{
-			IDictionary<string, object> jsonDict = (IDictionary<string, object>)list[i];
+			IDictionary<string, object> jsonDict = (IDictionary<string, object>)savedItemLogs[i];
 			ItemUseLog itemUseLog = ItemUseLog.FromJsonDict(jsonDict);
-			if (!ItemUseLogs.TryGetValue(itemUseLog.itemID, out var value))
+			if (!ItemUseLogs.TryGetValue(itemUseLog.itemID, out var itemLogs))
 			{
-				value = new List<ItemUseLog>();
-				ItemUseLogs[itemUseLog.itemID] = value;
+				itemLogs = new List<ItemUseLog>();
+				ItemUseLogs[itemUseLog.itemID] = itemLogs;
 			}
-			value.Add(itemUseLog);
+			itemLogs.Add(itemUseLog);
 		}
-		Dictionary<string, double> dictionary2 = saveState.ValueOrDefault("lif", (Dictionary<string, double>)null);
-		if (dictionary2 != null)
+		Dictionary<string, double> savedLifetime = saveState.ValueOrDefault("lif", (Dictionary<string, double>)null);
+		if (savedLifetime != null)
 		{
-			lifetimeInventoryDictionary = dictionary2;
+			lifetimeInventoryDictionary = savedLifetime;
 		}
 		// Event points are reset from the lifetime total so the held amount tracks lifetime
 		// earnings after a load.
@@ -117,21 +117,21 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		{
 			inventoryDictionary["event_point"] = lifetimeInventoryDictionary["event_point"];
 		}
-		IDictionary<string, object> dictionary3 = saveState.ValueOrDefault("packages", (IDictionary<string, object>)null);
-		if (dictionary3 != null)
+		IDictionary<string, object> savedPackages = saveState.ValueOrDefault("packages", (IDictionary<string, object>)null);
+		if (savedPackages != null)
 		{
-			List<string> list2 = new List<string>(dictionary3.Keys);
-			for (int j = 0; j < list2.Count; j++)
+			List<string> packageIds = new List<string>(savedPackages.Keys);
+			for (int j = 0; j < packageIds.Count; j++)
 			{
-				string key = list2[j];
+				string key = packageIds[j];
 				// Saved entries for packages no longer in the table are ignored.
 				if (packages.ContainsKey(key))
 				{
 					Package package = packages[key];
-					IDictionary<string, object> dictionary4 = dictionary3[key] as IDictionary<string, object>;
-					package.LastPurchased = DateTime.Parse(dictionary4["l"] as string).ToUniversalTime();
-					package.AmountPurchased = Convert.ToInt32(dictionary4["a"]);
-					package.GlobalPurchased = Convert.ToInt32(dictionary4["g"]);
+					IDictionary<string, object> savedPackage = savedPackages[key] as IDictionary<string, object>;
+					package.LastPurchased = DateTime.Parse(savedPackage["l"] as string).ToUniversalTime();
+					package.AmountPurchased = Convert.ToInt32(savedPackage["a"]);
+					package.GlobalPurchased = Convert.ToInt32(savedPackage["g"]);
 				}
 			}
 		}
@@ -150,18 +150,18 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 	{
 		saveState.SetValue("inv", inventoryDictionary);
 		saveState.SetValue("lif", lifetimeInventoryDictionary);
-		List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
-		List<string> list2 = new List<string>(ItemUseLogs.Keys);
-		for (int i = 0; i < list2.Count; i++)
+		List<Dictionary<string, object>> itemLogs = new List<Dictionary<string, object>>();
+		List<string> itemIds = new List<string>(ItemUseLogs.Keys);
+		for (int i = 0; i < itemIds.Count; i++)
 		{
-			List<ItemUseLog> list3 = ItemUseLogs[list2[i]];
-			for (int j = 0; j < list3.Count; j++)
+			List<ItemUseLog> logs = ItemUseLogs[itemIds[i]];
+			for (int j = 0; j < logs.Count; j++)
 			{
-				list.Add(list3[j].ToJsonDict());
+				itemLogs.Add(logs[j].ToJsonDict());
 			}
 		}
-		saveState.SetValue("item_logs", list, "item_log");
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
+		saveState.SetValue("item_logs", itemLogs, "item_log");
+		Dictionary<string, object> savedPackages = new Dictionary<string, object>();
 		for (int k = 0; k < packageList.Count; k++)
 		{
 			Package package = packageList[k];
@@ -169,7 +169,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 			// when at least one was.
 			if (package.LastPurchased.HasValue)
 			{
-				dictionary[package.Identifier] = new Dictionary<string, object>
+				savedPackages[package.Identifier] = new Dictionary<string, object>
 				{
 					{
 						"l",
@@ -186,19 +186,19 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 				};
 			}
 		}
-		if (dictionary.Count > 0)
+		if (savedPackages.Count > 0)
 		{
-			saveState.SetValue("packages", dictionary);
+			saveState.SetValue("packages", savedPackages);
 		}
 	}
 
 	private void Start()
 	{
 		Dictionary<string, double> maximumInventory = Singleton<ConfigManager>.instance.MaximumInventory;
-		List<string> list = new List<string>(maximumInventory.Keys);
-		for (int i = 0; i < list.Count; i++)
+		List<string> itemIds = new List<string>(maximumInventory.Keys);
+		for (int i = 0; i < itemIds.Count; i++)
 		{
-			SetMaximumForItem(list[i], maximumInventory[list[i]]);
+			SetMaximumForItem(itemIds[i], maximumInventory[itemIds[i]]);
 		}
 	}
 
@@ -237,40 +237,40 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public void ProcessPackages(Dictionary<string, string> lineDict)
 	{
-		lineDict.TryGetValue("recommended", out string value);
-		lineDict.TryGetValue("nonconsumable", out string value2);
-		if (!lineDict.TryGetValue("bonus_text", out string value3))
+		lineDict.TryGetValue("recommended", out string recommended);
+		lineDict.TryGetValue("nonconsumable", out string nonconsumable);
+		if (!lineDict.TryGetValue("bonus_text", out string bonusText))
 		{
-			value3 = string.Empty;
+			bonusText = string.Empty;
 		}
-		Package package = new Package(lineDict["category"], lineDict["subcategory"], lineDict["identifier"], lineDict["display_name"], lineDict["details"], lineDict["icon_name"], lineDict["cost_currency"], double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture), long.Parse(lineDict["revenue"]), lineDict["ios_iap_identifier"], lineDict["ios_tracking_identifier"], lineDict["gp_iap_identifier"], lineDict["gp_tracking_identifier"], int.Parse(lineDict["sort"]), lineDict["sash_text"], lineDict["special_type"], value3, !string.IsNullOrEmpty(value), !string.IsNullOrEmpty(value2), Convert.ToInt32(lineDict["buy_limit"]), Convert.ToInt32(lineDict["global_limit"]));
-		int num = 0;
+		Package package = new Package(lineDict["category"], lineDict["subcategory"], lineDict["identifier"], lineDict["display_name"], lineDict["details"], lineDict["icon_name"], lineDict["cost_currency"], double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture), long.Parse(lineDict["revenue"]), lineDict["ios_iap_identifier"], lineDict["ios_tracking_identifier"], lineDict["gp_iap_identifier"], lineDict["gp_tracking_identifier"], int.Parse(lineDict["sort"]), lineDict["sash_text"], lineDict["special_type"], bonusText, !string.IsNullOrEmpty(recommended), !string.IsNullOrEmpty(nonconsumable), Convert.ToInt32(lineDict["buy_limit"]), Convert.ToInt32(lineDict["global_limit"]));
+		int yieldIndex = 0;
 		// Yield columns are read as yield0, yield1 and so on, stopping at the first missing or
 		// empty currency.
-		while (lineDict.ContainsKey("yield" + num + ".currency") && lineDict["yield" + num + ".currency"].Length > 0)
+		while (lineDict.ContainsKey("yield" + yieldIndex + ".currency") && lineDict["yield" + yieldIndex + ".currency"].Length > 0)
 		{
-			package.Yield[lineDict["yield" + num + ".currency"]] = double.Parse(lineDict["yield" + num + ".amount"], CultureInfo.InvariantCulture);
-			if (lineDict.TryGetValue("yield" + num + ".image", out var value4) && !string.IsNullOrEmpty(value4))
+			package.Yield[lineDict["yield" + yieldIndex + ".currency"]] = double.Parse(lineDict["yield" + yieldIndex + ".amount"], CultureInfo.InvariantCulture);
+			if (lineDict.TryGetValue("yield" + yieldIndex + ".image", out var yieldText) && !string.IsNullOrEmpty(yieldText))
 			{
-				package.YieldImages[lineDict["yield" + num + ".currency"]] = value4;
+				package.YieldImages[lineDict["yield" + yieldIndex + ".currency"]] = yieldText;
 			}
-			if (lineDict.TryGetValue("yield" + num + ".description", out value4) && !string.IsNullOrEmpty(value4))
+			if (lineDict.TryGetValue("yield" + yieldIndex + ".description", out yieldText) && !string.IsNullOrEmpty(yieldText))
 			{
-				package.YieldDescriptions[lineDict["yield" + num + ".currency"]] = value4;
+				package.YieldDescriptions[lineDict["yield" + yieldIndex + ".currency"]] = yieldText;
 			}
-			num++;
+			yieldIndex++;
 		}
-		if (lineDict.TryGetValue("expires", out var value5) && !string.IsNullOrEmpty(value5))
+		if (lineDict.TryGetValue("expires", out var expires) && !string.IsNullOrEmpty(expires))
 		{
 			// A leading tilde marks a relative expiration in number form; otherwise the value is
 			// parsed as a date and ignored if unreadable.
-			if (value5.StartsWith("~"))
+			if (expires.StartsWith("~"))
 			{
-				package.SetExpiration(Convert.ToDouble(value5.Replace("~", string.Empty), CultureInfo.InvariantCulture));
+				package.SetExpiration(Convert.ToDouble(expires.Replace("~", string.Empty), CultureInfo.InvariantCulture));
 			}
 			else
 			{
-				if (DateTime.TryParse(value5, out DateTime result))
+				if (DateTime.TryParse(expires, out DateTime result))
 				{
 					package.SetExpiration(result);
 				}
@@ -283,12 +283,12 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		}
 		if (!string.IsNullOrEmpty(package.Category))
 		{
-			if (!packagesByCategory.TryGetValue(package.Category, out var value6))
+			if (!packagesByCategory.TryGetValue(package.Category, out var categoryPackages))
 			{
-				value6 = new List<Package>();
-				packagesByCategory[package.Category] = value6;
+				categoryPackages = new List<Package>();
+				packagesByCategory[package.Category] = categoryPackages;
 			}
-			value6.Add(package);
+			categoryPackages.Add(package);
 		}
 		if (package.Nonconsumable)
 		{
@@ -380,7 +380,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		bool result = false;
 		// Granted copies of a package are spent first, before any store or currency cost, and
 		// count copies must all be held.
-		if (InventoryOfItem("granted-" + package.Identifier) >= (double)count)
+		if (InventoryOfItem("granted-" + package.Identifier) >= count)
 		{
 			ChangeInventory("granted-" + package.Identifier, -count);
 			GrantPackageYield(package, count);
@@ -402,19 +402,19 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		}
 		else
 		{
-			double num = InventoryOfItem(package.CostCurrency);
+			double held = InventoryOfItem(package.CostCurrency);
 			// Cost scales with count; with CostAmount 50 and count 3, at least 150 of CostCurrency
 			// must be held.
-			if (num >= package.CostAmount * (double)count)
+			if (held >= package.CostAmount * count)
 			{
-				ChangeInventory(package.CostCurrency, -(package.CostAmount * (double)count));
+				ChangeInventory(package.CostCurrency, -(package.CostAmount * count));
 				GrantPackageYield(package, count);
 				result = true;
-				string text = string.Empty;
+				string eventId = string.Empty;
 				LiveEvent liveEvent = Singleton<LiveEventsManager>.instance.MostRelevantEvent();
 				if (package.Subcategory == "event_pack" && liveEvent != null)
 				{
-					text = liveEvent.eventIdentifier;
+					eventId = liveEvent.eventIdentifier;
 				}
 				Singleton<AppsFlyerManager>.instance.TrackEvent("af_spent_credits", new Dictionary<string, string>
 				{
@@ -443,7 +443,7 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 					},
 					{
 						"Event ID",
-						text
+						eventId
 					},
 					{
 						"Count",
@@ -548,35 +548,35 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public DateTime CustomBaseDate(IDictionary<string, object> config, DateTime defaultDate)
 	{
-		object value;
-		DateTime dateTime;
-		if (config.TryGetValue("last_purchase_prefix", out value))
+		object entry;
+		DateTime baseDate;
+		if (config.TryGetValue("last_purchase_prefix", out entry))
 		{
-			string text = value as string;
-			Package value2;
-			int num = 1;
-			dateTime = Singleton<AchievementManager>.instance.installDate;
+			string prefix = entry as string;
+			Package package;
+			int number = 1;
+			baseDate = Singleton<AchievementManager>.instance.installDate;
 			// Packages named prefix1, prefix2, and so on are scanned until one is missing; the
 			// base date is the latest rounded purchase time among them, or the install date if
 			// none is later.
-			while (packages.TryGetValue(text + num, out value2))
+			while (packages.TryGetValue(prefix + number, out package))
 			{
-				num++;
-				if (!value2.LastPurchased.HasValue)
+				number++;
+				if (!package.LastPurchased.HasValue)
 				{
 					continue;
 				}
-				if (value2.LastPurchased.Value > dateTime)
+				if (package.LastPurchased.Value > baseDate)
 				{
-					dateTime = Scheduler.Round(value2.LastPurchased.Value);
+					baseDate = Scheduler.Round(package.LastPurchased.Value);
 				}
 			}
-			return dateTime;
+			return baseDate;
 		}
-		if (config.TryGetValue("shiftable", out value))
+		if (config.TryGetValue("shiftable", out entry))
 		{
 			// Shiftable moves the default date by the configured number of seconds.
-			return defaultDate.AddSeconds(Convert.ToDouble(value));
+			return defaultDate.AddSeconds(Convert.ToDouble(entry));
 		}
 		return defaultDate;
 	}
@@ -592,14 +592,14 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		Package package = null;
 		for (int i = 0; i < packageList.Count; i++)
 		{
-			Package package2 = packageList[i];
-			double value = 0.0;
-			package2.Yield.TryGetValue(currencyName, out value);
+			Package candidate = packageList[i];
+			double yieldAmount = 0.0;
+			candidate.Yield.TryGetValue(currencyName, out yieldAmount);
 			// Picks the package with the smallest yield of the currency that still covers the
 			// shortfall amount; ties keep the earlier one in sort order.
-			if (value >= currencyAmount && (package == null || package2.Yield[currencyName] < package.Yield[currencyName]))
+			if (yieldAmount >= currencyAmount && (package == null || candidate.Yield[currencyName] < package.Yield[currencyName]))
 			{
-				package = package2;
+				package = candidate;
 			}
 		}
 		// With no package large enough the callback fails at once.
@@ -626,26 +626,26 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public double InventoryOfItem(string item, bool includePending = true)
 	{
-		double value = 0.0;
-		inventoryDictionary.TryGetValue(item, out value);
+		double amount = 0.0;
+		inventoryDictionary.TryGetValue(item, out amount);
 		if (!includePending)
 		{
-			double value2 = 0.0;
+			double pending = 0.0;
 			if (pendingInventoryDictionary.ContainsKey(item))
 			{
-				value2 = pendingInventoryDictionary[item];
+				pending = pendingInventoryDictionary[item];
 			}
-			value -= value2;
+			amount -= pending;
 		}
 		// Results never go below zero, even when pending exceeds the stored amount.
-		return Math.Max(0.0, value);
+		return Math.Max(0.0, amount);
 	}
 
 	public double LifetimeInventoryOfItem(string item)
 	{
-		double value = 0.0;
-		lifetimeInventoryDictionary.TryGetValue(item, out value);
-		return Math.Max(0.0, value);
+		double amount = 0.0;
+		lifetimeInventoryDictionary.TryGetValue(item, out amount);
+		return Math.Max(0.0, amount);
 	}
 
 	public void ChangeInventory(string itemID, double delta, bool treatAsPending = false)
@@ -656,12 +656,12 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 			// InventoryOfItem subtracts pending only when asked to exclude it.
 			if (treatAsPending)
 			{
-				double value = 0.0;
+				double pending = 0.0;
 				if (pendingInventoryDictionary.ContainsKey(itemID))
 				{
-					value = pendingInventoryDictionary[itemID];
+					pending = pendingInventoryDictionary[itemID];
 				}
-				pendingInventoryDictionary[itemID] = value + delta;
+				pendingInventoryDictionary[itemID] = pending + delta;
 			}
 			// While a reset holds the lock, the change is deferred to a coroutine that waits a
 			// frame at a time until the lock clears, so it lands after the reset rather than being
@@ -716,10 +716,10 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 		// Each animated tick removes a rounded share; for example 100 over 8 intervals gives ticks
 		// of 13, and the last tick absorbs the remainder so the total removed equals delta (seven
 		// ticks of 13 take 91, the eighth takes 9).
-		double tickAmount = Math.Round(delta / (double)updateIntervals);
+		double tickAmount = Math.Round(delta / updateIntervals);
 		// Below one unit per interval, ticks fall back to whole units of 1, so 5 over 8 intervals
 		// gives five ticks of 1; a delta under 0.5 rounds to zero ticks and removes nothing.
-		if (delta < (double)updateIntervals)
+		if (delta < updateIntervals)
 		{
 			ticksRemaining = Mathf.RoundToInt((float)delta);
 			tickAmount = 1.0;
@@ -754,45 +754,45 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public void _ChangeInventory(string itemID, double delta)
 	{
-		double value = 0.0;
-		inventoryDictionary.TryGetValue(itemID, out value);
-		double value2 = 0.0;
+		double amount = 0.0;
+		inventoryDictionary.TryGetValue(itemID, out amount);
+		double maximum = 0.0;
 		// Only increases are clamped to the cap: with 90 held, a cap of 100 and +25 requested,
 		// delta becomes 10, and that clamped value is what reaches session, lifetime and the
 		// change event.
-		if (inventoryMaximumDictionary.TryGetValue(itemID, out value2) && delta > 0.0 && value + delta > value2)
+		if (inventoryMaximumDictionary.TryGetValue(itemID, out maximum) && delta > 0.0 && amount + delta > maximum)
 		{
-			delta = value2 - value;
+			delta = maximum - amount;
 		}
-		value += delta;
+		amount += delta;
 		// Stored balances never go below zero; a delta larger than the balance empties it, but the
 		// event and the use log still carry the full requested delta.
-		inventoryDictionary[itemID] = Math.Max(0.0, value);
+		inventoryDictionary[itemID] = Math.Max(0.0, amount);
 		if (delta > 0.0)
 		{
-			sessionInventoryDictionary.TryGetValue(itemID, out value);
-			sessionInventoryDictionary[itemID] = value + delta;
-			lifetimeInventoryDictionary.TryGetValue(itemID, out value);
-			lifetimeInventoryDictionary[itemID] = value + delta;
+			sessionInventoryDictionary.TryGetValue(itemID, out amount);
+			sessionInventoryDictionary[itemID] = amount + delta;
+			lifetimeInventoryDictionary.TryGetValue(itemID, out amount);
+			lifetimeInventoryDictionary[itemID] = amount + delta;
 		}
 		// Spends are logged only for items listed in the consumption log config, and each item's
 		// list is trimmed once it passes that entry's max_entries.
-		if (delta < 0.0 && Singleton<ConfigManager>.instance.ItemConsumptionLogInfo.TryGetValue(itemID, out object value3))
+		if (delta < 0.0 && Singleton<ConfigManager>.instance.ItemConsumptionLogInfo.TryGetValue(itemID, out object logInfo))
 		{
-			Dictionary<string, double> dictionary = value3 as Dictionary<string, double>;
-			if (dictionary == null)
+			Dictionary<string, double> logSettings = logInfo as Dictionary<string, double>;
+			if (logSettings == null)
 			{
-				dictionary = Singleton<ConfigManager>.instance.ConvertFromJSONObject<Dictionary<string, double>>(value3);
+				logSettings = Singleton<ConfigManager>.instance.ConvertFromJSONObject<Dictionary<string, double>>(logInfo);
 			}
-			if (!ItemUseLogs.TryGetValue(itemID, out var value4))
+			if (!ItemUseLogs.TryGetValue(itemID, out var logs))
 			{
-				value4 = new List<ItemUseLog>();
-				ItemUseLogs[itemID] = value4;
+				logs = new List<ItemUseLog>();
+				ItemUseLogs[itemID] = logs;
 			}
-			value4.Add(new ItemUseLog(itemID, -delta, Singleton<BackendManager>.instance.GetTime()));
-			if (value4.Count > (int)dictionary["max_entries"])
+			logs.Add(new ItemUseLog(itemID, -delta, Singleton<BackendManager>.instance.GetTime()));
+			if (logs.Count > (int)logSettings["max_entries"])
 			{
-				value4.Pop();
+				logs.Pop();
 			}
 		}
 		if (this.OnInventoryChanged != null)
@@ -803,15 +803,15 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public void GrantPackageYield(Package package, int count = 1)
 	{
-		List<string> list = new List<string>(package.Yield.Keys);
-		for (int i = 0; i < list.Count; i++)
+		List<string> items = new List<string>(package.Yield.Keys);
+		for (int i = 0; i < items.Count; i++)
 		{
-			string text = list[i];
+			string item = items[i];
 			// A nonconsumable yields only on its first purchase, except customization items, which
 			// are granted every time.
-			if (!package.Nonconsumable || package.GetTimesPurchased() == 0.0 || text.StartsWith("customization-"))
+			if (!package.Nonconsumable || package.GetTimesPurchased() == 0.0 || item.StartsWith("customization-"))
 			{
-				ChangeInventory(text, package.Yield[text] * (double)count);
+				ChangeInventory(item, package.Yield[item] * count);
 			}
 		}
 		package.UpdateTimesPurchased();
@@ -824,10 +824,10 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 			return false;
 		}
 		bool result = true;
-		List<string> list = new List<string>(package.Yield.Keys);
-		for (int i = 0; i < list.Count; i++)
+		List<string> items = new List<string>(package.Yield.Keys);
+		for (int i = 0; i < items.Count; i++)
 		{
-			string item = list[i];
+			string item = items[i];
 			if (InventoryOfItem(item) > 0.0)
 			{
 				result = false;
@@ -850,14 +850,14 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 	public void ResetInventory(List<string> exceptions)
 	{
 		_inventoryLock = true;
-		List<string> list = new List<string>(inventoryDictionary.Keys);
-		string text = null;
-		for (int i = 0; i < list.Count; i++)
+		List<string> items = new List<string>(inventoryDictionary.Keys);
+		string item = null;
+		for (int i = 0; i < items.Count; i++)
 		{
-			text = list[i];
-			if (!exceptions.Contains(text))
+			item = items[i];
+			if (!exceptions.Contains(item))
 			{
-				inventoryDictionary[text] = 0.0;
+				inventoryDictionary[item] = 0.0;
 			}
 		}
 		// Session totals restart from the reset balances, so items kept as exceptions keep their
@@ -869,11 +869,11 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 	public void ResetInventoryOfItems(List<string> whitelist)
 	{
 		_inventoryLock = true;
-		string text = null;
+		string item = null;
 		for (int i = 0; i < whitelist.Count; i++)
 		{
-			text = whitelist[i];
-			inventoryDictionary[text] = 0.0;
+			item = whitelist[i];
+			inventoryDictionary[item] = 0.0;
 		}
 		_inventoryLock = false;
 	}
@@ -892,13 +892,13 @@ public class InventoryManager : Singleton<InventoryManager>, ISchedulable
 
 	public double MaximumForItem(string itemID)
 	{
-		double value = 0.0;
-		if (!inventoryMaximumDictionary.TryGetValue(itemID, out value))
+		double maximum = 0.0;
+		if (!inventoryMaximumDictionary.TryGetValue(itemID, out maximum))
 		{
 			// Items without a cap report double.MaxValue.
-			value = double.MaxValue;
+			maximum = double.MaxValue;
 		}
-		return value;
+		return maximum;
 	}
 
 	public string FormatValueString(double value)
