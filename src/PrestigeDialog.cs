@@ -42,21 +42,21 @@ public class PrestigeDialog : MonoBehaviour
     {
         // The title shows the number this prestige would have, so one more than the count so far.
         base.GetComponentInParent<GenericDialog>().SetTitleText(LocalizationManager.GetTermTranslation("Dialogs/Prestige/PrestigeNo").Replace("{[AMOUNT]}", StringFormatter.FormatValueString(Singleton<PlayerManager>.instance.NumPrestiges() + 1)));
-        double num = Singleton<InventoryManager>.instance.InventoryOfItem("prestige", true);
-        double num2 = Singleton<PlayerManager>.instance.BasePrestigeBonus(Singleton<PlayerManager>.instance.GetStagesCompleted());
+        double currentBonus = Singleton<InventoryManager>.instance.InventoryOfItem("prestige", true);
+        double stagesBonus = Singleton<PlayerManager>.instance.BasePrestigeBonus(Singleton<PlayerManager>.instance.GetStagesCompleted());
         int totalStars = Singleton<PlayerManager>.instance.GetTotalStars();
-        double num3 = Singleton<PlayerManager>.instance.StarPrestigeBonus(num2, totalStars);
+        double starBonus = Singleton<PlayerManager>.instance.StarPrestigeBonus(stagesBonus, totalStars);
         // The new total adds the currency granted for completed stages to the prestige held now;
         // the star bonus is shown but not added here.
-        double num4 = num + Singleton<PlayerManager>.instance.PrestigeCurrencyForStages(Singleton<PlayerManager>.instance.GetStagesCompleted());
-        double num5 = Singleton<PerkManager>.instance.PerkPointsForPrestige(Singleton<PlayerManager>.instance.GetStagesCompleted());
+        double newBonus = currentBonus + Singleton<PlayerManager>.instance.PrestigeCurrencyForStages(Singleton<PlayerManager>.instance.GetStagesCompleted());
+        double newPerkPoints = Singleton<PerkManager>.instance.PerkPointsForPrestige(Singleton<PlayerManager>.instance.GetStagesCompleted());
         // "P0" renders a fraction as a whole percent, e.g. 1.5 shows as "150 %" or similar,
         // depending on the culture.
-        this.currentBonusText.text = num.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
-        this.stagesCompletedBonusText.text = "+" + num2.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
-        this.starBonusText.text = "+" + num3.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
-        this.newBonusText.text = num4.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
-        this.perkPointText.text = "{[PERK_ICON]} +" + StringFormatter.FormatValueString(num5);
+        this.currentBonusText.text = currentBonus.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
+        this.stagesCompletedBonusText.text = "+" + stagesBonus.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
+        this.starBonusText.text = "+" + starBonus.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
+        this.newBonusText.text = newBonus.ToString("P0", Singleton<InventoryManager>.instance.GetCultureInfo(false));
+        this.perkPointText.text = "{[PERK_ICON]} +" + StringFormatter.FormatValueString(newPerkPoints);
         // Swaps the icon placeholder for a sprite, so it has to run after the text is set.
         Singleton<SpriteManager>.instance.ReplaceTextWithIcons(this.perkPointText);
         this.perkPointText.imageOffset = new Vector2(0f, -5f);
