@@ -227,7 +227,7 @@ public class CardManager : Singleton<CardManager>
                 PerkPointPanel tmp = UnityEngine.Object.Instantiate<PerkPointPanel>(this.perkPointPrefab);
                 // Quantity passes through a Boost so the card shows the effective amount a grant
                 // would give, not the raw quantity.
-                Boost extraMoney = new Boost((double)loot.quantity, "perk_point", 0);
+                Boost extraMoney = new Boost(loot.quantity, "perk_point", 0);
                 tmp.SetAmount(extraMoney.EffectiveAmount());
                 cardPanel = tmp;
                 break;
@@ -236,7 +236,7 @@ public class CardManager : Singleton<CardManager>
             case LootType.HardCurrency:
             {
                 HardCurrencyPanel tmp = UnityEngine.Object.Instantiate<HardCurrencyPanel>(this.hardCurrencyPrefab);
-                Boost extraMoney = new Boost((double)loot.quantity, "gold", 0);
+                Boost extraMoney = new Boost(loot.quantity, "gold", 0);
                 tmp.SetAmount(extraMoney.EffectiveAmount());
                 cardPanel = tmp;
                 break;
@@ -245,7 +245,7 @@ public class CardManager : Singleton<CardManager>
             case LootType.SoftCurrency:
             {
                 SoftCurrencyPanel tmp = UnityEngine.Object.Instantiate<SoftCurrencyPanel>(this.softCurrencyPrefab);
-                Boost extraMoney = new Boost((double)loot.quantity, "coin", 0);
+                Boost extraMoney = new Boost(loot.quantity, "coin", 0);
                 tmp.SetAmount(extraMoney.EffectiveAmount());
                 cardPanel = tmp;
                 break;

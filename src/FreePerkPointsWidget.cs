@@ -100,7 +100,7 @@ public class FreePerkPointsWidget : MonoBehaviour
         // The currency is credited in the callback, when the floating-currency animation calls it.
         config.callback = () =>
         {
-			Singleton<InventoryManager>.instance.RedeemPendingCurrency("perk_point", (double)cachedPoints);
+			Singleton<InventoryManager>.instance.RedeemPendingCurrency("perk_point", cachedPoints);
 		};
         config.relativeStrength = 2.5f;
         config.desiredZ = -0.5f;

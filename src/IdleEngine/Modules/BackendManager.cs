@@ -1483,7 +1483,7 @@ namespace IdleEngine.Modules {
 				androidClass = new AndroidJavaClass("android.os.SystemClock");
 			}
 
-			return (double)androidClass.CallStatic<long>("elapsedRealtime") / 1000d;
+			return androidClass.CallStatic<long>("elapsedRealtime") / 1000d;
 		}
 #endregion
 	}
