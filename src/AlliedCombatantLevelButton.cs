@@ -167,7 +167,7 @@ public class AlliedCombatantLevelButton : MonoBehaviour, IPointerDownHandler, IP
             } break;
             case IAlliedCombatantExtensions.Buyable.Level: {
                 owner.teammate.LevelUp();
-                AudioManager.instance.PlaySound(AudioManager.instance.levelUp, 128, false, false, 1.0f);
+                AudioManager.instance.PlaySound(AudioManager.instance.levelUp, AudioManager.NormalPriority, false, false, 1.0f);
                 int currentDamageDisplay = owner.teammate is Teammate ?
                     ConfigManager.instance.CurrentDamageDisplayThreshold(owner.teammate.Level).Key :
                     ConfigManager.instance.CurrentPlayerDamageDisplayThreshold(owner.teammate.Level).Key;

@@ -58,13 +58,13 @@ public class GraphicsSettingsManager : Singleton<GraphicsSettingsManager>
 	{
 		int qualityLevel;
 		// Toggles only between the extremes: any level above 0 drops to 0.
-		if (QualitySettings.GetQualityLevel() == 0)
+		if (QualitySettings.GetQualityLevel() == QualityLevel.Low)
 		{
 			qualityLevel = GetQualityLevelCount() - 1;
 		}
 		else
 		{
-			qualityLevel = 0;
+			qualityLevel = QualityLevel.Low;
 		}
 		SetQualityLevel(qualityLevel);
 	}

@@ -64,12 +64,12 @@ public class IntermittentAd : MonoBehaviour
         _renderer.sprite = _closedSprite;
 
         AudioManager.instance.PlaySound( AudioManager.instance.briefcaseSpawn, 
-                                         128,
+                                         AudioManager.NormalPriority,
                                          false,
                                          false, 1.0f);
 
         adSound = AudioManager.instance.PlaySound( AudioManager.instance.briefcaseLoop, 
-                                                   128,
+                                                   AudioManager.NormalPriority,
                                                    true,
                                                    false, 1.0f);
 
@@ -128,7 +128,7 @@ public class IntermittentAd : MonoBehaviour
 	{
 		if (!reward.requiresAd)
 		{
-			AudioManager.instance.PlaySound(AudioManager.instance.briefcaseOpen, 128, 
+			AudioManager.instance.PlaySound(AudioManager.instance.briefcaseOpen, AudioManager.NormalPriority, 
                                                     false,
                                                     false, 1.0f);
 		}

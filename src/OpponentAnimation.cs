@@ -145,7 +145,7 @@ public class OpponentAnimation : BaseOpponentAnimation<SkeletonAnimation>
             // No attack sound during a roar, as the roar plays its own.
             if (! skeleton.AnimationState.GetCurrent( 0 ).Animation.Name.Equals( "roar-01" ) )
             {
-                AudioManager.instance.PlaySound( AudioManager.instance.bossAttack, 128, false, false );
+                AudioManager.instance.PlaySound( AudioManager.instance.bossAttack, AudioManager.NormalPriority, false, false );
             }
         }
     }

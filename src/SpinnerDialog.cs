@@ -722,7 +722,7 @@ public class SpinnerDialog : MonoBehaviour
             }
             if (spinnerLoop == null)
             {
-                spinnerLoop = AudioManager.instance.PlaySound(spinLoopSFX, 128, true);
+                spinnerLoop = AudioManager.instance.PlaySound(spinLoopSFX, AudioManager.NormalPriority, true);
             }
 
             // The blur wheels appear 0.1 s into the spin loop, and only once per spin.

@@ -107,7 +107,7 @@ public abstract class TabButton : MonoBehaviour
         }
         
         // Play sound
-        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128, false, false, 1.0f);
+        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioManager.NormalPriority, false, false, 1.0f);
 
         // Fire tab event
         if (OnTabClicked != null)
