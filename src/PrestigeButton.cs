@@ -27,8 +27,8 @@ public class PrestigeButton : MonoBehaviour
         button.onClick.AddListener(() =>
         {
             var prestigeDialog = GameController.instance.prestigeDialog;
-            // A new handler is added on every click and none is removed, so each click adds one
-            // more Present call on the dialog's load.
+            // A handler is added on every click; the dialog drops its handlers once a load has
+            // called them, so each load calls Present once.
             prestigeDialog.OnLoadComplete += (prestigeDialogObj) =>
             {
                 prestigeDialogObj.GetComponent<PrestigeDialog>().Present(false);
