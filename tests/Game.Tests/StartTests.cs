@@ -28,4 +28,12 @@ public class StartTests
         Assert.Equal(stage, OpponentManager.instance.Stage);
         Assert.Equal(cash, InventoryManager.instance.InventoryOfItem("coin"));
     }
+
+    [Fact]
+    public void TheSerializerReadsBackTextButRefusesTypesFromOutsideTheGame()
+    {
+        Assert.Equal("save", Serializer.DeserializeObject(Serializer.SerializeObject("save")));
+        string foreign = Serializer.SerializeObject(new System.Collections.Generic.List<string> { "save" });
+        Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Serializer.DeserializeObject(foreign));
+    }
 }
