@@ -30,7 +30,7 @@ namespace IdleEngine.Modules {
 
 		public const string LIVE_EVENTS_SCHEMA_VERSION = "1";
 		public const string SCOPE = "production";
-		public const string BASE_URL = "http://cdn.example/test/game/";
+		public const string BASE_URL = "https://cdn.example/test/game/";
 
 		public Action<string> OnAssetBundleLoaded;
 
