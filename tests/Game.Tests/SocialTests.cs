@@ -610,6 +610,22 @@ public class SocialTests
     }
 
     [Fact]
+    public void AnUnlockedAttireIsNewUntilItsBadgeIsClearedAndStaysClearedOverARestart()
+    {
+        string folder = TestGame.NewFolder();
+        TestGame.Boot(folder);
+        AchievementManager.instance.UpdateRecord("num_prestiges", 1);
+        Assert.True(BadgeManager.instance.IsNewObject(BadgeManager.NewObjectCategory.Attire, "skin_bronze"));
+        SaveManager.instance.Save(true);
+        TestGame.Seconds(1);
+
+        BadgeManager.instance.ClearNewObject(BadgeManager.NewObjectCategory.Attire, "skin_bronze");
+        EngineLoop.Quit();
+        TestGame.Boot(folder);
+        Assert.False(BadgeManager.instance.IsNewObject(BadgeManager.NewObjectCategory.Attire, "skin_bronze"));
+    }
+
+    [Fact]
     public void AFriendRowSendsAGiftOnlyToAFriendAndItsRemoveButtonDropsTheRequest()
     {
         string folder = TestGame.NewFolder();

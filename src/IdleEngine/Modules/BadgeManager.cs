@@ -134,12 +134,9 @@ namespace IdleEngine.Modules
             List<int> badgeItemCounts = new List<int>( _badgeItemCounts );
             saveState.SetValue( SAVE_KEY, badgeItemCounts, "general" );
             
-            // When there are no new objects, the key is not written, so whatever "new_objects"
-            // value the save state already holds is left unchanged.
-            if ( this.newObjects.Count > 0)
-            {
-                saveState.SetValue( "new_objects", this.newObjects, "general" );
-            }
+            // Written even when empty, so objects cleared since the last save do not come back
+            // from the value the save state already holds.
+            saveState.SetValue( "new_objects", this.newObjects, "general" );
             
             // This uses the invariant culture so the string round-trips through the TryParse in
             // LoadFromSaveState, whatever the device locale is.
