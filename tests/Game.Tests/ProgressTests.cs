@@ -345,6 +345,39 @@ public class ProgressTests
     }
 
     [Fact]
+    public void APerkObjectiveMetWhenLoadedCompletesOnceAndNotAgainOnTheNextLevel()
+    {
+        Boot();
+        int levels = PerkManager.instance.GetTotalPerkLevels();
+        var completions = new List<Objective>();
+        ObjectiveManager.instance.OnObjectiveCompleted += completions.Add;
+        ISaveState state = SaveManager.instance.SaveState;
+        state.SetValue("objectives", new List<object>
+        {
+            new Dictionary<string, object>
+            {
+                { "template_type", "perks_upgraded" }, { "template_specifier", "" },
+                { "loot_type", "HardCurrency" }, { "loot_id", "gold" }, { "loot_amount", 15 }, { "start", levels }, { "target", levels },
+            },
+        });
+        ObjectiveManager.instance.LoadFromSaveState(state);
+        Objective perks = ObjectiveManager.instance.activeObjectives.Single();
+        Assert.True(perks.completed);
+
+        Perk perk = PerkManager.instance.PerkForIdentifier("player_power");
+        InventoryManager.instance.ChangeInventory(PerkManager.PerkPointCurrency, perk.LevelUpgradeCost());
+        PerkManager.instance.LevelUpPerk(perk);
+        Assert.Equal(levels + 1, PerkManager.instance.GetTotalPerkLevels());
+        Assert.Single(completions, o => o == perks);
+
+        ObjectiveManager.instance.SaveToSaveState(state);
+        ObjectiveManager.instance.LoadFromSaveState(state);
+        Objective restored = ObjectiveManager.instance.activeObjectives.Single();
+        Assert.True(restored.completed);
+        Assert.DoesNotContain(restored, completions);
+    }
+
+    [Fact]
     public void LosingToAChallengerIsToldOnceAndItsIntroIsNotRepeated()
     {
         Boot();

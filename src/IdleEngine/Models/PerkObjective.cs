@@ -32,12 +32,11 @@ namespace IdleEngine.Models
 				ObjectiveManager.Deserialize(saved, TARGET_KEY, out _targetValue);
 			}
 
-			// Checks immediately, so an already-met target completes before subscribing.
-			OnPerkLeveledUp(null);
-
-			// This subscribes even when the check above has already completed and unsubscribed,
-			// leaving a handler attached.
+			// Subscribes before checking, so when an already-met target completes here, Complete
+			// takes the handler off again.
 			PerkManager.instance.OnPerkLeveledUp += OnPerkLeveledUp;
+
+			OnPerkLeveledUp(null);
 		}
 
 		protected override void Complete()
@@ -73,7 +72,8 @@ namespace IdleEngine.Models
 
 		public virtual void OnPerkLeveledUp(Perk perk)
 		{
-			if (PerkManager.instance.GetTotalPerkLevels() >= _targetValue)
+			// A restored objective that was already completed is not completed again.
+			if (!completed && PerkManager.instance.GetTotalPerkLevels() >= _targetValue)
 			{
 				Complete();
 			}
