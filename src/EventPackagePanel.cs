@@ -35,14 +35,16 @@ public class EventPackagePanel : MonoBehaviour
 		buyButton.onClick.AddListener ( PurchasePackage );
 		
 		// IAP pricing is updated on Initialization or update of pack
-		Singleton<IdleEngine.Modules.IAPManager>.instance.OnIAPInitialized += () =>
-			{
-				// Only update if applicable
-				if (pack != null && pack.IsIAP()) {
-					UpdatePackPricing();
-					UpdateAffordability();
-				}
-			};
+		Singleton<IdleEngine.Modules.IAPManager>.instance.OnIAPInitialized += OnIAPInitialized;
+	}
+
+	private void OnIAPInitialized ()
+	{
+		// Only update if applicable
+		if (pack != null && pack.IsIAP()) {
+			UpdatePackPricing();
+			UpdateAffordability();
+		}
 	}
 
 	private void OnEnable ()
@@ -54,6 +56,7 @@ public class EventPackagePanel : MonoBehaviour
 	{
 		Singleton<InventoryManager>.instance.OnPackagePurchased -= OnPackagePurchased;
 		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed -= OnPackagePurchaseFailed;
+		Singleton<IdleEngine.Modules.IAPManager>.instance.OnIAPInitialized -= OnIAPInitialized;
 	}
 
 	private void Update ()

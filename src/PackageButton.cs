@@ -90,12 +90,14 @@ public class PackageButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         GetComponent<Button>().onClick.AddListener(PurchasePackage);
 
         // IAP prices may be unknown until the store initializes, so IAP packs refresh once it
-        // reports ready. This handler is never removed in OnDestroy.
-        IAPManager.instance.OnIAPInitialized += delegate {
-            if(pack != null && pack.IsIAP()) {
-                UpdatePack();
-            }
-        };
+        // reports ready.
+        IAPManager.instance.OnIAPInitialized += OnIAPInitialized;
+    }
+
+    void OnIAPInitialized() {
+        if(pack != null && pack.IsIAP()) {
+            UpdatePack();
+        }
     }
 
     /// <summary>
@@ -110,6 +112,7 @@ public class PackageButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
         InventoryManager.instance.OnPackagePurchased -= OnPackagePurchased;
         InventoryManager.instance.OnPackagePurchaseFailed -= OnPackagePurchaseFailed;
+        IAPManager.instance.OnIAPInitialized -= OnIAPInitialized;
     }
 
     public void OnPointerDown(PointerEventData data) {

@@ -84,11 +84,13 @@ public class PromoPackagePanel : MonoBehaviour {
         BackendManager.instance.OnAssetBundleLoaded += OnAssetBundleLoaded;
         buyButton.onClick.AddListener(PurchasePackage);
 
-        IAPManager.instance.OnIAPInitialized += delegate {
-            if(pack != null && pack.IsIAP()) {
-                UpdatePackPricing();
-            }
-        };
+        IAPManager.instance.OnIAPInitialized += OnIAPInitialized;
+    }
+
+    void OnIAPInitialized() {
+        if(pack != null && pack.IsIAP()) {
+            UpdatePackPricing();
+        }
     }
 
     void OnEnable() {
@@ -103,6 +105,7 @@ public class PromoPackagePanel : MonoBehaviour {
         InventoryManager.instance.OnPackagePurchased -= OnPackagePurchased;
         InventoryManager.instance.OnPackagePurchaseFailed -= OnPackagePurchaseFailed;
         BackendManager.instance.OnAssetBundleLoaded -= OnAssetBundleLoaded;
+        IAPManager.instance.OnIAPInitialized -= OnIAPInitialized;
     }
 
     void Update() {
