@@ -133,11 +133,11 @@ public class ImageSheen : MonoBehaviour
 		{
 			if (Mathf.Abs(dir2.x) < Mathf.Abs(dir2.y))
 			{
-				dir2.Set(dir2.x < 0.0f ? -1 : 1, dir2.y);
+				dir2.Set(dir2.x, dir2.y < 0.0f ? -1 : 1);
 			}
 			else
 			{
-				dir2.Set(dir2.x, dir2.y < 0.0f ? -1 : 1);
+				dir2.Set(dir2.x < 0.0f ? -1 : 1, dir2.y);
 				vertical = false;
 			}
 		}

@@ -29,6 +29,10 @@ public class SlamEffect : MonoBehaviour {
 	}
 	
 	public void Slam() {
+		// A slam still running is stopped and its scale put back first, so the routine below
+		// reads the resting scale and never runs twice at once.
+		StopCoroutine("SlamRoutine");
+		transform.localScale = _startScale;
 		StartCoroutine("SlamRoutine");
 	}
 	

@@ -277,6 +277,33 @@ public class GuideTests
     }
 
     [Fact]
+    public void ATiltedSheenStartsJustBelowItsImageAndASecondSlamSettlesAtTheRestingScale()
+    {
+        TestGame.Boot();
+        GameObject button = Node("Button", null, false);
+        button.AddComponent<Image>();
+        button.AddComponent<Mask>();
+        ((RectTransform)button.transform).sizeDelta = new Vector2(300f, 100f);
+        ImageSheen sheen = button.AddComponent<ImageSheen>();
+        sheen.zRotation = -30f;
+        sheen.autoSheen = false;
+        button.SetActive(true);
+        TestGame.Frames(1);
+        sheen.PerformSheen();
+        Vector2 start = button.GetComponentsInChildren<RectTransform>().Single(r => r.name == "SHEEN").anchoredPosition;
+        Assert.Equal(-0.5f * 300f, start.x, 3);
+        Assert.Equal(-1.5f * 100f, start.y, 3);
+
+        SlamEffect slam = Node("Title").AddComponent<SlamEffect>();
+        TestGame.Frames(2);
+        slam.Slam();
+        TestGame.Frames(2);
+        Assert.True(slam.transform.localScale.x > 1f);
+        TestGame.Seconds(1);
+        Assert.Equal(Vector3.one, slam.transform.localScale);
+    }
+
+    [Fact]
     public void LoadingScreenProgressReachesOneWhenTheManagersAreDone()
     {
         EngineLoop.Reset();
