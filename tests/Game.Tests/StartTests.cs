@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using IdleEngine.Modules;
 using UnityEngine;
 using Xunit;
@@ -33,7 +35,7 @@ public class StartTests
     public void TheSerializerReadsBackTextButRefusesTypesFromOutsideTheGame()
     {
         Assert.Equal("save", Serializer.DeserializeObject(Serializer.SerializeObject("save")));
-        string foreign = Serializer.SerializeObject(new System.Collections.Generic.List<string> { "save" });
-        Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Serializer.DeserializeObject(foreign));
+        string foreign = Serializer.SerializeObject(new List<string> { "save" });
+        Assert.Throws<SerializationException>(() => Serializer.DeserializeObject(foreign));
     }
 }
